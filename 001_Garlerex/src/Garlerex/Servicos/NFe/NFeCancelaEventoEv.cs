@@ -1,0 +1,242 @@
+using Garlerex.Util;
+using NFe_Util_2G;
+using System;
+using System.Windows.Forms;
+
+namespace Garlerex.Servicos.NFe
+{
+    /// <summary>
+    /// Sends the cancellation of a previously authorised event, identified by its type and protocol
+    /// number.
+    /// </summary>
+    class NFeCancelaEventoEv
+    {
+        /// <summary>
+        /// Each instance owns its own library object, and every call goes through it.
+        /// </summary>
+        NFe_Util_2G.Util nfe = new NFe_Util_2G.Util();
+        /// <summary>
+        /// 1.52. Evento de Cancelamento de evento (item 31).
+        /// </summary>
+        /// <param name="siglaWS">(SP, SVRS, SCAN, SVAN, MS, GO, etc)</param>
+        /// <param name="tpAmbcStatGravacao">1 = Produção / 2 = Homologação</param>
+        /// <param name="nomeCertificado">Nome do Certificado (Exemplo: "Nome da Pessoa Física" ou Nome da Empresa Ltda, se for nulo o usuário será solicitado a escolher o certificado)</param>
+        /// <param name="versao">Versão do layout 1.00</param>
+        /// <param name="tpAutorcStat">tpAutor/cStat</param>
+        /// <param name="CNPJCPFAutor">Nr CNPJ/CPF do Autor do evento</param>
+        /// <param name="cOrgaoAutor">Nr código do órgão de IBGE de quem gerou o evento</param>
+        /// <param name="chaveNFe">Chave da NF-e Original</param>
+        /// <param name="dhEvento">Data/Hora do evento formatado com o fuso horário no formato aaaa-MM-ddTHH:mm:ssTZD</param>
+        /// <param name="nSeqEvento">Sequência do evento a aualizar</param>
+        /// <param name="verAplic">Versão da aplicação que efetuou o evento</param>
+        /// <param name="tpEventoAut">Tipo do evento autorizado:
+        /// 110110=Carta de crreção- pode ser cancelado
+        /// 110111=Cancelamento
+        /// 110140=EPEC- Pode ser cancelado</param>
+        /// <param name="nProtEventoCancelar">Número do protocolo do evento que será cancelado</param>
+        /// <param name="pathXMLRetEvento">Caminho onde o arquivo temporário de resposta do evento será salvo</param>
+        /// <param name="msgResultGravacao">Caso tenha ocorrido erro na gravação do arquivo o erro será responsado aqui</param>
+        /// <param name="nProt">Número do protocolo de envio, se em branco significa que aconteceu erro, veja a mensagem de erro no retorno msgResult</param>
+        /// <param name="dProt">Data em que foi autorizado o uso da NFe. Quando a operação é concluida com erro, não tem protocolo de autorização e retornado "".</param>
+        /// <param name="msgDados">Mensagem informativa enviada juntamente com o envio do FTP, se não for nulo"" foi enviado com sucesso</param>
+        /// <param name="msgRetWS">XML string de retorno do WS sem alteração alguma, ideal para registro de LOG</param>
+        /// <param name="msgResult">Dados da mensagem de erro</param>
+        /// <param name="proxy">proxy - Campo texto com o endereço do proxy</param>
+        /// <param name="usuario">usuario - Campo texto com usuário de acesso a rede</param>
+        /// <param name="senha">senha - Campo texto com a senha de acesso ao proxy.</param>
+        /// <param name="licenca">A senha de uso do produto</param>
+        /// <returns>Retorna o XML enviado para a receita ou vazio se ocorrer erro</returns>
+        internal string NFeCancelarEventoEv(string siglaWS,
+                                            ref int tpAmbcStatGravacao,
+                                            string nomeCertificado,
+                                            string versao,
+                                            ref int tpAutorcStat,
+                                            string CNPJCPFAutor,
+                                            string cOrgaoAutor,
+                                            string chaveNFe,
+                                            string dhEvento,
+                                            int nSeqEvento,
+                                            string verAplic,
+                                            string tpEventoAut,
+                                            string nProtEventoCancelar,
+                                            string pathXMLRetEvento,
+                                            out string msgResultGravacao,
+                                            out string nProt,
+                                            out string dProt,
+                                            out string msgDados,
+                                            out string msgRetWS,
+                                            out string msgResult,
+                                            string proxy,
+                                            string usuario,
+                                            string senha,
+                                            string licenca)
+        {
+            // Esta função tem por objetivo enviar o arquivo de evento em XML for texto, para a receita,
+            // assinando-o e validando e recuperando o retorno do webservice
+
+            // parâmetros Obrigatórios/opcionais:
+            // siglaWS                 -> OBRIGATÓRIO: (SP, SVRS, SCAN, SVAN, MS, GO, etc)
+            // versao                  -> OBRIGATÓRIO:
+            // tpAmbcStatGravacao      -> Obrigatório: 1 = Produção / 2 = Homologação
+
+            siglaWS = siglaWS.Trim();
+            // Trim throws on null, so every string parameter here must be non-null.
+            nomeCertificado = nomeCertificado.Trim();
+            versao = versao.Trim();
+            verAplic = verAplic.Trim();
+            chaveNFe = chaveNFe.Trim();
+            dhEvento = dhEvento.Trim();
+            proxy = proxy.Trim();
+            usuario = usuario.Trim();
+            senha = senha.Trim();
+            licenca = licenca.Trim();
+
+
+            // Normalises the author CNPJ/CPF before it is used both for the licence check and for
+            // the event itself.
+            CNPJCPFAutor = TrataDados.TratarCNPJCPF(CNPJCPFAutor);
+
+            nProt = "";
+            dProt = "";
+            msgDados = "";
+            msgRetWS = "";
+            msgResult = "";
+            msgResultGravacao = "";
+            // tpAutorcStat carries tpAutor in and the status out. The author type is kept in the
+            // local cStat before the ref parameter is reset and reused.
+            int cStat = tpAutorcStat;
+            // From here on tpAutorcStat holds only status values from the licence check, the
+            // certificate lookup and the send.
+            tpAutorcStat = 0;
+            string result = "";
+
+            //validações
+            if (ValidaCancelarEventoEv(ref msgResult,
+                                       "NFeCancelarEventoEv:", 
+                                       siglaWS, 
+                                       versao, 
+                                       chaveNFe, 
+                                       tpAmbcStatGravacao, 
+                                       pathXMLRetEvento))
+                return "";
+            else if (!ValidaLicenca.ValidarLicenca(licenca, tpAmbcStatGravacao, ValidaLicenca.Produto.NFeLibrary,
+                                                   out msgResult, out tpAutorcStat, true, CNPJCPFAutor))
+            {
+                // The licence message is prefixed with the method name so the caller can tell
+                // which entry point failed.
+                msgResult = "NFeCancelarEventoEv: " + msgResult;
+                return "";
+            }
+
+
+            // Se o nome do certificado não for informado e só existir um certificado no repositório use este certificado
+            if (string.IsNullOrEmpty(nomeCertificado))
+            {
+                // Falls back to a certificate from the store. A status of -1 aborts; otherwise the
+                // certificate's Subject becomes the name used for signing.
+                var certificado = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out tpAutorcStat, nomeCertificado);
+                if (tpAutorcStat == -1)
+                    return "";
+                else
+                    nomeCertificado = certificado.Subject;
+            }
+
+            //O NÚMERO SEQ. EVENTO SEMPRE DEVERÁ SER 001
+            result = nfe.ev110001_cancEvento(siglaWS,
+                                             tpAmbcStatGravacao,
+                                             nomeCertificado,
+                                             versao,
+                                             cStat,
+                                             CNPJCPFAutor,
+                                             cOrgaoAutor,
+                                             chaveNFe,
+                                             dhEvento,
+                                             nSeqEvento,
+                                             verAplic,
+                                             tpEventoAut,
+                                             nProtEventoCancelar,
+                                             ref nProt,
+                                             ref dProt,
+                                             ref msgDados,
+                                             ref msgRetWS,
+                                             ref tpAutorcStat,
+                                             ref msgResult,
+                                             proxy,
+                                             usuario,
+                                             senha,
+                                             licenca);
+            // tpAmbcStatGravacao is reused as an output. It is 0 after the send and -1 only when
+            // saving the reply file fails.
+            tpAmbcStatGravacao = 0;
+              
+            // Without a returned XML and a protocol number, the cancellation is treated as not
+            // accepted, and dProt is cleared.
+            if (result == "" || nProt == "")
+            {
+                dProt = "";
+                return "";
+            }
+            else
+            {
+                // Gravar arquivo
+                if (pathXMLRetEvento != "")
+                  if (!ManipulaArquivos.GravarArquivo(out msgResultGravacao, result, pathXMLRetEvento))
+                        tpAmbcStatGravacao = -1;
+
+                // The XML is returned even when saving it failed; the caller must check
+                // tpAmbcStatGravacao and msgResultGravacao for that case.
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Returns true when the input is rejected. tpEventoAut and nProtEventoCancelar are passed
+        /// on unchecked.
+        /// </summary>
+        private bool ValidaCancelarEventoEv(ref string msgResultado,
+                                            string NOME_FUNCAO,
+                                            string siglaWS,
+                                            string versao,
+                                            string chaveNFe,
+                                            int tipoAmbiente,
+                                            string pathXMLRetEvento)
+        {
+            if (string.IsNullOrEmpty(siglaWS))
+            {
+                msgResultado = NOME_FUNCAO + " a sigla do WS (SP, SVRS, SCAN, SVAN, MG, etc) é obrigatória! Note que a sigla do WS não é necessariamente a sigla da UF. Se a UF não tiver servidor próprio, por exemplo a sigla será SVAN ou SVRS.";
+                return true;
+            }
+
+            if (string.IsNullOrEmpty(versao))
+            {
+                msgResultado = NOME_FUNCAO + " parâmetro 'versão' é obrigatório.";
+                return true;
+            }
+
+            // The access key must be exactly 44 characters after trimming.
+            if (chaveNFe.Length != 44)
+            {
+                msgResultado = NOME_FUNCAO + " a chave da NF-e está em branco, ou não possui 44 caracteres.";
+                return true;
+            }
+
+            if (tipoAmbiente != 1 && tipoAmbiente != 2)
+            {
+                msgResultado = NOME_FUNCAO + " o código de tipo de ambiente não é válida.";
+                return true;
+            }
+
+            if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
+            {
+                msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
+                return false;
+            }
+            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(pathXMLRetEvento)))
+            {
+                msgResultado = NOME_FUNCAO + " o diretório '" + System.IO.Path.GetDirectoryName(pathXMLRetEvento) + "' informado não foi localizado.";
+                return false;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace NFSe_Util.WSAbacoConsultaNfse {
+    /// <remarks/>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
+    public delegate void ExecuteCompletedEventHandler(object sender, ExecuteCompletedEventArgs e);
+}
