@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Net;
-using NFSe_Util.WSDravavan;
 using NFSe_Util.WSeReceita;
 using NFSe_Util.WSPortoVelho;
 using NFSe_Util.WSPortalFacil;

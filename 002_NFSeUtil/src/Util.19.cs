@@ -7,9 +7,6 @@ using System.Net;
 using System.Net.Security;
 using System.Threading;
 using System.Windows.Forms;
-using NFe_Util_Aux;
-using NFSe_Util.NFSe_Resultado;
-using NFSe_Util.WSIBRSJCascavel202;
 
 namespace NFSe_Util {
 	public partial class Util : NFSeLibrary_Interface

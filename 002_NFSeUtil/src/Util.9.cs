@@ -1,6 +1,5 @@
 namespace NFSe_Util;
 
-using NFSe;
 using System;
 using System.Collections;
 using System.Data;

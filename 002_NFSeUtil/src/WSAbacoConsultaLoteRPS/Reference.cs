@@ -1,5 +1,29 @@
 namespace NFSe_Util.WSAbacoConsultaLoteRPS {
+    using System.Web.Services;
+    using System.Web.Services.Description;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+
     /// <remarks/>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
     public delegate void ExecuteCompletedEventHandler(object sender, ExecuteCompletedEventArgs e);
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [WebServiceBinding(Name="ConsultarLoteRpsBinding", Namespace="http://www.e-nfs.com.br")]
+    public partial class ConsultarLoteRps : SoapHttpClientProtocol {
+
+        [SoapDocumentMethod("http://www.e-nfs.com.br/Execute", RequestNamespace="http://www.e-nfs.com.br", ResponseNamespace="http://www.e-nfs.com.br", Use=SoapBindingUse.Literal, ParameterStyle=SoapParameterStyle.Wrapped)]
+        public string Execute(string Nfsecabecmsg, string Nfsedadosmsg) {
+            object[] results = this.Invoke("Execute", new object[] { Nfsecabecmsg, Nfsedadosmsg });
+            return ((string)(results[0]));
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
+    public partial class ExecuteCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        private object[] results;
+        internal ExecuteCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) { this.results = results; }
+        public string Result { get { this.RaiseExceptionIfNecessary(); return ((string)(this.results[0])); } }
+    }
 }
