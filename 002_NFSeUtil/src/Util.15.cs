@@ -8,7 +8,7 @@ using System.Xml.Xsl;
 using static NFSe_Util.Util;
 namespace NFSe_Util
 {
-    public partial class Util : global::NFSeLibrary_Interface
+    public partial class Util : NFSeLibrary_Interface
     {
         public string CancelaNFSe_v2(string cMunicipio, string nomeCertificado, int tipoAmbiente, string versao, out string msgDados, out int cResultado, out string msgResultado, string CNPJPrestador, string IMPrestador, string numeroNFSe, string codigoMunicipio, string codigoCancelamento, out string nfseCancelamento, out string dataHoraCancelamento, out string listaMensagemRetorno, out string SoapMsgTx, out string SoapMsgRx, string proxy, string usuario, string senha, string licenca)
         {

@@ -91,7 +91,7 @@ namespace NFSe_Util
             {
                 if (string.IsNullOrEmpty(nomeCertificado))
                 {
-                    msgResultado = String.Format(this.M5406, "");
+                    msgResultado = String.Format(M5406, "");
                     resultado = 5406;
                     return "";
                 }
@@ -111,7 +111,7 @@ namespace NFSe_Util
                         string[] campos = nomeCertificado.Split(new char[] { '|' });
                         if (campos.Length < 3)
                         {
-                            msgResultado = String.Format(this.M5407, nomeCertificado);
+                            msgResultado = String.Format(M5407, nomeCertificado);
                             resultado = 5407;
                             return "";
                         }
@@ -123,7 +123,7 @@ namespace NFSe_Util
                     }
                     catch (Exception ee)
                     {
-                        msgResultado = String.Format(this.M5406, "[NomeCertificado=" + nomeCertificado + "][Erro=" + ee.Message + "]");
+                        msgResultado = String.Format(M5406, "[NomeCertificado=" + nomeCertificado + "][Erro=" + ee.Message + "]");
                         resultado = 5406;
                         return "";
                     }

@@ -6,7 +6,7 @@ namespace NFSe_Util
     /// <summary>
     /// Métodos para criação de estruturas XML de RPS
     /// </summary>
-    public partial class Util : NFSeLibrary.NFSeLibrary_Interface
+    public partial class Util : NFSeLibrary_Interface
     {
         /// <summary>
         /// Converte a string de RPS enviada pelo sistema do cliente em um arquivo XML válido para ISSNET de diferentes padrões baseados nos parâmetros informados
