@@ -5,6 +5,7 @@ namespace Garlerex.Util
 {
     class PegaCertRepositorX509Store
     {
+        internal static X509Certificate2 PegarCertRepositorX509Store(out string msgRet, out int cStat, string certificaNome) => PegarCertRepositorX509Store(out msgRet, out cStat, ref certificaNome);
         internal static X509Certificate2 PegarCertRepositorX509Store(out string msgRet, out int cStat, ref string certificaNome)
         {
             X509Store repositorioCertificados;

@@ -1,6 +1,4 @@
 using System.Security.Cryptography;
-using NFeUtil;
-using Garlerex.Exceptions;
 
 namespace NFSe_DLL.Dll
 {

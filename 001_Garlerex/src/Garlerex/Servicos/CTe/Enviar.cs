@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using CTe_Util;
-using CTeEnv = CTeLibrary.Servicos.CTeEnv;
 namespace Garlerex.Servicos.CTe
 {
     class Enviar

@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using Garlerex.Util;
 using CTe_Util;
-using CTeEnv = CTeLibrary.Servicos.CTeEnv;
 namespace Garlerex.Servicos.CTe
 {
     class EnviarGTVe

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Security.Cryptography.X509Certificates;
 using CTe_Util;
-using CTeEnv = CTeLibrary.Servicos.CTeEnv;
 namespace Garlerex.Servicos.CTe
 {
     /// <summary>

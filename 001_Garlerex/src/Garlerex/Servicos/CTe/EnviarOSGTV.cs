@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using CTe_Util;
 using Newtonsoft.Json.Linq;
-using CTeEnv = CTeLibrary.Servicos.CTeEnv;
 namespace Garlerex.Servicos.CTe
 {
     class EnviarOSGTV

@@ -1,4 +1,3 @@
-using Garlerex.Servicos.Shared.Model;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using System.Net.Http;

@@ -1,6 +1,4 @@
 using System.Security.Policy;
-using Garlerex.Servicos.Shared.Exceptions;
-using Garlerex.Servicos.Shared.Model;
 using Newtonsoft.Json;
 using static Garlerex.Util.ErrosMessagens;
 using System.Net.Http;

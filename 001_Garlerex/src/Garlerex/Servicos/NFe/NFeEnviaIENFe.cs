@@ -11,7 +11,7 @@ namespace Garlerex.Servicos.NFe
     /// </summary>
     internal class NFeEnviaIENFe
     {
-        Util nfe = new Util();
+        NFe_Util_2G.Util nfe = new NFe_Util_2G.Util();
 
         /// <summary>
         /// Always replaces XmlvParams with the serialized parameters, whatever the outcome. It

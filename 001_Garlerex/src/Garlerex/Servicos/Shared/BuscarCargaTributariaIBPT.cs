@@ -57,7 +57,7 @@ namespace Garlerex.Servicos.Shared
             valor = valor.Replace(".", "").Replace(",", ".");
 
             // VALIDA
-            if (!ValidarLicenca(licenca, 1, ((tpPesquisa == 1) ? Produto.NFE : Produto.NFSE), out msgResultado, out cStat, true, CNPJ))
+            if (!ValidarLicenca(licenca, 1, ((tpPesquisa == 1) ? Produto.NFeLibrary : Produto.NFSeLibrary), out msgResultado, out cStat, true, CNPJ))
             {
                 msgResultado = nomeFuncao + msgResultado;
                 retXml = "";

@@ -1,10 +1,7 @@
 using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
-using NFSe_DLL.Servicos.Response;
-using static NFeLibrary.Retorno.ServicosNFeRetorno;
 using Garlerex.Util;
-using static NFSe_DLL.Retorno.ServicosNFSeRetorno;
 using System.Net.Http;
 
 namespace Garlerex.Servicos.NFSe.ABRASF2_03
