@@ -106,5 +106,145 @@ namespace Garlerex.Properties
                 return ((string)(this["Garlerex_WSGissJundiaiProd_NfseImplService"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://200.159.89.202:8091/nfse.portal.integracao/Services.svc")]
+        public string Garlerex_WSPronim203Prod_NFSeIntegracao {
+            get {
+                return ((string)(this["Garlerex_WSPronim203Prod_NFSeIntegracao"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://tributacao.smarapd.com.br/novaodessa_homolog/services/nfseSOAP")]
+        public string Garlerex_WSSmarapdNovaOdessa_nfseSOAP {
+            get {
+                return ((string)(this["Garlerex_WSSmarapdNovaOdessa_nfseSOAP"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://smarapd.novaodessa.sp.gov.br/tb/services/nfseSOAP")]
+        public string Garlerex_WSSmarapdNovaOdessaProd_nfseSOAP {
+            get {
+                return ((string)(this["Garlerex_WSSmarapdNovaOdessaProd_nfseSOAP"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://homologacao.siltecnologia.com.br/tbbauru/services/NotaFiscalNacional")]
+        public string Garlerex_WSBauruSP_NotaFiscalNacional {
+            get {
+                return ((string)(this["Garlerex_WSBauruSP_NotaFiscalNacional"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://tributario.bauru.sp.gov.br/services/NotaFiscalNacional")]
+        public string Garlerex_WSBauruSPProd_NotaFiscalNacional {
+            get {
+                return ((string)(this["Garlerex_WSBauruSPProd_NotaFiscalNacional"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://homologacao.siltecnologia.com.br/tbbauru/services/Abrasf23")]
+        public string Garlerex_WSBauruSPHomolog_Abrasf23 {
+            get {
+                return ((string)(this["Garlerex_WSBauruSPHomolog_Abrasf23"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://tributario.bauru.sp.gov.br/services/Abrasf23")]
+        public string Garlerex_WSBauruSPProd_Abrasf23 {
+            get {
+                return ((string)(this["Garlerex_WSBauruSPProd_Abrasf23"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://testemogimirimabrasf.meumunicipio.online/ws/nfs")]
+        public string Garlerex_WSMogiMirim_nfs {
+            get {
+                return ((string)(this["Garlerex_WSMogiMirim_nfs"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://abrasfmogimirim.meumunicipio.online/ws/nfs")]
+        public string Garlerex_WSMogiMirimProd_nfs {
+            get {
+                return ((string)(this["Garlerex_WSMogiMirimProd_nfs"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://reformatributaria.cidade360.cloud/NFSe.Api.Teste/NotaNacional/EnviarSincrono")]
+        public string Garlerex_WSSaoPedroSP_NotaNacional {
+            get {
+                return ((string)(this["Garlerex_WSSaoPedroSP_NotaNacional"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://nfse.saopedro.sp.gov.br/NFSe.Api/NotaNacional/EnviarSincrono")]
+        public string Garlerex_WSSaoPedroSPProd_NotaNacional {
+            get {
+                return ((string)(this["Garlerex_WSSaoPedroSPProd_NotaNacional"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://wshml.sigissweb.com/rest/")]
+        public string Garlerex_WSSigissWeb_rest {
+            get {
+                return ((string)(this["Garlerex_WSSigissWeb_rest"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://wshml2.sigissweb.com/rest/")]
+        public string Garlerex_WSSigissWeb2_rest {
+            get {
+                return ((string)(this["Garlerex_WSSigissWeb2_rest"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://ws{0}.sigissweb.com/rest/")]
+        public string Garlerex_WSSigissWebProd_rest {
+            get {
+                return ((string)(this["Garlerex_WSSigissWebProd_rest"]));
+            }
+        }
     }
 }

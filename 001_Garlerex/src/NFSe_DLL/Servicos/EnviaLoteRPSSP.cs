@@ -47,19 +47,13 @@ namespace NFSe_DLL.Servicos
                 return "";
             }
 
-            // Configurando o certificado digital
-            X509Certificate2 certificadoDigital = null;
-            // The store lookup runs only when no certificate name is given; when a name is given
-            // certificadoDigital stays null and is still passed to ClientCertificates.Add below.
-            if (String.IsNullOrEmpty(certificado))
-            {
-                certificadoDigital = Garlerex.Util.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResultado, out cdResultado, ref certificado);
+            // Configurando o certificado digital: o nome informado (ou a escolha no repositório, se vazio)
+            X509Certificate2 certificadoDigital = Garlerex.Util.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResultado, out cdResultado, ref certificado);
 
-                if (certificadoDigital == null)
-                {
-                    msgResultado = "NFSeEnviaLoteRPSSP: " + msgResultado;
-                    return "";
-                }
+            if (certificadoDigital == null)
+            {
+                msgResultado = "NFSeEnviaLoteRPSSP: " + msgResultado;
+                return "";
             }
 
             //valida licença

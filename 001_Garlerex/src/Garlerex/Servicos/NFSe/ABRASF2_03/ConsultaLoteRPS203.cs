@@ -129,32 +129,33 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
       // service's result.
       xmlResposta = servicos.ConsultarRPS(cdMunicipio, certificado, tpAmbiente, xmlEnviadoWs, versaoXML, out cStat, out msgResultado, proxy, usuario, senha, licenca);
 
-      switch (cStat)
+      TrataRetornoConsultarLoteRPS203(xmlResposta, out listaNFSe, out listaMensagemRetorno, out situacaoRPS);
+
+      // cStat é o da requisição (1001/-6); o resultado vem da situação do lote na resposta.
+      switch (situacaoRPS)
       {
-        case 1:
+        case "1":
           cStat = -1001;
           msgResultado = "RPS Não Recebido.";
           break;
-        case 2:
+        case "2":
           cStat = -1002;
           msgResultado = "RPS Não Processado.";
           break;
-        case 3:
+        case "3":
           cStat = -1003;
           msgResultado = "RPS Processado com Erro.";
           break;
-        case 4:
+        case "4":
           cStat = 5000;
           msgResultado = "RPS Processado com Sucesso.";
-          CodVerificacao = ManipulaXML.BuscaConteudoTag(xmlResposta, "CodigoVerificacao", "InfNfse");
-          nrNFSe = ManipulaXML.BuscaConteudoTag(xmlResposta, "Numero", "InfNfse");
+          CodVerificacao = ManipulaXML.BuscaConteudoTag(listaNFSe, "CodigoVerificacao", "InfNfse");
+          nrNFSe = ManipulaXML.BuscaConteudoTag(listaNFSe, "Numero", "InfNfse");
           break;
         default:
           msgResultado = "Erro desconhecido.";
           break;
       }
-
-      TrataRetornoConsultarLoteRPS203(xmlResposta, out listaNFSe, out listaMensagemRetorno, out situacaoRPS);
 
 
       return true;

@@ -43,10 +43,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     endpoint = "";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "http://200.159.89.202:8091/NFSe.Portal.Integracao.Teste/Services.svc";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203_NFSeIntegracao;
                     }
                     else if (tpAmbiente == 1)
-                        endpoint = "http://200.159.89.202:8091/nfse.portal.integracao/Services.svc";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203Prod_NFSeIntegracao;
                     else
                     {
                         cStat = -5;
@@ -67,10 +67,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     endpoint = "";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "https://tributacao.smarapd.com.br/novaodessa_homolog/services/nfseSOAP";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessa_nfseSOAP;
                     }
                     else if (tpAmbiente == 1)
-                        endpoint = "https://smarapd.novaodessa.sp.gov.br/tb/services/nfseSOAP";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessaProd_nfseSOAP;
                     else
                     {
                         cStat = -5;
@@ -116,10 +116,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                         endpoint = "";
                         if (tpAmbiente == 2)
                         {
-                            endpoint = "http://200.159.89.202:8091/NFSe.Portal.Integracao.Teste/Services.svc";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203_NFSeIntegracao;
                         }
                         else if (tpAmbiente == 1)
-                            endpoint = "http://200.159.89.202:8091/nfse.portal.integracao/Services.svc";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203Prod_NFSeIntegracao;
                         else
                         {
                             cStat = -5;
@@ -170,10 +170,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     action = "http://tempuri.org/INFSEGeracao/EnviarLoteRpsSincrono";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "http://200.159.89.202:8091/NFSe.Portal.Integracao.Teste/Services.svc";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203_NFSeIntegracao;
                     }
                     else if (tpAmbiente == 1)
-                        endpoint = "http://200.159.89.202:8091/nfse.portal.integracao/Services.svc";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203Prod_NFSeIntegracao;
                     else
                     {
                         cStat = -5;
@@ -191,10 +191,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     action = "http://nfse.abrasf.org.br/RecepcionarLoteRpsSincrono";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "https://tributacao.smarapd.com.br/novaodessa_homolog/services/nfseSOAP";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessa_nfseSOAP;
                     }
                     else if (tpAmbiente == 1)
-                        endpoint = "https://smarapd.novaodessa.sp.gov.br/tb/services/nfseSOAP";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessaProd_nfseSOAP;
                     else
                     {
                         cStat = -5;
@@ -215,7 +215,7 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                         endpoint = "";
                     }
                     else if (tpAmbiente == 1)
-                        endpoint = "https://ws-jundiai.giss.com.br/service-ws/nf/nfse-ws";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSGissJundiaiProd_NfseImplService;
                     else
                     {
                         cStat = -5;
@@ -239,11 +239,11 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     action = "NotaFiscalNacionalGerar";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "https://homologacao.siltecnologia.com.br/tbbauru/services/NotaFiscalNacional";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSBauruSP_NotaFiscalNacional;
                     }
                     else if (tpAmbiente == 1)
                     {
-                        endpoint = "https://tributario.bauru.sp.gov.br/services/NotaFiscalNacional";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSBauruSPProd_NotaFiscalNacional;
                     }
                     else
                     {
@@ -268,11 +268,11 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     action = "RecepcionarLoteRpsSincrono";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "https://testemogimirimabrasf.meumunicipio.online/ws/nfs";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSMogiMirim_nfs;
                     }
                     else if (tpAmbiente == 1)
                     {
-                        endpoint = "https://abrasfmogimirim.meumunicipio.online/ws/nfs";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSMogiMirimProd_nfs;
                     }
                     else
                     {
@@ -297,11 +297,11 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     action = "RecepcionarLoteRpsSincrono";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "https://testemogimirimabrasf.meumunicipio.online/ws/nfs";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSMogiMirim_nfs;
                     }
                     else if (tpAmbiente == 1)
                     {
-                        endpoint = "https://abrasfmogimirim.meumunicipio.online/ws/nfs";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSMogiMirimProd_nfs;
                     }
                     else
                     {
@@ -349,10 +349,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                         action = "http://tempuri.org/INFSEConsultas/ConsultarNfseServicoPrestado";
                         if (tpAmbiente == 2)
                         {
-                            endpoint = "http://200.159.89.202:8091/NFSe.Portal.Integracao.Teste/Services.svc";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203_NFSeIntegracao;
                         }
                         else if (tpAmbiente == 1)
-                            endpoint = "http://200.159.89.202:8091/nfse.portal.integracao/Services.svc";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203Prod_NFSeIntegracao;
                         else
                         {
                             cStat = -5;
@@ -364,10 +364,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                         action = "http://nfse.abrasf.org.br/Abrasf23/consultarNfseServicoPrestado";
                         if (tpAmbiente == 2)
                         {
-                            endpoint = "https://homologacao.siltecnologia.com.br/tbbauru/services/Abrasf23";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSBauruSPHomolog_Abrasf23;
                         }
                         else if (tpAmbiente == 1)
-                            endpoint = "https://tributario.bauru.sp.gov.br/services/Abrasf23";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSBauruSPProd_Abrasf23;
                         else
                         {
                             cStat = -5;
@@ -411,10 +411,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                         endpoint = "";
                         if (tpAmbiente == 2)
                         {
-                            endpoint = "http://200.159.89.202:8091/NFSe.Portal.Integracao.Teste/Services.svc";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203_NFSeIntegracao;
                         }
                         else if (tpAmbiente == 1)
-                            endpoint = "http://200.159.89.202:8091/nfse.portal.integracao/Services.svc";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSPronim203Prod_NFSeIntegracao;
                         else
                         {
                             cStat = -5;
@@ -423,11 +423,11 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                         }
                         break;
                     case "3533403":
-                        action = "http://nfse.abrasf.org.br/RecepcionarLoteRpsSincrono";
+                        action = "http://nfse.abrasf.org.br/ConsultarLoteRps";
                         if (tpAmbiente == 2)
-                            endpoint = "https://tributacao.smarapd.com.br/novaodessa_homolog/services/nfseSOAP";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessa_nfseSOAP;
                         else if (tpAmbiente == 1)
-                            endpoint = "https://smarapd.novaodessa.sp.gov.br/tb/services/nfseSOAP";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessaProd_nfseSOAP;
                         else
                         {
                             cStat = -5;
@@ -438,9 +438,9 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     case "3530805":
                         action = "ConsultarLoteRps";
                         if (tpAmbiente == 2)
-                            endpoint = "https://testemogimirimabrasf.meumunicipio.online/ws/nfs";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSMogiMirim_nfs;
                         else if (tpAmbiente == 1)
-                            endpoint = "https://abrasfmogimirim.meumunicipio.online/ws/nfs";
+                            endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSMogiMirimProd_nfs;
                         else
                         {
                             cStat = -5;
@@ -489,10 +489,10 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
                     action = "http://nfse.abrasf.org.br/ConsultarNfsePorRps";
                     if (tpAmbiente == 2)
                     {
-                        endpoint = "https://tributacao.smarapd.com.br/novaodessa_homolog/services/nfseSOAP";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessa_nfseSOAP;
                     }
                     else if (tpAmbiente == 1)
-                        endpoint = "https://smarapd.novaodessa.sp.gov.br/tb/services/nfseSOAP";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSmarapdNovaOdessaProd_nfseSOAP;
                     else
                     {
                         cStat = -5;

@@ -32,11 +32,11 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
             {
                 // Production always uses this single host whatever the municipality, unlike the
                 // other operations.
-                url = string.Format("https://wsararas.sigissweb.com/rest/nfes/nfimpressa/{0}/serie/{1}", notaFiscal, serie);
+                url = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, "araras") + string.Format("nfes/nfimpressa/{0}/serie/{1}", notaFiscal, serie);
             }
             else if (tpAmbiente == 2)
             {
-                url = string.Format("https://wshml2.sigissweb.com/rest/nfes/nfimpressa/{0}/serie/{1}", notaFiscal, serie);
+                url = Garlerex.Properties.Settings.Default.Garlerex_WSSigissWeb2_rest + string.Format("nfes/nfimpressa/{0}/serie/{1}", notaFiscal, serie);
             }
 
             //executa a consulta da consulta após validar os parâmetros

@@ -55,31 +55,31 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
                 switch (cdMunicipio)
                 {
                     case 3503307: //Araras
-                        endpoint = "https://wsararas.sigissweb.com/";
+                        endpoint = "araras";
                         break;
                     case 3512209: //Conchal
-                        endpoint = "https://wsconchal.sigissweb.com/";
+                        endpoint = "conchal";
                         break;
                     case 3301504: //Cordeirópolis
-                        endpoint = "https://wscordeiro.sigissweb.com/";
+                        endpoint = "cordeiro";
                         break;
                     case 3523602: //Itirapina
-                        endpoint = "https://wsitirapina.sigissweb.com/";
+                        endpoint = "itirapina";
                         break;
                     case 3526704: //Leme
-                        endpoint = "https://wsleme.sigissweb.com/";
+                        endpoint = "leme";
                         break;
                     case 3545803: //Santa Bárbara d'Oeste
-                        endpoint = "https://wssantabarbara.sigissweb.com/";
+                        endpoint = "santabarbara";
                         break;
                     case 3546702: //Santa Gertrudes
-                        endpoint = "https://wssantagertrudes.sigissweb.com/";
+                        endpoint = "santagertrudes";
                         break;
                     case 3552403: //Sumaré
-                        endpoint = "https://wssumare.sigissweb.com/";
+                        endpoint = "sumare";
                         break;
                     case 3556206: //Valinhos
-                        endpoint = "https://wsvalinhos.sigissweb.com/";
+                        endpoint = "valinhos";
                         break;
                     default:
                         endpoint = string.Empty;
@@ -91,11 +91,11 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
                     retMensagem = string.Format("O município {0} não é suportado por esta função.", cdMunicipio);
                     return "";
                 }
-                endpoint += string.Format("rest/nfes/pegaxmlpelonumeronf/{0}/serienf/{1}",notaFiscal,serie);
+                endpoint = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, endpoint) + string.Format("nfes/pegaxmlpelonumeronf/{0}/serienf/{1}",notaFiscal,serie);
             }
             else if (tpAmbiente == Status.HOMOLOGACAO)
             {
-                endpoint = string.Format("https://wshml2.sigissweb.com/rest/nfes/pegaxmlpelonumeronf/{0}/serienf/{1}", notaFiscal, serie);
+                endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSigissWeb2_rest + string.Format("nfes/pegaxmlpelonumeronf/{0}/serienf/{1}", notaFiscal, serie);
             }
                                                 
             // Blocks on the asynchronous request through Result; cStat here is the HTTP status, so

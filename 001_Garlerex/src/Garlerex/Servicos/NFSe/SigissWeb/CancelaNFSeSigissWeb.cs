@@ -36,31 +36,31 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
                 switch (cdMunicipio)
                 {
                     case 3503307:
-                        url = "https://wsararas.sigissweb.com/";
+                        url = "araras";
                         break;
                     case 3512209:
-                        url = "https://wsconchal.sigissweb.com/";
+                        url = "conchal";
                         break;
                     case 3301504:
-                        url = "https://wscordeiro.sigissweb.com/";
+                        url = "cordeiro";
                         break;
                     case 3523602:
-                        url = "https://wsitirapina.sigissweb.com/";
+                        url = "itirapina";
                         break;
                     case 3526704:
-                        url = "https://wsleme.sigissweb.com/";
+                        url = "leme";
                         break;
                     case 3545803:
-                        url = "https://wssantabarbara.sigissweb.com/";
+                        url = "santabarbara";
                         break;
                     case 3546702:
-                        url = "https://wssantagertrudes.sigissweb.com/";
+                        url = "santagertrudes";
                         break;
                     case 3552403:
-                        url = "https://wssumare.sigissweb.com/";
+                        url = "sumare";
                         break;
                     case 3556206:
-                        url = "https://wsvalinhos.sigissweb.com/";
+                        url = "valinhos";
                         break;
                     default:
                         url = string.Empty;
@@ -76,11 +76,11 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
 
                 // The reason goes into the path unchanged, so any "/" or space in it changes the
                 // route the server sees.
-                url += string.Format("rest/nfes/cancela/{0}/serie/{1}/motivo/{2}", notaFiscal, serie, motivo);
+                url = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, url) + string.Format("nfes/cancela/{0}/serie/{1}/motivo/{2}", notaFiscal, serie, motivo);
             }
             else if (tpAmbiente == 2)
             {
-                url = string.Format("https://wshml2.sigissweb.com/rest/nfes/cancela/{0}/serie/{1}/motivo/{2}", notaFiscal, serie, motivo);
+                url = Garlerex.Properties.Settings.Default.Garlerex_WSSigissWeb2_rest + string.Format("nfes/cancela/{0}/serie/{1}/motivo/{2}", notaFiscal, serie, motivo);
             }
 
             //executa a consulta da consulta após validar os parâmetros

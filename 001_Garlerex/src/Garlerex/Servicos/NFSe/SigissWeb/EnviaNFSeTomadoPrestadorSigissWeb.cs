@@ -37,31 +37,31 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
                 switch (cdMunicipio) 
                 {
                     case 3503307:
-                        url = "https://wsararas.sigissweb.com/";
+                        url = "araras";
                         break;
                     case 3512209:
-                        url = "https://wsconchal.sigissweb.com/";
+                        url = "conchal";
                         break;
                     case 3301504:
-                        url = "https://wscordeiro.sigissweb.com/";
+                        url = "cordeiro";
                         break;
                     case 3523602:
-                        url = "https://wsitirapina.sigissweb.com/";
+                        url = "itirapina";
                         break;
                     case 3526704:
-                        url = "https://wsleme.sigissweb.com/";
+                        url = "leme";
                         break;
                     case 3545803:
-                        url = "https://wssantabarbara.sigissweb.com/";
+                        url = "santabarbara";
                         break;
                     case 3546702:
-                        url = "https://wssantagertrudes.sigissweb.com/";
+                        url = "santagertrudes";
                         break;
                     case 3552403:
-                        url = "https://wssumare.sigissweb.com/";
+                        url = "sumare";
                         break;
                     case 3556206:
-                        url = "https://wsvalinhos.sigissweb.com/";
+                        url = "valinhos";
                         break;
                     default:
                         url = string.Empty;
@@ -77,11 +77,11 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
 
                 // ccPrestador is written into the path as given; a null becomes an empty segment,
                 // which gives "//" in the URL.
-                url += string.Format("rest/nfes/envianf/{0}/serie/{1}/comcopiaprestador/{2}", notaFiscal, serie, ccPrestador);
+                url = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, url) + string.Format("nfes/envianf/{0}/serie/{1}/comcopiaprestador/{2}", notaFiscal, serie, ccPrestador);
             }
             else if (tpAmbiente == 2)
             {
-                url = string.Format("https://wshml2.sigissweb.com/rest/nfes/envianf/{0}/serie/{1}/comcopiaprestador/{2}", notaFiscal, serie, ccPrestador);
+                url = Garlerex.Properties.Settings.Default.Garlerex_WSSigissWeb2_rest + string.Format("nfes/envianf/{0}/serie/{1}/comcopiaprestador/{2}", notaFiscal, serie, ccPrestador);
             }
 
             //executa a consulta da consulta após validar os parâmetros

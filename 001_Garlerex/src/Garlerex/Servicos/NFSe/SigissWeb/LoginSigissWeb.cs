@@ -26,31 +26,31 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
                 switch (cdMunicipio)
                 {
                     case 3503307:
-                        url = "https://wsararas.sigissweb.com/";
+                        url = "araras";
                         break;
                     case 3512209:
-                        url = "https://wsconchal.sigissweb.com/";
+                        url = "conchal";
                         break;
                     case 3301504:
-                        url = "https://wscordeiro.sigissweb.com/";
+                        url = "cordeiro";
                         break;
                     case 3523602:
-                        url = "https://wsitirapina.sigissweb.com/";
+                        url = "itirapina";
                         break;
                     case 3526704:
-                        url = "https://wsleme.sigissweb.com/";
+                        url = "leme";
                         break;
                     case 3545803:
-                        url = "https://wssantabarbara.sigissweb.com/";
+                        url = "santabarbara";
                         break;
                     case 3546702:
-                        url = "https://wssantagertrudes.sigissweb.com/";
+                        url = "santagertrudes";
                         break;
                     case 3552403:
-                        url = "https://wssumare.sigissweb.com/";
+                        url = "sumare";
                         break;
                     case 3556206:
-                        url = "https://wsvalinhos.sigissweb.com/";
+                        url = "valinhos";
                         break;
                     default:
                         url = string.Empty;
@@ -64,14 +64,14 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
                     return "";
                 }
 
-                url += "rest/login";
+                url = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, url) + "login";
                 
             }
             else if (ambiente == 2)
             {
                 // The test login uses wshml; the token is then used on wshml2 by several
                 // operations.
-                url = "https://wshml.sigissweb.com/rest/login";
+                url = Garlerex.Properties.Settings.Default.Garlerex_WSSigissWeb_rest + "login";
             }
 
             // The login is the prestador's treated CNPJ/CPF, serialised as

@@ -131,9 +131,9 @@ namespace NFSe_DLL.Servicos.NFSe.NFB
                 if (cdMunicipio == "3550407") // São Pedro
                 {
                     if (tpAmbiente == 1)
-                        endpoint = "https://nfse.saopedro.sp.gov.br/NFSe.Api/NotaNacional/EnviarSincrono";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSaoPedroSPProd_NotaNacional;
                     else if (tpAmbiente == 2)
-                        endpoint = "https://reformatributaria.cidade360.cloud/NFSe.Api.Teste/NotaNacional/EnviarSincrono";
+                        endpoint = Garlerex.Properties.Settings.Default.Garlerex_WSSaoPedroSP_NotaNacional;
                 }
 
                 var requisicao = new Garlerex.Servicos.NFSe.ABRASF2_03.Requisicao();
