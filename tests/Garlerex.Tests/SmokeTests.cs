@@ -1,9 +1,0 @@
-using Xunit;
-namespace Garlerex.Tests
-{
-    public class SmokeTests
-    {
-        [Fact]
-        public void Roda() { Assert.Equal(2, 1 + 1); }
-    }
-}
