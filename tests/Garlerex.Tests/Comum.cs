@@ -25,15 +25,20 @@ namespace Garlerex.Tests
         /// </summary>
         static Comum()
         {
-            string origem = Path.Combine(Base, "NFSE_Util"), destino = Path.Combine(Path.GetDirectoryName(Base), "NFSE_Util");
-            foreach (string arquivo in Directory.GetFiles(origem, "*", SearchOption.AllDirectories))
+            string programa = Path.GetDirectoryName(Base);
+            foreach (string pasta in new[] { "NFSE_Util", "NFSe_Util" })
             {
-                string alvo = destino + arquivo.Substring(origem.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(alvo));
-                File.Copy(arquivo, alvo, true);
+                string origem = Path.Combine(Base, pasta);
+                if (!Directory.Exists(origem)) continue;
+                foreach (string arquivo in Directory.GetFiles(origem, "*", SearchOption.AllDirectories))
+                {
+                    string alvo = Path.Combine(programa, pasta) + arquivo.Substring(origem.Length);
+                    Directory.CreateDirectory(Path.GetDirectoryName(alvo));
+                    File.Copy(arquivo, alvo, true);
+                }
             }
             foreach (string nome in new[] { "WSNFSE.xml", "wsNFSE.xml" })
-                File.Copy(Path.Combine(Base, "Dados", "WSNFSE.xml"), Path.Combine(destino, "NFSE_URL", nome), true);
+                File.Copy(Path.Combine(Base, "Dados", "WSNFSE.xml"), Path.Combine(programa, "NFSE_Util", "NFSE_URL", nome), true);
         }
 
         public static string Dado(string nome) => File.ReadAllText(Path.Combine(Base, "Dados", nome));
