@@ -20,7 +20,6 @@ namespace Garlerex.Servicos.CTe
             msgRetWS = string.Empty;
             cdRetorno = 0;
             string retorno = "";
-            string msgRetorno = null;
             string fileAssinadoAutorizacao = "";
             arquivoXMLPath = arquivoXMLPath.Trim();
             arquivoAutorizado = arquivoAutorizado.Trim();
@@ -72,7 +71,7 @@ namespace Garlerex.Servicos.CTe
             // synchronous cdRetorno of 3.
             if (assincrono || cdRetorno == 3)//se der erro 3 (contingência) tenta outro serviço.
             {
-                cdRetorno = cte.EnviaCTe(siglaWS, ref fileTeste, ref nrReciboEnvio, nomeCertificado, versao, ref msgDados, ref msgRetorno, ref msgResultado, ref retorno, proxy, usuario, senha, licencaDLL);
+                cdRetorno = cte.EnviaCTe(siglaWS, ref fileTeste, ref nrReciboEnvio, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, ref retorno, proxy, usuario, senha, licencaDLL);
             }
             // valida retorno
             if (cdRetorno != 103 && cdRetorno != 100) //ver se enviou

@@ -121,15 +121,11 @@ namespace Garlerex.Servicos.CTe
                 // the key must be set before this step.
                 pHash = cte.calcSha1(vParams.chCTe + pImageTentativaEntregaBase64);
 
-                // This is an exact comparison with "", so a null value (tag absent) keeps null and
-                // no timestamp is generated.
-                if (vParams.dhHashTentativaEntrega == "")
-                {
-                    // Local time with the UTC offset, e.g. "2024-03-05T14:07:09-03:00".
-                    vParams.dhHashTentativaEntrega = System.DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz");
-                }
+                // The time informed, or now when the tag is absent or empty: local time with the UTC
+                // offset, e.g. "2024-03-05T14:07:09-03:00".
+                pDhHashTentativaEntrega = string.IsNullOrEmpty(vParams.dhHashTentativaEntrega) ? System.DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz") : vParams.dhHashTentativaEntrega;
             }
-            vParams.retornoXML = cte.EnviaIECTe(vParams.siglaWS, vParams.tipoAmbiente, vParams.NomeCertificado, vParams.versao, ref vParams.msgDados, ref vParams.msgRetWS, ref vParams.cStat, ref vParams.msgResultado, vParams.nroSeqIECTe, vParams.chCTe, vParams.nProtCTe, vParams.dhTentativaEntrega, vParams.nroTentativaEntrega, vParams.tpMotivo, vParams.xJustMotivo, vParams.latitude, vParams.longitude, pHash, vParams.dhHashTentativaEntrega, resultGrupo, vParams.dhEvento, ref vParams.nProtocolo, ref vParams.dtProtocolo, vParams.proxy, vParams.usuario, vParams.senha, vParams.licenca);
+            vParams.retornoXML = cte.EnviaIECTe(vParams.siglaWS, vParams.tipoAmbiente, vParams.NomeCertificado, vParams.versao, ref vParams.msgDados, ref vParams.msgRetWS, ref vParams.cStat, ref vParams.msgResultado, vParams.nroSeqIECTe, vParams.chCTe, vParams.nProtCTe, vParams.dhTentativaEntrega, vParams.nroTentativaEntrega, vParams.tpMotivo, vParams.xJustMotivo, vParams.latitude, vParams.longitude, pHash, pDhHashTentativaEntrega, resultGrupo, vParams.dhEvento, ref vParams.nProtocolo, ref vParams.dtProtocolo, vParams.proxy, vParams.usuario, vParams.senha, vParams.licenca);
             // cStat 27 and 15 returned by EnviaIECTe are reported as failures (false). Other codes
             // fall through to true.
             if (vParams.cStat == 27 || vParams.cStat == 15)

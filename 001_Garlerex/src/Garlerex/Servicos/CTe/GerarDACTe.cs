@@ -72,7 +72,6 @@ namespace Garlerex.Servicos.CTe
             if (semQuadroEmitente) outros1 += "[SEM QUADRO EMITENTE]";
             if (sumatraPDF) outros1 += "[SumatraPDF]";
             if (!string.IsNullOrEmpty(mensagemRecibo)) outros1 += "[MENSAGEMRECIBO=" + mensagemRecibo + "]";
-            if (!string.IsNullOrEmpty(mensagemRecibo)) outros1 += "[MENSAGEMRECIBO=" + mensagemRecibo + "]";
             if (!string.IsNullOrEmpty(marcaDaguaXML)) outros1 += "[MarcaDagua=" + marcaDaguaXML + "]";
             // Only receipt heights from 18 to 40 are passed on; other values are dropped.
             if (altQuadroRecibo > 17 && altQuadroRecibo < 41) outros1 += string.Format("[AltQuadroRECIBO={0}]", altQuadroRecibo);
