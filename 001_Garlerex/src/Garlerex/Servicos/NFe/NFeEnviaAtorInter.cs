@@ -13,8 +13,7 @@ namespace Garlerex.Servicos.NFe
     internal class NFeEnviaAtorInter
     {
         /// <summary>
-        /// On every false return XmlvParams is left unchanged, so the failure message in
-        /// msgResultado does not reach the caller.
+        /// On every return XmlvParams is rewritten, so the caller reads msgResultado and cStat there.
         /// </summary>
         internal bool NFeEnviarAtorInter(ref string XmlvParams)
         {
@@ -30,6 +29,7 @@ namespace Garlerex.Servicos.NFe
             if (!ValidarEnviarAtorInter("NFeEnviarAtorInter:", ref vParams.msgResultado,vParams.versao, vParams.tipoAmbiente,
                 vParams.CNPJCPFAutor, vParams.chaveNFe, vParams.CNPJCPFAutorizado, vParams.tpAutor, vParams.tpAutorizacao))
             {
+                XmlvParams = ConverteToXML(vParams);
                 return false;
             }
 
@@ -40,6 +40,7 @@ namespace Garlerex.Servicos.NFe
                 // Codes above 5402 stop the call; 5402 and below continue.
                 if (tmp > 5402)
                 {
+                    XmlvParams = ConverteToXML(vParams);
                     return false;
                 }
             }
@@ -48,6 +49,7 @@ namespace Garlerex.Servicos.NFe
             if (!ValidaLicenca.ValidarLicenca(vParams.licenca, vParams.tipoAmbiente, ValidaLicenca.Produto.NFeLibrary, out vParams.msgResultado, out vParams.cStat, true, vParams.CNPJCPFAutor))
             {
                 vParams.msgResultado = "NFeEnviarAtorInter: " + vParams.msgResultado;
+                XmlvParams = ConverteToXML(vParams);
                 return false;
             }
 
