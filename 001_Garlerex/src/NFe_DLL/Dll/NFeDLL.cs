@@ -174,14 +174,13 @@ namespace NFe_DLL.Dll
 
 
 
-                // The status checks compare the int cStat with strings through object Equals.
-                // Equals returns false when the types differ, so with the code as written this
-                // block only runs if that comparison changes.
+                // Authorised (100, 150), denied (110, 301, 302): the nfeProc goes to arquivoAutorizado
+                // and the signed XML over the input file.
                 if (!tMed.Equals("") && (
-                    cStat.Equals("100") || cStat.Equals("150") || cStat.Equals("110") || cStat.Equals("301") || cStat.Equals("302")))
+                    cStat == 100 || cStat == 150 || cStat == 110 || cStat == 301 || cStat == 302))
                 {
                     //Grava arquivo de retorno da consulta de autorizado
-                    gravou = ManipulaArquivos.GravarArquivo(out string erroRet, tMed, arquivoAutorizado);
+                    gravou = ManipulaArquivos.GravarArquivo(out string erroRet, resultado, arquivoAutorizado);
 
                     // A failure here returns an empty string, like the other write errors.
                     if (!gravou)

@@ -50,7 +50,7 @@ namespace Garlerex.Servicos.NFe
 
             // Only the cStat inside infProt is read; a batch-level cStat of 100 does not trigger
             // the comparison.
-            string protStat = ManipulaXML.BuscaConteudoTag(result, "cStat", "infProt");
+            string protStat = string.IsNullOrEmpty(result) ? "" : ManipulaXML.BuscaConteudoTag(result, "cStat", "infProt");
             if ((protStat == "100") && (!string.IsNullOrEmpty(result)))
             {
                 // Needs arquivoXMLPathOrigem to exist; validation lets a missing file through, so

@@ -222,9 +222,9 @@ namespace Garlerex.Servicos.NFe
                     case "serie":
                         vParams.serie = conteudoAtributo.Trim();
                         break;
-                    // The input tag is "nrNFIn" while the output tag is "nrNFIni"; the returned
-                    // XML fed back in will not refill this field.
+                    // "nrNFIn" is the documented input tag; "nrNFIni" is the one written back.
                     case "nrNFIn":
+                    case "nrNFIni":
                         vParams.nrNFIni = conteudoAtributo.Trim();
                         break;
                     case "nrNFFim":
