@@ -433,6 +433,7 @@ namespace NFSe_Util
         private string nsAbrasf1(string cMunicipio)
         {
             if (cMunicipio == "4106902") return "http://isscuritiba.curitiba.pr.gov.br/iss/nfse.xsd";
+            if (TabMunWebISS.IndexOf(cMunicipio) > 0) return "http://www.abrasf.org.br/nfse";
             if (TabMunPortalFacil.IndexOf(cMunicipio) > 0) return "http://nfe.ipatinga.mg.gov.br/homologacao/schema/nfse_v01.xsd";
             if (TabMunAbaco.IndexOf(cMunicipio) > 0 && cMunicipio != "1302603") return "http://www.e-nfs.com.br";
             if (cMunicipio == "3304557" || cMunicipio == "2927408" || cMunicipio == "2611606" || TabMunTiplan.IndexOf(cMunicipio) > 0
