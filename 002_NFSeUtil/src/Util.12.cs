@@ -663,7 +663,7 @@ namespace NFSe_Util
                                     }
                                     else
                                     {
-                                        message.Attachments.Add(new System.Net.Mail.Attachment(addAttach, ""));
+                                        message.Attachments.Add(new System.Net.Mail.Attachment(addAttach));
                                     }
                                 }
                                 else

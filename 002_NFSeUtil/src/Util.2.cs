@@ -350,9 +350,8 @@ namespace NFSe_Util
         {
             System.Xml.XmlValidatingReader objReader = new System.Xml.XmlValidatingReader(new System.Xml.XmlTextReader(_XML));
             objReader.ValidationType = System.Xml.ValidationType.Schema;
-            // Schemas come only from the collection built below, not from locations named inside
-            // the document.
-            objReader.XmlResolver = null;
+            // The resolver stays the default one: with XmlResolver = null the reader ignores the
+            // schema collection below and every element only raises "no schema information".
             System.Xml.Schema.XmlSchemaCollection objSchema = new System.Xml.Schema.XmlSchemaCollection();
 
             string NomeArquivoSchema;

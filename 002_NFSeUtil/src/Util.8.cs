@@ -27,7 +27,7 @@ namespace NFSe_Util
 				// "rps_000000000000123A1". _input must be at least 20 chars or Substring throws.
 				text = "Id=\"rps_" + _input.Substring(0, 15).Trim() + _input.Substring(15, 5).Trim() + "\"";
 				text2 = criaRPSv2(_input, _namespaces, text, cMunicipio);
-				RPSAssinado = AssinarURI(text2, "rps" + _input.Substring(0, 15).Trim() + _input.Substring(15, 5).Trim(), nomeCertificado, out argRetorno, out msgResultado);
+				RPSAssinado = AssinarURI(text2, "rps_" + _input.Substring(0, 15).Trim() + _input.Substring(15, 5).Trim(), nomeCertificado, out argRetorno, out msgResultado);
 				return argRetorno;
 			}
 			if (TabMunfintelISS.IndexOf(cMunicipio) > 0)
@@ -36,7 +36,7 @@ namespace NFSe_Util
 				_Id = "Id=\"lote_" + lote.Trim() + "\"";
 				text = "Id=\"rps_" + _input.Substring(0, 15).Trim() + _input.Substring(15, 5).Trim() + "\"";
 				text2 = criaRPSv2(_input, _namespaces, text, cMunicipio);
-				RPSAssinado = AssinarURI(text2, "rps" + _input.Substring(0, 15).Trim() + _input.Substring(15, 5).Trim(), nomeCertificado, out argRetorno, out msgResultado);
+				RPSAssinado = AssinarURI(text2, "rps_" + _input.Substring(0, 15).Trim() + _input.Substring(15, 5).Trim(), nomeCertificado, out argRetorno, out msgResultado);
 				return argRetorno;
 			}
 			if (TabMunLINK3.IndexOf(cMunicipio) > 0)

@@ -332,7 +332,7 @@ namespace NFSe_Util
                                     if (!String.IsNullOrEmpty(mime))
                                         mensagemEmail.Attachments.Add(new Attachment(arqs, new System.Net.Mime.ContentType(mime)));
                                     else
-                                        mensagemEmail.Attachments.Add(new Attachment(arqs, ""));
+                                        mensagemEmail.Attachments.Add(new Attachment(arqs));
                                 }
                                 else
                                 {

@@ -16,11 +16,12 @@ namespace Garlerex.Util
             //Utiliza o certificado digital passado no caminho para o arquivo 
             if (certificaNome.StartsWith("ARQUIVO|", StringComparison.Ordinal))
             {
-                certificaNome = certificaNome.Replace("ARQUIVO|", "");
+                // Local copy: the caller's name stays "ARQUIVO|pfx|senha", which the signers reuse.
+                string arquivoSenha = certificaNome.Replace("ARQUIVO|", "");
 
-                int posSeparador = certificaNome.IndexOf('|');
-                string certDigitalCaminho = certificaNome.Substring(0, posSeparador);
-                string certDigitalSenha = certificaNome.Substring(posSeparador + 1);
+                int posSeparador = arquivoSenha.IndexOf('|');
+                string certDigitalCaminho = arquivoSenha.Substring(0, posSeparador);
+                string certDigitalSenha = arquivoSenha.Substring(posSeparador + 1);
 
                 var certificado = new X509Certificate2(certDigitalCaminho, certDigitalSenha);
 
