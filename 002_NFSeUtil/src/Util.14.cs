@@ -25,7 +25,7 @@ namespace NFSe_Util
         // processar XML para Gerar NFSe
         // para solicitar nota única RPS
         public string GerarNFSeEnvio_v2(string cMunicipio, string nomeCertificado, int tipoAmbiente, string versao, ref string msgDados, out int cResultado, out string msgResultado,
-            out string listaNFSe, out string listaMensagemAlertaRetorno, out string listaMensagemRetorno, out string SoapMsgTx, out string SoapMsgRx, string proxy, string usuario, string senha, string licenca)
+            out string listaNFSe, out string listaMensagemRetorno, out string listaMensagemAlertaRetorno, out string SoapMsgTx, out string SoapMsgRx, string proxy, string usuario, string senha, string licenca)
         {
             string cabecMsg = "";
             string urlWS;

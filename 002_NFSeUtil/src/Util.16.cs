@@ -1175,6 +1175,7 @@ namespace NFSe_Util
                 msgDados = "<SubstituirNfseEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><SubstituicaoNfse>" + msgDados + novoRPS + "</SubstituicaoNfse></SubstituirNfseEnvio>";
 
                 NFSe_Util.WSJPessoa.NfseWSService ws = new NFSe_Util.WSJPessoa.NfseWSService();
+                ws.Url = cURL;
                 ws.ClientCertificates.Add(m);
                 if (!String.IsNullOrEmpty(proxy))
                 {

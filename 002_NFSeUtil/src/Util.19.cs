@@ -1550,6 +1550,7 @@ namespace NFSe_Util {
 				msgDados += "<Pagina>" + pagina.Trim() + "</Pagina>";
 				msgDados += "</ConsultarNfseServicoPrestadoEnvio>";
 				WSJPessoa.NfseWSService objWSJPessoa = new NFSe_Util.WSJPessoa.NfseWSService();
+				objWSJPessoa.Url = endpoint;
 				objWSJPessoa.ClientCertificates.Add(digCert);
 				// ------------- Proxy -------------
 				if (!string.IsNullOrEmpty(proxy))

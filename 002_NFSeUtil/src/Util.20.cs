@@ -1387,6 +1387,7 @@ namespace NFSe_Util
                 msgDados = msgDados + "</ConsultarNfseFaixaEnvio>";
 
                 NFSe_Util.WSJPessoa.NfseWSService wsProxy = new WSJPessoa.NfseWSService();
+                wsProxy.Url = urlWS;
 
                 wsProxy.ClientCertificates.Add(winCertificado);
 

@@ -852,6 +852,8 @@ namespace NFSe_Util
             }
 
             listaMensagemRetorno = pegaListaMensagemRetorno_v2(sqlRetorno);
+            nfseCancelamento = pegaNfseCancelamento(sqlRetorno);
+            dataHoraCancelamento = pegaDataHoraCancelamento(sqlRetorno);
             return sqlRetorno;
 
         }

@@ -461,6 +461,7 @@ namespace NFSe_Util
             // Extraction runs whether or not the call succeeded and works only on the response
             // text.
             listaNFSe = ExtrairNFSe(retorno);
+            proximaPagina = pegaProximaPagina(retorno);
             listaMensagemRetorno = pegaListaMensagemRetorno_v2(retorno);
 
             return retorno;

@@ -632,6 +632,7 @@ namespace NFSe_Util
             }
             // extair a lista de NFSe
             listaNFSe = ExtrairNFSe(nfseRetorno);
+            proximaPagina = pegaProximaPagina(nfseRetorno);
             listaMensagemRetorno = pegaListaMensagemRetorno_v2(nfseRetorno);            
             return (nfseRetorno);
         }
@@ -962,6 +963,7 @@ namespace NFSe_Util
             }
             // extair a lista de NFSe
             listaNFSe = ExtrairNFSe(nfseRetorno);
+            proximaPagina = pegaProximaPagina(nfseRetorno);
             listaMensagemRetorno = pegaListaMensagemRetorno_v2(nfseRetorno);
             return (nfseRetorno);
         }

@@ -1,6 +1,7 @@
 // Stand-in written for this project, not a real municipal service: keeps in memory the lots, RPS and NFS-e it
 // received and answers the ABRASF 1.x and 2.x messages (one routine per operation, whatever the version) and
-// São Paulo's PedidoEnvioLoteRPS, computing each reply from the request and from what came before.
+// São Paulo's PedidoEnvioLoteRPS and the national DPS (Bauru's NotaFiscalNacionalGerar), computing each reply from
+// the request and from what came before.
 // Error codes used (ABRASF table): E4 RPS não enviado, E10 RPS já informado, E78 NFS-e inexistente,
 // E79 NFS-e já cancelada, E86 protocolo inexistente, E160 mensagem fora do leiaute.
 using System;
@@ -19,6 +20,8 @@ namespace Servidores
     {
         public int Numero { get; internal set; }
         public string CodigoVerificacao { get; internal set; }
+        /// <summary>Chave de acesso de 50 dígitos (só a NFS-e emitida de uma DPS nacional).</summary>
+        public string ChaveAcesso { get; internal set; }
         public DateTime DataEmissao { get; internal set; }
         /// <summary>CNPJ/CPF do prestador (em São Paulo, a inscrição municipal).</summary>
         public string Prestador { get; internal set; }
@@ -53,7 +56,8 @@ namespace Servidores
 
     public class ServicoNFSe
     {
-        const int PorPagina = 50;
+        /// <summary>NFS-e por página nas consultas paginadas (50; um teste pode reduzir para paginar com poucas notas).</summary>
+        public int PorPagina { get; set; } = 50;
         readonly object trava = new object();
         readonly List<NotaEmitida> notas = new List<NotaEmitida>();
         readonly List<LoteRecebido> lotes = new List<LoteRecebido>();
@@ -68,6 +72,8 @@ namespace Servidores
             string nome = pedido.Name.LocalName;
             lock (trava)
             {
+                if (nome == "DPS")
+                    return Ns(Dps(pedido), pedido.Name.Namespace);
                 if (nome == "PedidoEnvioLoteRPS")
                     return Ns(LoteSP(pedido, metodo.StartsWith("Teste")), pedido.Name.Namespace);
                 if (!nome.EndsWith("Envio"))
@@ -348,6 +354,30 @@ namespace Servidores
                         new XElement("NumeroNFe", n.Numero), new XElement("CodigoVerificacao", n.CodigoVerificacao)), new XElement("ChaveRPS", chave?.Elements())));
                 }
             return ret;
+        }
+
+        /// <summary>
+        /// DPS nacional: emite a NFS-e e responde Retorno com Status PROCESSADO_COM_SUCESSO, chaveAcesso (cLocEmi, ambiente
+        /// gerador 2, tipo e número de inscrição, nNFSe, AAMM, código numérico, DV módulo 11) e nNFSe; ou Status ERRO.
+        /// </summary>
+        XElement Dps(XElement dps)
+        {
+            XElement inf = D(dps, "infDPS");
+            string doc = Doc(F(inf, "prest")), serie = V(inf, "serie"), numero = V(inf, "nDPS"), erro = null;
+            if (doc == "" || numero == "" || V(inf, "cLocEmi").Length != 7)
+                erro = "DPS fora do leiaute: infDPS com cLocEmi, nDPS e prest/CNPJ ou CPF.";
+            else if (notas.Any(x => x.TipoRps == "DPS" && x.Prestador == doc && x.SerieRps == serie && x.NumeroRps == numero))
+                erro = "DPS já informada (número " + numero + ", série " + serie + ").";
+            if (erro != null)
+                return new XElement("Retorno", new XElement("Status", "ERRO"), new XElement("MensagemErro", erro));
+            var n = new NotaEmitida { Prestador = doc, NumeroRps = numero, SerieRps = serie, TipoRps = "DPS", Tomador = Doc(F(inf, "toma")),
+                                      Rps = new XElement(inf), Competencia = Data(V(inf, "dCompet")) ?? Agora() };
+            Emitir(n);
+            string chave = V(inf, "cLocEmi") + "2" + (doc.Length == 14 ? "2" : "1") + doc.PadLeft(14, '0') + n.Numero.ToString("D13")
+                         + n.DataEmissao.ToString("yyMM") + (Convert.ToUInt64(n.CodigoVerificacao, 16) % 1000000000).ToString("D9");
+            int soma = chave.Reverse().Select((c, i) => (c - '0') * (2 + i % 8)).Sum(), dv = 11 - soma % 11;
+            n.ChaveAcesso = chave + (dv >= 10 ? 0 : dv);
+            return new XElement("Retorno", new XElement("Status", "PROCESSADO_COM_SUCESSO"), new XElement("chaveAcesso", n.ChaveAcesso), new XElement("nNFSe", n.Numero));
         }
 
         static XElement Msg(string codigo, string mensagem, string correcao) =>

@@ -147,6 +147,9 @@ namespace Servidores
                 object valor = modo == "xml" ? (object)resp : resp.ToString(SaveOptions.DisableFormatting);
                 conteudo = nome == "nfeDadosMsg" ? new XElement(w.Name.Namespace + "nfeResultMsg", valor)
                          : new XElement(w.Name.Namespace + nomeResp, new XElement(w.Name.Namespace + nomeRes, valor));
+                // DPS nacional (NotaFiscalNacional do SIL, JAX-WS): ns2:{W}Response com return sem namespace
+                if (msg.Name.LocalName == "DPS")
+                    conteudo = new XElement(w.Name.Namespace + nomeResp, new XAttribute(XNamespace.Xmlns + "ns2", w.Name.Namespace), new XElement("return", valor));
             }
             return Envelope(soap, 200, conteudo);
         }
@@ -154,7 +157,8 @@ namespace Servidores
         static bool EhMensagem(XElement e)
         {
             string n = e.Name.LocalName;
-            return n.EndsWith("Envio") || n == "PedidoEnvioLoteRPS" || n == "consGTIN";
+            // as mensagens começam em maiúscula; xmlEnvio (WCF do 3550407) é o parâmetro que traz a mensagem
+            return n.EndsWith("Envio") && char.IsUpper(n[0]) || n == "PedidoEnvioLoteRPS" || n == "DPS" || n == "consGTIN";
         }
 
         static Resposta Falha(XNamespace soap, string texto)

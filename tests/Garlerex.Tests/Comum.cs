@@ -1,9 +1,11 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
+using System.Xml.Linq;
 using Servidores;
 using Xunit;
 
@@ -37,8 +39,23 @@ namespace Garlerex.Tests
                     File.Copy(arquivo, alvo, true);
                 }
             }
+            // o Garlerex lê a mesma tabela como wsNFSE.xml/.xsd, que num disco que distingue maiúsculas são outros nomes
+            string url = Path.Combine(programa, "NFSE_Util", "NFSE_URL");
             foreach (string nome in new[] { "WSNFSE.xml", "wsNFSE.xml" })
-                File.Copy(Path.Combine(Base, "Dados", "WSNFSE.xml"), Path.Combine(programa, "NFSE_Util", "NFSE_URL", nome), true);
+                File.Copy(Path.Combine(Base, "Dados", "WSNFSE.xml"), Path.Combine(url, nome), true);
+            File.Copy(Path.Combine(url, "WSNFSE.xsd"), Path.Combine(url, "wsNFSE.xsd"), true);
+
+            // O Settings do Mono lê o .config do assembly de entrada, que o host de testes não tem: os endereços do
+            // App.config (applicationSettings) são passados a cada Properties.Settings como um programa cliente os teria.
+            XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            foreach (XElement secao in config.Root.Element("applicationSettings").Elements())
+            {
+                string classe = secao.Name.LocalName;
+                Type tipo = Type.GetType(classe + ", " + classe.Substring(0, classe.IndexOf('.')), true);
+                var settings = (ApplicationSettingsBase)tipo.GetProperty("Default").GetValue(null);
+                foreach (XElement e in secao.Elements("setting"))
+                    settings[(string)e.Attribute("name")] = e.Element("value").Value;
+            }
         }
 
         public static string Dado(string nome) => File.ReadAllText(Path.Combine(Base, "Dados", nome));

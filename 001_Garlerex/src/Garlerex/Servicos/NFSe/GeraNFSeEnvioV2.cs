@@ -52,7 +52,7 @@ namespace Garlerex.Servicos.NFSe
             
             NFSe_Util.Util NFSe = new NFSe_Util.Util();
             string xmlRetorno = NFSe.GerarNFSeEnvio_v2(cdMunic, certificado, tpAmb, versao, ref xmlEnvio, out cStat, out msgResultado,
-                                                       out listaNFSe, out listaMensagemAlertaRetorno, out listaMensagemRetorno,
+                                                       out listaNFSe, out listaMensagemRetorno, out listaMensagemAlertaRetorno,
                                                        out SoapMsgTx, out SoapMsgRx,
                                                        proxy, usuario, senha, licenca);
             // The response is written only on success; a failed write replaces msgResultado but

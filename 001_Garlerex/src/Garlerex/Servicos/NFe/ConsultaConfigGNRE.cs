@@ -18,9 +18,9 @@ namespace Garlerex.Servicos.NFe
             msgRetWS = "";
             cStat = 0;
 
-            // msgDados is still empty here, so the CNPJ looked up from it for the license check is
-            // whatever an empty input yields.
-            if (!ValidaLicenca.ValidarLicenca(licenca, tipoAmbiente, ValidaLicenca.Produto.NFeLibrary, out msgResultado, out cStat, true, ManipulaXML.BuscaConteudoTag(msgDados, "CNPJ", "identificacao")))
+            // There is no CNPJ to check the licence against here (as in BuscaGNRE), so production
+            // never passes.
+            if (!ValidaLicenca.ValidarLicenca(licenca, tipoAmbiente, ValidaLicenca.Produto.NFeLibrary, out msgResultado, out cStat, true, ""))
             {
                 return false;
             }

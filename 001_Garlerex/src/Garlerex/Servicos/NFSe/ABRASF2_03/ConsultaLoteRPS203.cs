@@ -242,7 +242,7 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
       {
         // A failure here returns the raw text plus "|" as the message list and leaves the invoice
         // and situation outputs empty.
-        situacaoRPS = ManipulaXML.BuscaConteudoTag(XMLret, "SituacaoLoteRps", "ConsultarLoteRpsResposta");
+        situacaoRPS = ManipulaXML.BuscaConteudoTag(XMLret, "Situacao", "ConsultarLoteRpsResposta");
       }
       catch
       {

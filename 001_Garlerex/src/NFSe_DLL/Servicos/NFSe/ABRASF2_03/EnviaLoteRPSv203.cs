@@ -113,9 +113,9 @@ namespace NFSe_DLL.Servicos.NFSe.ABRASF2_03
 
             TrataRetornoRPSv203Assin(retornoWS, out listaMensagemRetorno, out dtRecebimento, out protocolo, out nrLote);
 
-            // A 0 from the service call leads to saving the reply and overwriting the input file
-            // with the signed XML; the write result for the input file is not checked.
-            if (cdResultado == 0)
+            // A 1001 from the service call (request answered) leads to saving the reply and overwriting
+            // the input file with the signed XML; the write result for the input file is not checked.
+            if (cdResultado == (int)ErrosMessagens.CodigoRetWebService.RequisicaoProcessadaPeloWS)
             {
                 msgResultGravacao = "Arquivo de resposta não salvo.";
                 cStatGravacao = -9;
