@@ -47,7 +47,7 @@ namespace Garlerex.Servicos.NFSe
 
             // The store lookup returns null on failure. The service call receives the name passed in
             // (ARQUIVO|... included), or the Subject of the certificate chosen when none was given.
-            var cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResultado, out cStat, certificado);
+            var cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResultado, out cStat, ref certificado);
             if (cert == null)
             {
                 msgResultado = "NFSeCancelarNFSe:" + msgResultado;
@@ -77,7 +77,7 @@ namespace Garlerex.Servicos.NFSe
                 NFSe_Util.Util nfse = new NFSe_Util.Util();
                 // cdMunicipio, not cdMunicipioDSF, is passed in the DSF position, so the
                 // defaulting above does not reach the service.
-                return nfse.CancelaNFSe(cdMunicipioAux, certificado == "" ? cert.Subject : certificado, tpAmbiente, versao, ref msgDados, out cStat, out msgResultado, 
+                return nfse.CancelaNFSe(cdMunicipioAux, certificado, tpAmbiente, versao, ref msgDados, out cStat, out msgResultado, 
                     CNPJPrestador, IMPrestador, nrNFSe, cdMunicipio, cdCancelamento, motivoCancelamento, out sucesso, out dtHoraCancelamento, out listaMensagemRetorno, proxy, usuario, senha, cdLicenca); ;
             }
         }
