@@ -38,11 +38,11 @@ namespace NFSe_Util
             return d.ToString();
         }
 
-        /// <summary>Número só com os dígitos do campo, com zeros à esquerda até tam posições (0 quando vazio).</summary>
+        /// <summary>Os dígitos significativos do campo em exatamente tam posições, com zeros à esquerda (só zeros quando vazio).</summary>
         private static string zeros(string campo, int tam)
         {
-            string d = digitos(campo);
-            return (d == "" ? "0" : d).PadLeft(tam, '0');
+            string d = digitos(campo).TrimStart('0').PadLeft(tam, '0');
+            return d.Substring(d.Length - tam);
         }
 
         /// <summary>Valor monetário do registro (em centavos) como decimal com ponto: 12345 = "123.45".</summary>

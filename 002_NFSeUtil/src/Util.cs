@@ -521,8 +521,8 @@ namespace NFSe_Util
         {
             try
             {
-                // Encoding.Default is the system ANSI code page.
-                StreamReader arq = new StreamReader(nomeArquivo, System.Text.Encoding.Default, true);
+                // Windows-1252, the ANSI code page of a Brazilian Windows (Encoding.Default is UTF-8 under Mono).
+                StreamReader arq = new StreamReader(nomeArquivo, System.Text.Encoding.GetEncoding(1252), true);
                 String txt = arq.ReadToEnd();
                 arq.Close();
                 StreamReader arq1 = new StreamReader(nomeArquivo, System.Text.Encoding.UTF8, true);

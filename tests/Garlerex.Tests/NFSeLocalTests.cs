@@ -299,6 +299,8 @@ namespace Garlerex.Tests
             File.WriteAllText(arquivo, "Descrição do serviço", new UTF8Encoding(false));
             Assert.Equal("Descrição do serviço", nfse.LeArquivoANSI(arquivo, out c, out msg));
             Assert.Equal(7330, c);
+            File.WriteAllText(arquivo, "Serviço de manutenção", Encoding.GetEncoding(1252));
+            Assert.Equal("Serviço de manutenção", nfse.LeArquivoANSI(arquivo, out c, out msg));
             Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(arquivo)), nfse.ConverteArquivoBase64(arquivo, out c, out msg));
             Assert.Equal(7300, c);
             nfse.ConverteArquivoBase64(Path.Combine(pasta, "nao-existe.txt"), out c, out msg);
