@@ -139,7 +139,7 @@ namespace Garlerex.Servicos.CTe
                 cStat = -1;
                 return true;
             }
-            else if (!string.IsNullOrEmpty(diretorio) && !Directory.Exists(Path.GetDirectoryName(diretorio)))
+            else if (!string.IsNullOrEmpty(diretorio) && !Directory.Exists(diretorio))
             {
                 msgResultado = NOME_FUNCAO + " impossível criar arquivo. Verifique se o caminho é válido e/ou se tem permissão de gravação!";
                 cStat = -3;
