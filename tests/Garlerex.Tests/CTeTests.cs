@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -260,15 +261,21 @@ namespace Garlerex.Tests
             string chave = Autorizado(out string nProt, out _), imagem = Imagem(out string base64), arqCE = Path.Combine(pasta, "ce.xml");
             string p = Parametros(("siglaWS", Sigla), ("tpAmb", 2), ("nomeCertificado", cert), ("versao", Versao), ("arqXMLPathCompletoSalva", arqCE),
                 ("nroCECTe", 1), ("chCTe", chave), ("nProtCTe", nProt), ("dhEntrega", "2026-12-13T16:00:00-03:00"), ("nDocRecebeu", "12345678909"),
-                ("xNome", "RECEBEDOR DE TESTE"), ("dhHashEntrega", "2026-12-13T16:05:00-03:00"), ("chavesNFeEntrega", ChaveNFe), ("pathComprovanteEntrega", imagem));
+                ("xNome", "RECEBEDOR DE TESTE"), ("latitude", "-23.550520"), ("longitude", "-46.633308"), ("dhHashEntrega", "2026-12-13T16:05:00-03:00"),
+                ("chavesNFeEntrega", ChaveNFe), ("pathComprovanteEntrega", imagem)).Replace("?><Param>", "?>\r\n<Param>");
 
-            Assert.True(cte.CTeEnviarCE(ref p), p);
+            // numa cultura de vírgula decimal as coordenadas com ponto são lidas como escritas
+            CultureInfo cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            try { Assert.True(cte.CTeEnviarCE(ref p), p); }
+            finally { CultureInfo.CurrentCulture = cultura; }
             XElement r = XElement.Parse(p);
             Assert.Equal("135", (string)r.Element("cStat"));
             Assert.Equal(Sha1Base64(chave + base64), (string)r.Element("hashEntrega"));
             Assert.Equal("1", (string)r.Element("cStatSalvaArq"));
             Assert.Equal((string)r.Element("XMLRet"), File.ReadAllText(arqCE));
             Assert.Equal(ChaveNFe, Valor((string)r.Element("msgDados"), "chNFe"));
+            Assert.Equal("-23.550520", Valor((string)r.Element("msgDados"), "latitude"));
 
             string arqCanc = Path.Combine(pasta, "canc-ce.xml");
             bool ok = cte.CTeEnviarCancCE(Sigla, 2, cert, Versao, arqCanc, out _, out _, out int cStat, out string msg, 1, chave, nProt, (string)r.Element("nroProtocoloCE"), "",

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 namespace Garlerex.Servicos.CTe
 {
@@ -224,15 +225,13 @@ namespace Garlerex.Servicos.CTe
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
-            // Expects the parameter element to be the second top-level node (for example after an
-            // XML declaration). A document with only a root element makes dNode null and throws.
-            // Unknown element names are ignored.
+            // The parameter element is the root element, with or without an XML declaration before
+            // it. Unknown element names are ignored.
             tParams tp = new tParams();
             XmlDocument xmd = new XmlDocument();
-            xmd.PreserveWhitespace = true;
+            xmd.PreserveWhitespace = false;
             xmd.LoadXml(paramsXml);
-            XmlNode sNode = xmd.FirstChild;
-            XmlNode dNode = sNode.NextSibling;
+            XmlNode dNode = xmd.DocumentElement;
 
             string nome, conteudo;
             int vlr;
@@ -280,13 +279,12 @@ namespace Garlerex.Servicos.CTe
                         break;
                     case "latitude":
                         double vlr_d = 0;
-                        // Double.TryParse uses the current culture, so the decimal separator
-                        // expected in latitude and longitude depends on the machine's settings.
-                        if (Double.TryParse(conteudo, out vlr_d)) tp.latitude = vlr_d;
+                        // Read with a decimal point first, then in the machine's culture.
+                        if (Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.InvariantCulture, out vlr_d) || Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.CurrentCulture, out vlr_d)) tp.latitude = vlr_d;
                         break;
                     case "longitude":
                         vlr_d = 0;
-                        if (Double.TryParse(conteudo, out vlr_d)) tp.longitude = vlr_d;
+                        if (Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.InvariantCulture, out vlr_d) || Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.CurrentCulture, out vlr_d)) tp.longitude = vlr_d;
                         break;
                     case "dhHashEntrega":
                         tp.dhHashEntrega = conteudo.Trim();
