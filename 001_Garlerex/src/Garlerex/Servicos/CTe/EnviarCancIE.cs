@@ -87,7 +87,7 @@ namespace Garlerex.Servicos.CTe
                 return true;
             }
 
-            if (arqRetorno.EndsWith("\\"))
+            if (arqRetorno == null || arqRetorno.EndsWith("\\"))
             {
                 msgResultado = NOME_FUNCAO + " nome do arquivo " + arqRetorno + " não é válido.";
                 cStat = -3; // sCStat = Nome do arquivo de retorno com erro! Esse arquivo rebecerá o XML de retorno, CTe-ret.
