@@ -294,6 +294,8 @@ namespace Garlerex.Tests
             string p = Parametros(("siglaWS", Sigla), ("tipoAmbiente", 2), ("nomeCertificado", cert), ("versao", Versao), ("arquivoDestino", arqIE),
                 ("nroSeqIECTe", 1), ("chaveCTe", chave), ("protocoloCTe", nProt), ("dhTentativaEntrega", "2026-12-13T16:00:00-03:00"),
                 ("nroTentativaEntrega", 1), ("tpMotivo", 1), ("chavesNFeEntrega", ChaveNFe), ("arqTentativaEntrega", imagem));
+            // sem a declaração XML: o elemento raiz traz os parâmetros
+            p = p.Substring(p.IndexOf("<Param>"));
 
             Assert.True(cte.CTeEnviarIE(ref p), p);
             XElement r = XElement.Parse(p);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -155,15 +156,15 @@ namespace Garlerex.Servicos.CTe
         /// </summary>
         private bool ValidaParametros(string NOME_FUNCAO, string arqRetorno, string siglaWS, string versao, int tpAmbiente, string chaveCTe, int tpMotivo, string xJustMotivo, string pathArqGerarhashTentativaEntrega, string chsNFeEntrega, ref string msgResultado, string nProtCTe, ref int cStat)
         {
-            // An empty destination skips the folder check. It then still reaches EndsWith, which
-            // throws if the tag was absent and the value is null.
+            // An empty destination skips the folder check. A null value (tag absent) is rejected
+            // as an invalid file name.
             if (!String.IsNullOrEmpty(arqRetorno) && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(arqRetorno)))
             {
                 msgResultado = NOME_FUNCAO + " impossível criar o arquivo " + arqRetorno + ". Verifique se o caminho é válido e/ou se tem permissão de gravação!";
                 cStat = -3;
                 return true;
             }
-            if (arqRetorno.EndsWith("\\"))
+            if (arqRetorno == null || arqRetorno.EndsWith("\\"))
             {
                 msgResultado = NOME_FUNCAO + " nome do arquivo " + arqRetorno + " não é válido.";
                 cStat = -3;
@@ -238,9 +239,8 @@ namespace Garlerex.Servicos.CTe
             return false;
         }
         /// <summary>
-        /// Reads the children of the node after the document's first node. This assumes the input
-        /// starts with an XML declaration (or another node) followed by the element that holds the
-        /// parameters. Unknown tags are ignored.
+        /// Reads the children of the root element, with or without an XML declaration before it.
+        /// Unknown tags are ignored.
         /// </summary>
         private EnviarIE.tParams TraformarStringXmlToStruct(string paramsXml)
         {
@@ -251,11 +251,9 @@ namespace Garlerex.Servicos.CTe
             XmlDoc.PreserveWhitespace = true;
             // Carrega o XML com a string recebida por parâmetro.
             XmlDoc.LoadXml(paramsXml);
-            // Obtendo o primeiro nó.
-            XmlNode rootNode = XmlDoc.FirstChild;
-            // Obtendo o segundo nó do XML
-            XmlNode CteFilho = rootNode.NextSibling;
-            // Percorre cada nó filho do segundo nó:
+            // Obtendo o nó raiz, onde estão os parâmetros.
+            XmlNode CteFilho = XmlDoc.DocumentElement;
+            // Percorre cada nó filho do nó raiz:
             string tagField;
             string valor;
             for (int i = 0; i < CteFilho.ChildNodes.Count; i++)
@@ -310,13 +308,13 @@ namespace Garlerex.Servicos.CTe
                         vParams.xJustMotivo = valor.Trim();
                         break;
                     case "latitude":
-                        // Parsed with the current culture, so the decimal separator must match the
-                        // machine's culture or the value stays 0.
-                        if (double.TryParse(valor, out vDoubleGeral))
+                        // Read with a decimal point first, then in the machine's culture; a value
+                        // that fits neither stays 0.
+                        if (double.TryParse(valor, NumberStyles.Float, CultureInfo.InvariantCulture, out vDoubleGeral) || double.TryParse(valor, NumberStyles.Float, CultureInfo.CurrentCulture, out vDoubleGeral))
                             vParams.latitude = vDoubleGeral;
                         break;
                     case "longitude":
-                        if (double.TryParse(valor, out vDoubleGeral))
+                        if (double.TryParse(valor, NumberStyles.Float, CultureInfo.InvariantCulture, out vDoubleGeral) || double.TryParse(valor, NumberStyles.Float, CultureInfo.CurrentCulture, out vDoubleGeral))
                             vParams.longitude = vDoubleGeral;
                         break;
                     case "arqTentativaEntrega":
