@@ -100,6 +100,12 @@ namespace Garlerex.Tests
             Assert.Equal(nota.Numero.ToString(), nrNFSe);
             Assert.Equal(nota.CodigoVerificacao, codigo);
             Assert.Contains("<Protocolo>" + protocolo + "</Protocolo>", enviado);
+
+            // só a inscrição municipal, sem CNPJ/CPF: a consulta segue
+            ok = dll.ConsultarLoteRPS203(Pronim, Comum.Certificado, 2, out enviado, out cStat, out msg, "", "4455", protocolo,
+                out lista, out situacao, out nrNFSe, out codigo, "2.03", out resposta, "", "", "", "");
+            Assert.True(cStat == 5000, msg);
+            Assert.DoesNotContain("<Cnpj>", enviado);
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
         return true;
       }
 
-      if (CNPJCPFPrestador.Length != 14 && CNPJCPFPrestador.Length != 11)
+      if (!string.IsNullOrEmpty(CNPJCPFPrestador) && CNPJCPFPrestador.Length != 14 && CNPJCPFPrestador.Length != 11)
       {
         cStat = -5;
         msgResultado = NOME_FUNCAO + " CNPJ/CPF do prestador não é válido (" + CNPJCPFPrestador + ").";
