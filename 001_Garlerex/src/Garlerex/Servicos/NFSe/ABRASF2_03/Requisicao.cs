@@ -23,6 +23,11 @@ namespace Garlerex.Servicos.NFSe.ABRASF2_03
             WebRequestHandler requestHandler = new WebRequestHandler();
             if (certificado != null)
                 requestHandler.ClientCertificates.Add(certificado);
+            if (!string.IsNullOrWhiteSpace(proxy))
+            {
+                requestHandler.Proxy = new WebProxy(proxy) { Credentials = new NetworkCredential(usuario, senha) };
+                requestHandler.UseProxy = true;
+            }
             var httpClient = new HttpClient(requestHandler);
             httpClient.DefaultRequestHeaders.ExpectContinue = false;
             httpClient.DefaultRequestHeaders.Add("Accept", "*/*");
