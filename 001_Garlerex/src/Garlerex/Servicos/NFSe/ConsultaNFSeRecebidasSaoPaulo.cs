@@ -35,14 +35,13 @@ namespace Garlerex.Servicos.NFSe
             cnpjCpfTomadorEmissor = TrataDados.RetornaApenasNumeros(cnpjCpfTomadorEmissor);
             inscrMunicTomadorPrestador = inscrMunicTomadorPrestador.Trim();
             dtInicio = dtInicio.Trim();
-            // Convert.ToDateTime uses the current culture and throws on unparseable text. Dates
+            // DateTime.TryParse uses the current culture; unparseable text leaves the date empty. Dates
             // are then normalised to yyyy-MM-dd, so "05/03/2024" becomes "2024-03-05" under a
             // day-first culture.
-            var dataAux = Convert.ToDateTime(dtInicio);
-            dtInicio = string.Format("{0:yyyy-MM-dd}", dataAux);
+            DateTime dataAux;
+            dtInicio = DateTime.TryParse(dtInicio, out dataAux) ? string.Format("{0:yyyy-MM-dd}", dataAux) : "";
             dtFim = dtFim.Trim();
-            dataAux = Convert.ToDateTime(dtFim);
-            dtFim = string.Format("{0:yyyy-MM-dd}", dataAux);
+            dtFim = DateTime.TryParse(dtFim, out dataAux) ? string.Format("{0:yyyy-MM-dd}", dataAux) : "";
             licenca = licenca.Trim();
 
             // certificado is always empty here, so the store lookup chooses the certificate
@@ -213,7 +212,7 @@ namespace Garlerex.Servicos.NFSe
 
         /// <summary>
         /// Returns true when a required value is empty. dtInicio and dtFim were already
-        /// reformatted, so they cannot be empty by this point.
+        /// reformatted, and are empty here when they could not be parsed.
         /// </summary>
         private bool ValidarConsultarNFSeRecebidasSP(ref string msgResultado, string versaoXml, string cnpjCpfRemetente, string cnpjCpfTomadorEmissor, string dtInicio, string dtFim, string NOME_FUNCAO)
         {
