@@ -179,21 +179,18 @@ namespace Garlerex.Servicos.NFSe
         }
 
         /// <summary>
-        /// Reads the child elements of the second top-level node, so the input is expected to start
-        /// with one node, such as an XML declaration, before the root; unknown element names are
-        /// ignored.
+        /// Reads the child elements of the root element, with or without an XML declaration before
+        /// it; unknown element names are ignored.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
             tParams xProNfse = new tParams();
             
             XmlDocument document = new XmlDocument();
-            // With whitespace preserved, indentation before the root becomes a node of its own and
-            // would shift which node is taken as the root.
-            document.PreserveWhitespace = true;
+            // Whitespace is not preserved, so indentation becomes no node of its own.
+            document.PreserveWhitespace = false;
             document.LoadXml(paramsXml);
-            XmlNode item = document.FirstChild;
-            XmlNode notNode = item.NextSibling;
+            XmlNode notNode = document.DocumentElement;
             for (int i = 0; i < notNode.ChildNodes.Count; i++)
             {
                 string xName = notNode.ChildNodes[i].Name.ToString();
