@@ -80,8 +80,8 @@ namespace Garlerex.Servicos.NFSe
 
             XML = lib.Assinar(AddLote.ToString(), "", "", nomeCertificado, out cStat, out msgRetLiteral);
 
-            // 5300 is the success code of lib.Assinar. Either way the method returns true, so
-            // callers must check cStat.
+            // 5300 is the success code of lib.Assinar; any other code makes the method return
+            // false.
             if (cStat == 5300)
             {
                 salvouArq = ManipulaArquivos.GravarArquivo(out msgRetLiteral, XML, sPathArquivoSaida);
@@ -91,6 +91,7 @@ namespace Garlerex.Servicos.NFSe
             else
             {
                 msgRetLiteral = "Erro ao gerar lote do RPS.";
+                return false;
 
             }
 
