@@ -87,6 +87,11 @@ namespace Garlerex.Tests
             ret = nfe.NFeBuscarLoteV3("SP", 2, Comum.Certificado, "4.00", out _, out cStat, out msg, recibo, out _, out _, "", "", "", outra);
             Assert.Equal(-98, cStat);
             Assert.Equal("", ret);
+
+            // um arquivo que não existe: recusado antes da consulta
+            ret = nfe.NFeBuscarLoteV3("SP", 2, Comum.Certificado, "4.00", out _, out cStat, out msg, recibo, out _, out _, "", "", "", Path.Combine(pasta, "nao-existe.xml"));
+            Assert.Equal(-99, cStat);
+            Assert.Contains("não foi localizado", msg);
         }
 
         [Fact]

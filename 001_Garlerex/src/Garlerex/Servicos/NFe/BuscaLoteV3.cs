@@ -53,8 +53,8 @@ namespace Garlerex.Servicos.NFe
             string protStat = string.IsNullOrEmpty(result) ? "" : ManipulaXML.BuscaConteudoTag(result, "cStat", "infProt");
             if ((protStat == "100") && (!string.IsNullOrEmpty(result)))
             {
-                // Needs arquivoXMLPathOrigem to exist; validation lets a missing file through, so
-                // this read can throw.
+                // Needs arquivoXMLPathOrigem to exist; validation rejects a missing file before
+                // this read.
                 string xmlPedEntrada = File.ReadAllText(arquivoXMLPathOrigem);
                 // digVal from the protocol must match DigestValue under Reference in the local
                 // file, or the result is discarded.
@@ -89,8 +89,8 @@ namespace Garlerex.Servicos.NFe
             if (!File.Exists(arquivoXMLPathOrigem))
             {
                 msgResultado = "NFeBuscar: o arquivo XML '" + arquivoXMLPathOrigem + "' informado não foi localizado. Verifique se o caminho é válido!";
-                // Returns true, so a missing file only leaves a message and processing continues.
-                return true;
+                // Returns false, so a missing file stops processing with this message.
+                return false;
             }
 
             return true;
