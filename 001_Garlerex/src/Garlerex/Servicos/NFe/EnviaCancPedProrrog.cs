@@ -159,8 +159,7 @@ namespace Garlerex.Servicos.NFe
         }
 
         /// <summary>
-        /// Expects an XML declaration or another leading node first, because the parameter group is
-        /// taken as the root's next sibling; without it groupNode is wrong or null.
+        /// The parameter group is the root element, with or without an XML declaration before it.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
@@ -169,11 +168,10 @@ namespace Garlerex.Servicos.NFe
             int numInt;
             tParams w_parm = new tParams();
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-            doc.PreserveWhitespace = true;
+            doc.PreserveWhitespace = false;
             doc.LoadXml(paramsXml);
 
-            System.Xml.XmlNode root = doc.FirstChild;
-            System.Xml.XmlNode groupNode = root.NextSibling;
+            System.Xml.XmlNode groupNode = doc.DocumentElement;
             // Unknown tags are ignored; numeric tags that fail to parse keep the default value 0,
             // which the validator then rejects for TipoAmbiente and NroSeq.
             for (int count = 0; count < groupNode.ChildNodes.Count; count++)
