@@ -132,9 +132,10 @@ namespace Garlerex.Servicos.NFe
                             break;
                     }
 
-                    // Authentication always runs, including when tipoCriptografia is 0 and the
-                    // credentials may be empty.
-                    emailCliente.Authenticate(smtpUsuario, smtpSenha);
+                    // Authentication runs unless both credentials are empty, which validation only
+                    // allows when tipoCriptografia is 0.
+                    if (!string.IsNullOrEmpty(smtpUsuario) || !string.IsNullOrEmpty(smtpSenha))
+                        emailCliente.Authenticate(smtpUsuario, smtpSenha);
 
                     emailCliente.Send(mensagemEmail);
 
