@@ -244,11 +244,9 @@ namespace Garlerex.Servicos.NFe
             // Malformed XML throws from LoadXml; it is not caught here.
             xmlDoc.LoadXml(paramsXml);
 
-            // The parameter element is taken as the sibling right after the first node. This
-            // assumes a leading node such as an XML declaration. Without one, the root's sibling
-            // is null and the loop throws.
-            XmlNode xmlNodeNFe = xmlDoc.FirstChild;
-            XmlNode xmlNodeInfNFe = xmlNodeNFe.NextSibling;
+            // The parameter element is the document's root element, with or without a leading
+            // node such as an XML declaration.
+            XmlNode xmlNodeInfNFe = xmlDoc.DocumentElement;
 
             for (int i = 0; i < xmlNodeInfNFe.ChildNodes.Count; i++)
             {
