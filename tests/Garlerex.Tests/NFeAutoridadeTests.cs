@@ -175,9 +175,9 @@ namespace Garlerex.Tests
             string arq = Path.Combine(pasta, "26" + Emit + "55" + Serie + ini.ToString("000000000") + (ini + 1).ToString("000000000") + "-inu.xml");
             Assert.Contains("<nProt>" + (string)ret.Element("nProtocoloInut") + "</nProt>", File.ReadAllText(arq));
 
-            // o XML devolvido (nrNFIni), reenviado, pede a mesma faixa: já inutilizada (256)
+            // o XML devolvido (nrNFIni), reenviado como veio, sem declaração, pede a mesma faixa: já inutilizada (256)
             ret.Element("diretorioXML").Value = "";
-            param = "<?xml version=\"1.0\"?>" + ret;
+            param = ret.ToString();
             Assert.True(nfe.InutilizarNroNF(ref param));
             Assert.Equal("256", (string)XElement.Parse(param).Element("cStat"));
         }

@@ -172,9 +172,8 @@ namespace Garlerex.Servicos.NFe
         }
 
         /// <summary>
-        /// Expects the parameter element to be the second top-level node, right after the XML
-        /// declaration; a document without a declaration makes FirstChild the parameter element and
-        /// NextSibling null.
+        /// Reads the parameter element as the document element, whether or not an XML declaration
+        /// comes before it.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
@@ -183,8 +182,7 @@ namespace Garlerex.Servicos.NFe
             xmlDoc.PreserveWhitespace = true;
             xmlDoc.LoadXml(paramsXml);
 
-            XmlNode xmlNodeParams = xmlDoc.FirstChild;
-            XmlNode xmlNode = xmlNodeParams.NextSibling;
+            XmlNode xmlNode = xmlDoc.DocumentElement;
 
             for (int i = 0; i < xmlNode.ChildNodes.Count; i++)
             {
