@@ -152,9 +152,8 @@ namespace Garlerex.Servicos.NFe
             xmlDoc.PreserveWhitespace = true;
             xmlDoc.LoadXml(paramsXml);
 
-            // The parameter element must follow one leading node such as the XML declaration.
-            XmlNode xmlNodeParams = xmlDoc.FirstChild;
-            XmlNode xmlNode = xmlNodeParams.NextSibling;
+            // The parameter element is the document element, with or without a leading XML declaration.
+            XmlNode xmlNode = xmlDoc.DocumentElement;
 
             for (int i = 0; i < xmlNode.ChildNodes.Count; i++)
             {
