@@ -1,5 +1,6 @@
 using Garlerex.Util;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -133,8 +134,7 @@ namespace Garlerex.Servicos.NFe
         }
 
         /// <summary>
-        /// Reads the children of the second top-level node, so the parameter XML must have a node
-        /// such as a declaration before the root element. Unknown tags are ignored and values that
+        /// Reads the children of the root element. Unknown tags are ignored and values that
         /// fail to parse keep their default.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
@@ -153,8 +153,7 @@ namespace Garlerex.Servicos.NFe
             xmlDocument.LoadXml(paramsXml);
 
             XmlNode xmlNode;
-            xmlNode = xmlDocument.FirstChild;
-            xmlNode = xmlNode.NextSibling;  //Params
+            xmlNode = xmlDocument.DocumentElement;  //Params
 
             for (int nodeCount = 0; nodeCount < xmlNode.ChildNodes.Count; nodeCount++)
             {
@@ -211,14 +210,13 @@ namespace Garlerex.Servicos.NFe
                     case "xNome":
                         vParams.xNome = Dados.Trim();
                         break;
-                    // double.TryParse uses the current culture, so a decimal point may not be read
-                    // where the culture uses a comma, leaving 0.
+                    // Coordinates are read with a decimal point first, then in the current culture.
                     case "LatGPS":
-                        if (double.TryParse(Dados, out f))
+                        if (double.TryParse(Dados, NumberStyles.Float, CultureInfo.InvariantCulture, out f) || double.TryParse(Dados, NumberStyles.Float, CultureInfo.CurrentCulture, out f))
                             vParams.LatGPS = f;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(Dados, out f))
+                        if (double.TryParse(Dados, NumberStyles.Float, CultureInfo.InvariantCulture, out f) || double.TryParse(Dados, NumberStyles.Float, CultureInfo.CurrentCulture, out f))
                             vParams.LongGPS = f;
                         break;
                     case "ArqTentativaEntregaHash":
