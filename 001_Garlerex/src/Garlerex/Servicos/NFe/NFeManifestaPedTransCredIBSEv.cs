@@ -79,9 +79,9 @@ namespace Garlerex.Servicos.NFe
             // tpAmbcStatGravacao      -> Obrigatório: 1 = Produção / 2 = Homologação
 
             siglaWS = siglaWS.Trim();
-            // Trim throws on null, so every string parameter here must be non-null. indAceitacao
-            // is not trimmed before validation.
-            nomeCertificado = nomeCertificado.Trim();
+            // Trim throws on null, so every string parameter here except nomeCertificado must be
+            // non-null. indAceitacao is not trimmed before validation.
+            nomeCertificado = (nomeCertificado ?? "").Trim();
             versao = versao.Trim();
             verAplic = verAplic.Trim();
             chaveNFe = chaveNFe.Trim();
@@ -228,12 +228,12 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
             if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(pathXMLRetEvento)))
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + System.IO.Path.GetDirectoryName(pathXMLRetEvento) + "' informado não foi localizado.";
-                return false;
+                return true;
             }
             // Only the exact strings "0" and "1" are accepted.
             if (indAceitacao != "0" &&
