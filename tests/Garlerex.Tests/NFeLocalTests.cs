@@ -105,6 +105,10 @@ namespace Garlerex.Tests
             Assert.Equal(5505, cStat);
             Assert.Equal(1, qtde);
             Assert.Contains("infNFe/emit/xNome", erros);
+
+            // arquivo que não existe numa pasta que existe: false com a mensagem
+            Assert.False(nfe.ValidarXML(1, Path.Combine(Path.GetDirectoryName(valido), "nao-existe.xml"), out msg, out cStat, out erros, out qtde));
+            Assert.Contains("nao-existe.xml", msg);
         }
 
         [Fact]

@@ -24,7 +24,13 @@ namespace Garlerex.Servicos.NFe
             if (!ValidarValidarXML(ref msgResultado, arquivoPath))
                 return false;
 
-            // An empty path passes the check, so this read throws for an empty path.
+            if (!File.Exists(arquivoPath))
+            {
+                msgResultado = "NFeValidaXML: local informado no parâmetro sXMLNFeAssinado não é válido (" + arquivoPath + ").";
+                return false;
+            }
+
+            // The file is known to exist at this point.
             string _XML = File.ReadAllText(arquivoPath);
 
             cStat = nfe.ValidaXML(_XML, tipoXML, ref msgResultado, ref qtdeErros, ref errosXML);
