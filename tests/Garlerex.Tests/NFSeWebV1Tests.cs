@@ -68,6 +68,8 @@ namespace Garlerex.Tests
             Assert.Equal("31", nrLote);
             Assert.Equal(4, recebido.Situacao);
             Assert.Equal(new[] { rps, (int.Parse(rps) + 1).ToString() }, recebido.Notas.Select(n => n.NumeroRps));
+            // a resposta do serviço fica no arquivo de resposta
+            Assert.Contains("<Protocolo>" + protocolo + "</Protocolo>", File.ReadAllText(Path.Combine(pasta, "resposta.xml")));
         }
 
         [Fact]
