@@ -103,6 +103,7 @@ namespace Garlerex.Tests
             Assert.Contains("|" + rps + "|" + Serie + "|", listaNFSe);
             Assert.Equal("", lista + listaLote);
             Assert.Contains("EnviarLoteRpsSincronoResposta", xml);
+            Assert.Equal(xml, File.ReadAllText(Path.Combine(pasta, "resposta.xml")));
         }
 
         [Fact]

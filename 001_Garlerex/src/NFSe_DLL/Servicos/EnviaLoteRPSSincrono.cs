@@ -81,6 +81,7 @@ namespace NFSe_DLL.Servicos
             }
             else
             {
+                System.IO.File.WriteAllText(arquivoResposta, str);
                 return str;
             }
         }
