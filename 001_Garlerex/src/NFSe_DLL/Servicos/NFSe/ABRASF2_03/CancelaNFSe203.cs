@@ -193,9 +193,10 @@ namespace NFSe_DLL.Servicos.NFSe.ABRASF2_03
 
             // Antes de salvar o retorno, verificar se existe envelope e remover
             // E assinatura
-            string xret = String.Empty;
-            // When there is no envelope xret stays empty and XMLret becomes empty, so LoadXml
-            // below throws on a reply without an envelope.
+            if (String.IsNullOrEmpty(XMLret))
+                return;
+            string xret = XMLret;
+            // When there is no envelope the reply is kept as it came.
             if (XMLret.IndexOf("Envelope") > -1)
             {
                 xret = ManipulaXML.RemoveEnvelope(XMLret, "CancelarNfseResult");
