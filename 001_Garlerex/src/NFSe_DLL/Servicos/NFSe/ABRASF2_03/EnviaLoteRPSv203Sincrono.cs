@@ -277,9 +277,10 @@ namespace NFSe_DLL.Servicos.NFSe.ABRASF2_03
                 nrNFSe = ManipulaXML.BuscaConteudoTag(lsNFSe, "Numero", "InfNfse");
             }
 
-            // This decision overrides the 5000 set above. Success is 0 whenever a receipt date or
-            // a verification code exists, and -7 otherwise.
-            if (!string.IsNullOrEmpty(dtReceb) || !string.IsNullOrEmpty(prot))
+            // This decision overrides the 5000 set above. Success is 0 when a receipt date or a
+            // verification code exists and either an invoice was returned or no return message
+            // came back, and -7 otherwise.
+            if ((lsNFSe != "" || string.IsNullOrEmpty(lsMsgRetLote)) && (!string.IsNullOrEmpty(dtReceb) || !string.IsNullOrEmpty(prot)))
             {
                 cdResult = 0;
                 msgResult = "NFS-e emitida com sucesso.";
