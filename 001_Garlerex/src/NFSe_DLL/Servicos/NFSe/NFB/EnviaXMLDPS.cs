@@ -157,13 +157,13 @@ namespace NFSe_DLL.Servicos.NFSe.NFB
                 {
                     XMLNFSe = xmlDeGZipB64.DecompactarGZip64Bits(_respNFSe.lote.FirstOrDefault().xmlGZipB64);
                     // The NFS-e is saved as the access key followed by "-NFSe.xml" in DirGravaXML.
-                    // salvouXML is then overwritten by the rewrite of the signed input.
+                    // The signed input is then rewritten; salvouXML keeps the NFS-e save result.
                     salvouXML = Util.ManipulaArquivo.gravarArquivo(out msgResultado, XMLNFSe, DirGravaXML + @"\" + _respNFSe.lote.FirstOrDefault().chaveAcesso + "-NFSe.xml");
 
                     cdResultado = 0;
                     msgResultado = "Web service consumido com sucesso.";
 
-                    salvouXML = Util.ManipulaArquivo.gravarArquivo(out msgResultado, value, pathXmlEnvio);
+                    Util.ManipulaArquivo.gravarArquivo(out msgResultado, value, pathXmlEnvio);
                 }
 
                 chDPS = _respNFSe.lote.FirstOrDefault().id;
