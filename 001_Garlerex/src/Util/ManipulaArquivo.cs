@@ -57,6 +57,11 @@ namespace Util
                     msgRetorno = e.Message;
                     return false;
                 }
+                catch (IOException e)
+                {
+                    msgRetorno = e.Message;
+                    return false;
+                }
             }
             else
             {
