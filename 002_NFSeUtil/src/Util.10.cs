@@ -111,7 +111,7 @@ namespace NFSe_Util
                             string retornoIN = Encoding.Default.GetString(RetMSG, 0, i);
 
                             string retornoUTF8 = Encoding.UTF8.GetString(RetMSG, 0, i);
-                            if (retornoIN.Length < retornoUTF8.Length)
+                            if (retornoIN.Length <= retornoUTF8.Length)
                             {
                                 retorno = retornoIN;
                             }
@@ -298,13 +298,14 @@ namespace NFSe_Util
                         }
                         else
                         {
-                            if (_CNPJ != linha.Substring(2321, 14).Trim())
+                            int deslocPrestador = (TabMunGINFES.IndexOf(cMunicipio) > -1) ? (2501 - 2321) + tmPlus : 0;
+                            if (_CNPJ != linha.Substring(2321 + deslocPrestador, 14).Trim())
                             {
-                                sbAux.AppendLine("Erro: Registro " + retorno.ToString() + " o CNPJ Prestador (2322,14) [" + linha.Substring(2321, 14).Trim() + "] diverge do CNPJ do 1º Registro : " + _CNPJ);
+                                sbAux.AppendLine("Erro: Registro " + retorno.ToString() + " o CNPJ Prestador (" + (2322 + deslocPrestador).ToString() + ",14) [" + linha.Substring(2321 + deslocPrestador, 14).Trim() + "] diverge do CNPJ do 1º Registro : " + _CNPJ);
                             }
-                            if (_IM != linha.Substring(2335, 15).Trim())
+                            if (_IM != linha.Substring(2335 + deslocPrestador, 15).Trim())
                             {
-                                sbAux.AppendLine("Erro: Registro " + retorno.ToString() + " a Inscrição Municipal do Prestador (2336,15) [" + linha.Substring(2335, 15).Trim() + "] <> diverge da Inscrição Municipal do 1º Registro : " + _IM);
+                                sbAux.AppendLine("Erro: Registro " + retorno.ToString() + " a Inscrição Municipal do Prestador (" + (2336 + deslocPrestador).ToString() + ",15) [" + linha.Substring(2335 + deslocPrestador, 15).Trim() + "] <> diverge da Inscrição Municipal do 1º Registro : " + _IM);
                             }
                         }
                         if (notNum(retorno, "Numero do RPS (1,15)", linha.Substring(0, 15), out _msgErroTemp, out _numero))
