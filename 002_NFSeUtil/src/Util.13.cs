@@ -92,8 +92,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = prox;
                     }
+                    ws.Proxy = prox;
                 }
 
                 #endregion
@@ -137,6 +137,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -161,8 +166,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = prox;
                     }
+                    ws.Proxy = prox;
                 }
 
                 #endregion
@@ -205,6 +210,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -229,8 +239,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = prox;
                     }
+                    ws.Proxy = prox;
                 }
 
                 #endregion
@@ -273,6 +283,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -477,8 +492,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        wsSuperNova.Proxy = prox;
                     }
+                    wsSuperNova.Proxy = prox;
                 }
 
                 #endregion
@@ -520,6 +535,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -589,8 +609,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        wsAgili.Proxy = prox;
                     }
+                    wsAgili.Proxy = prox;
                 }
 
                 #endregion
@@ -634,6 +654,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -788,8 +813,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             prox.Credentials = new NetworkCredential(usuario, senha);
-                            wsMaringa.Proxy = prox;
                         }
+                        wsMaringa.Proxy = prox;
                     }
 
                     #endregion
@@ -834,6 +859,11 @@ namespace NFSe_Util
                     catch (Exception ex)
                     {
                         msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                    }
+
+                    if (naoValidaServer)
+                    {
+                        System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                     }
 
                     numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -861,8 +891,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             prox.Credentials = new NetworkCredential(usuario, senha);
-                            wsMaringa.Proxy = prox;
                         }
+                        wsMaringa.Proxy = prox;
                     }
 
                     #endregion
@@ -907,6 +937,11 @@ namespace NFSe_Util
                     catch (Exception ex)
                     {
                         msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                    }
+
+                    if (naoValidaServer)
+                    {
+                        System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                     }
 
                     numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -940,8 +975,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = prox;
                     }
+                    ws.Proxy = prox;
                 }
 
                 #endregion
@@ -983,6 +1018,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
@@ -1088,8 +1128,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        wSTiplanv2.Proxy = prox;
                     }
+                    wSTiplanv2.Proxy = prox;
                 }
 
                 #endregion
@@ -1133,6 +1173,11 @@ namespace NFSe_Util
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
                 }
 
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                }
+
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
                 listaMensagemRetorno = pegaListaMensagemRetorno_v2(xmlRetorno);
 
@@ -1164,8 +1209,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         prox.Credentials = new NetworkCredential(usuario, senha);
-                        wsPronin.Proxy = prox;
                     }
+                    wsPronin.Proxy = prox;
                 }
 
                 #endregion
@@ -1207,6 +1252,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (naoValidaServer)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 numeroLote = pegaEnviarLoteRPS(xmlRetorno, out dataRecebimento, out protocolo);
