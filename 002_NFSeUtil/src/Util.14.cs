@@ -124,8 +124,9 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -165,6 +166,13 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+                finally
+                {
+                    if (!certValidacao)
+                    {
+                        ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                    }
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -190,8 +198,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -233,6 +241,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -258,8 +271,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -301,6 +314,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -502,8 +520,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -544,6 +562,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -612,8 +635,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -655,6 +678,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -857,8 +885,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             webProxy.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = webProxy;
                         }
+                        ws.Proxy = webProxy;
                     }
 
                     ws.Timeout = (int.Parse(outMsgKey));
@@ -900,6 +928,11 @@ namespace NFSe_Util
                     catch (Exception e)
                     {
                         msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                    }
+
+                    if (!certValidacao)
+                    {
+                        ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                     }
 
                 }
@@ -917,8 +950,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             webProxy.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = webProxy;
                         }
+                        ws.Proxy = webProxy;
                     }
 
                     ws.Timeout = (int.Parse(outMsgKey));
@@ -960,6 +993,11 @@ namespace NFSe_Util
                     catch (Exception e)
                     {
                         msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                    }
+
+                    if (!certValidacao)
+                    {
+                        ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                     }
                 }
 
@@ -984,8 +1022,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1028,6 +1066,11 @@ namespace NFSe_Util
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
                 }
 
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                }
+
                 listaNFSe = ExtrairNFSe(xmlRetorno);
                 listaMensagemRetorno = pegaListaMensagemRetorno_v2(xmlRetorno);
                 listaMensagemAlertaRetorno = pegaListaMensagemAlertaRetorno(xmlRetorno);
@@ -1049,8 +1092,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1096,6 +1139,11 @@ namespace NFSe_Util
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
                 }
 
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                }
+
                 listaNFSe = ExtrairNFSe(xmlRetorno);
                 listaMensagemRetorno = pegaListaMensagemRetorno_v2(xmlRetorno);
                 listaMensagemAlertaRetorno = pegaListaMensagemAlertaRetorno(xmlRetorno);
@@ -1122,8 +1170,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1164,6 +1212,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -1191,8 +1244,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1233,6 +1286,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
@@ -1333,8 +1391,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1377,6 +1435,11 @@ namespace NFSe_Util
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
                 }
 
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                }
+
                 listaNFSe = ExtrairNFSe(xmlRetorno);
                 listaMensagemRetorno = pegaListaMensagemRetorno_v2(xmlRetorno);
                 listaMensagemAlertaRetorno = pegaListaMensagemAlertaRetorno(xmlRetorno);
@@ -1408,8 +1471,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1452,6 +1515,11 @@ namespace NFSe_Util
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
                 }
 
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                }
+
                 listaNFSe = ExtrairNFSe(xmlRetorno);
                 listaMensagemRetorno = pegaListaMensagemRetorno_v2(xmlRetorno);
                 listaMensagemAlertaRetorno = pegaListaMensagemAlertaRetorno(xmlRetorno);
@@ -1475,8 +1543,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         webProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = webProxy;
                     }
+                    ws.Proxy = webProxy;
                 }
 
                 ws.Timeout = (int.Parse(outMsgKey));
@@ -1520,6 +1588,11 @@ namespace NFSe_Util
                 catch (Exception e)
                 {
                     msgResultado = trataConectividade("Erro: " +  e.Message, out cResultado);
+                }
+
+                if (!certValidacao)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 listaNFSe = ExtrairNFSe(xmlRetorno);
