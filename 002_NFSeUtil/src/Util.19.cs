@@ -138,8 +138,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSPortalFacil.Proxy = oWebProxy;
 					}
+					objWSPortalFacil.Proxy = oWebProxy;
 				}
 				objWSPortalFacil.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -148,7 +148,15 @@ namespace NFSe_Util {
 				try
 				{
 					objWSPortalFacil.Url = endpoint;
-					sXML = objWSPortalFacil.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					try
+					{
+						sXML = objWSPortalFacil.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -253,8 +261,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSPortoVelho.Proxy = oWebProxy;
 					}
+					objWSPortoVelho.Proxy = oWebProxy;
 				}
 				objWSPortoVelho.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)				
@@ -263,7 +271,15 @@ namespace NFSe_Util {
 				try
 				{
 					objWSPortoVelho.Url = endpoint;
-					sXML = objWSPortoVelho.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					try
+					{
+						sXML = objWSPortoVelho.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -672,8 +688,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSSuperNova.Proxy = oWebProxy;
 					}
+					objWSSuperNova.Proxy = oWebProxy;
 				}
 				objWSSuperNova.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -681,7 +697,15 @@ namespace NFSe_Util {
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
 				try
 				{ 
-					sXML = objWSSuperNova.ConsultarNfseServicoPrestado(msgDados);
+					try
+					{
+						sXML = objWSSuperNova.ConsultarNfseServicoPrestado(msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -1150,8 +1174,8 @@ namespace NFSe_Util {
 						if (!string.IsNullOrEmpty(usuario))
 						{
 							oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-							objWSMaringa.Proxy = oWebProxy;
 						}
+						objWSMaringa.Proxy = oWebProxy;
 					}
 					objWSMaringa.Timeout = Int32.Parse(timeout);
 					if (!validaCertServidor)
@@ -1160,7 +1184,15 @@ namespace NFSe_Util {
 					ServicePointManager.Expect100Continue = true;
 					try
 					{
-						sXML = objWSMaringa.ConsultarNfseServicoPrestado(msgDados);
+						try
+						{
+							sXML = objWSMaringa.ConsultarNfseServicoPrestado(msgDados);
+						}
+						finally
+						{
+							if (!validaCertServidor)
+								ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+						}
 						if (string.IsNullOrEmpty(sXML))
 						{
 							sXML = "";
@@ -1200,8 +1232,8 @@ namespace NFSe_Util {
 						if (!string.IsNullOrEmpty(usuario))
 						{
 							oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-							objWSMaringaTeste.Proxy = oWebProxy;
 						}
+						objWSMaringaTeste.Proxy = oWebProxy;
 					}
 					objWSMaringaTeste.Timeout = Int32.Parse(timeout);
 					if (!validaCertServidor)
@@ -1210,7 +1242,15 @@ namespace NFSe_Util {
 					ServicePointManager.Expect100Continue = true;
 					try
 					{
-						sXML = objWSMaringaTeste.ConsultarNfseServicoPrestado(msgDados);
+						try
+						{
+							sXML = objWSMaringaTeste.ConsultarNfseServicoPrestado(msgDados);
+						}
+						finally
+						{
+							if (!validaCertServidor)
+								ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+						}
 						if (string.IsNullOrEmpty(sXML))
 						{
 							sXML = "";
@@ -1319,8 +1359,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSGovDigital.Proxy = oWebProxy;
 					}
+					objWSGovDigital.Proxy = oWebProxy;
 				}
 				objWSGovDigital.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -1329,7 +1369,15 @@ namespace NFSe_Util {
 				try
 				{
 					cabecMsg = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><cabecalho xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"2.01\"><versaoDados>" + versao.Trim() + "</versaoDados></cabecalho>";
-					sXML = objWSGovDigital.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					try
+					{
+						sXML = objWSGovDigital.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -1442,8 +1490,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSTecnosConsultaNfsePrestados.Proxy = oWebProxy;
 					}
+					objWSTecnosConsultaNfsePrestados.Proxy = oWebProxy;
 				}
 				objWSTecnosConsultaNfsePrestados.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -1451,7 +1499,15 @@ namespace NFSe_Util {
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
 				try
 				{
-					sXML = objWSTecnosConsultaNfsePrestados.mConsultaNFSeServicosPrestados(msgDados, cabecMsg);
+					try
+					{
+						sXML = objWSTecnosConsultaNfsePrestados.mConsultaNFSeServicosPrestados(msgDados, cabecMsg);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -1559,8 +1615,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSJPessoa.Proxy = oWebProxy;
 					}
+					objWSJPessoa.Proxy = oWebProxy;
 				}
 				objWSJPessoa.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -1568,7 +1624,15 @@ namespace NFSe_Util {
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
 				try
 				{
-					sXML = objWSJPessoa.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					try
+					{
+						sXML = objWSJPessoa.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -1874,8 +1938,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						objWSTiplanv2.Proxy = oWebProxy;
 					}
+					objWSTiplanv2.Proxy = oWebProxy;
 				}
 				objWSTiplanv2.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -1883,7 +1947,15 @@ namespace NFSe_Util {
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
 				try
 				{  
-					sXML = objWSTiplanv2.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					try
+					{
+						sXML = objWSTiplanv2.ConsultarNfseServicoPrestado(cabecMsg, msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
@@ -1998,8 +2070,8 @@ namespace NFSe_Util {
 					if (!string.IsNullOrEmpty(usuario))
 					{
 						oWebProxy.Credentials = new NetworkCredential(usuario, senha);
-						proninService.Proxy = oWebProxy;
 					}
+					proninService.Proxy = oWebProxy;
 				}
 				proninService.Timeout = Int32.Parse(timeout);
 				if (!validaCertServidor)
@@ -2007,7 +2079,15 @@ namespace NFSe_Util {
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
 				try
 				{
-					sXML = proninService.ConsultarNfseServicoPrestado(msgDados);
+					try
+					{
+						sXML = proninService.ConsultarNfseServicoPrestado(msgDados);
+					}
+					finally
+					{
+						if (!validaCertServidor)
+							ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+					}
 					if (string.IsNullOrEmpty(sXML))
 					{
 						sXML = "";
