@@ -486,8 +486,7 @@ namespace NFSe_Util
             else if (TabMunSimplISS.IndexOf(cMunicipio) > 0)
             {
                 NomeArquivoSchema = caminhoAplicacao + @"\NFSE_Util\NFSE_Schemas\SimplISS\nfse1.xsd";
-                objSchema.Add("http://www.sistema.com.br/Sistema.Ws.Nfse", NomeArquivoSchema);
-                objSchema.Add("http://www.sistema.com.br/Nfse/arquivos/nfse_3.xsd", NomeArquivoSchema);
+                objSchema.Add(null, NomeArquivoSchema);
             }
             else if (TabMunLexom.IndexOf(cMunicipio) > 0)
             {
