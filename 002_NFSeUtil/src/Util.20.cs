@@ -122,8 +122,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -142,7 +142,17 @@ namespace NFSe_Util
                     //==========================================================================
                     // CHAMA O MÉTODO QUE INVOCA O WEBSERVICE
                     //==========================================================================
-                    xRespostaWS = wsProxy.ConsultarNfseFaixa(cabecalho, msgDados);
+                    try
+                    {
+                        xRespostaWS = wsProxy.ConsultarNfseFaixa(cabecalho, msgDados);
+                    }
+                    finally
+                    {
+                        if (exigeCertificado == false)
+                        {
+                            System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
+                        }
+                    }
                     //==========================================================================
                     // TRATA RETORNO
                     //==========================================================================
@@ -223,8 +233,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -272,6 +282,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -322,8 +337,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -371,6 +386,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -564,10 +584,10 @@ namespace NFSe_Util
                 dadosMsg = dadosMsg + "<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + senha1.Trim() + "</wsse:Password>";
                 dadosMsg = dadosMsg + "</wsse:UsernameToken></wsse:Security>";
 
-                SoapMsg = "<nfse:ConsultarNfseServicoTomadoRequest xmlns=\"http://nfse.abrasf.org.br\">";
+                SoapMsg = "<nfse:ConsultarNfsePorFaixaRequest xmlns=\"http://nfse.abrasf.org.br\">";
                 SoapMsg = SoapMsg + "<nfseCabecMsg xmlns=\"\"><![CDATA[" + cabecalho + "]]></nfseCabecMsg>";
                 SoapMsg = SoapMsg + "<nfseDadosMsg xmlns=\"\"><![CDATA[" + msgDados + "]]></nfseDadosMsg>";
-                SoapMsg = SoapMsg + "</nfse:ConsultarNfseServicoTomadoRequest>";
+                SoapMsg = SoapMsg + "</nfse:ConsultarNfsePorFaixaRequest>";
 
                 SoapMsgTx = string.Format(cabMsg, dadosMsg, SoapMsg);
 
@@ -671,8 +691,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -718,6 +738,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -1011,8 +1036,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            wsProxy.Proxy = wp;
                         }
+                        wsProxy.Proxy = wp;
                     }
 
                     wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1022,7 +1047,6 @@ namespace NFSe_Util
                         System.Net.ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                     }
 
-                    System.Net.ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                     System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     System.Net.ServicePointManager.Expect100Continue = true;
 
@@ -1061,6 +1085,11 @@ namespace NFSe_Util
                     catch (Exception ex)
                     {
                         msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                    }
+
+                    if (exigeCertificado == false)
+                    {
+                        System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                     }
 
                 }
@@ -1085,8 +1114,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            wsProxy.Proxy = wp;
                         }
+                        wsProxy.Proxy = wp;
                     }
 
                     wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1096,7 +1125,6 @@ namespace NFSe_Util
                         System.Net.ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                     }
 
-                    System.Net.ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                     System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     System.Net.ServicePointManager.Expect100Continue = true;
 
@@ -1135,6 +1163,11 @@ namespace NFSe_Util
                     catch (Exception ex)
                     {
                         msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                    }
+
+                    if (exigeCertificado == false)
+                    {
+                        System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                     }
                 }
 
@@ -1191,8 +1224,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1242,6 +1275,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -1300,8 +1338,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1347,6 +1385,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -1400,8 +1443,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1447,6 +1490,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -1619,6 +1667,7 @@ namespace NFSe_Util
                 msgDados = msgDados + "</ConsultarNfseFaixaEnvio>";
 
                 NFSe_Util.WSTiplanv2.NfseWSService wsProxy = new WSTiplanv2.NfseWSService();
+                wsProxy.Url = urlWS;
 
                 wsProxy.ClientCertificates.Add(winCertificado);
 
@@ -1631,8 +1680,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1678,6 +1727,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
@@ -1736,8 +1790,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        wsProxy.Proxy = wp;
                     }
+                    wsProxy.Proxy = wp;
                 }
 
                 wsProxy.Timeout = Int32.Parse(timeOut);
@@ -1783,6 +1837,11 @@ namespace NFSe_Util
                 catch (Exception ex)
                 {
                     msgResultado = trataConectividade("Erro: " + ex.Message, out cResultado);
+                }
+
+                if (exigeCertificado == false)
+                {
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
                 }
 
                 //====================================================
