@@ -146,7 +146,7 @@ namespace NFSe_Util
                                 msgErro = "";
                                 string RespWS_UTF8 = System.Text.Encoding.Default.GetString(respostaByte, 0, bytesLidos);
                                 string RespWS_UTF8BOM = System.Text.Encoding.UTF8.GetString(respostaByte, 0, bytesLidos);
-                                if( RespWS_UTF8.Length < RespWS_UTF8BOM.Length)
+                                if( RespWS_UTF8.Length <= RespWS_UTF8BOM.Length)
                                 {
                                     soapResult = RespWS_UTF8;
                                 }
@@ -199,6 +199,20 @@ namespace NFSe_Util
                         string rmensagem = "[0X" + Erro.HResult.ToString("X") + "] ";
                         msgErro = trataConectividade(rmensagem + Erro.Message, out cResultado);
                         HttpWResp = (HttpWebResponse)Erro.Response;
+                        if (HttpWResp != null)
+                        {
+                            try
+                            {
+                                using (StreamReader leitorErro = new StreamReader(HttpWResp.GetResponseStream()))
+                                {
+                                    soapResult = leitorErro.ReadToEnd();
+                                }
+                            }
+                            finally
+                            {
+                                HttpWResp.Close();
+                            }
+                        }
 
                     }
 
