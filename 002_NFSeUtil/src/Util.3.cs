@@ -247,15 +247,14 @@ namespace NFSe_Util
                 if (!string.IsNullOrEmpty(proxy))
                 {
                     WebProxy myProxy = new WebProxy(proxy, true);
-                    // WebProxy(proxy, true) bypasses the proxy for local addresses. The proxy is
-                    // assigned only inside the usuario check, so a proxy address given without a
-                    // user name leaves ws.Proxy at its default. The same shape repeats in every
+                    // WebProxy(proxy, true) bypasses the proxy for local addresses. Credentials are
+                    // attached only when a user name is given. The same shape repeats in every
                     // branch below.
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 // Timeout is in milliseconds, and timeOut from SelURL must be a plain integer
                 // string; "60000" gives 60 seconds. The parse runs outside the try, so a
@@ -359,8 +358,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -445,8 +444,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -454,7 +453,7 @@ namespace NFSe_Util
                 try
                 {
                     msgDados = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
-                    msgDados += "<ConsultarNfseRpsEnvio xlmns=\"http://www.abrasf.org.br/ABRASF/arquivos/nfse.xsd\">";
+                    msgDados += "<ConsultarNfseRpsEnvio xmlns=\"http://www.abrasf.org.br/ABRASF/arquivos/nfse.xsd\">";
                     msgDados += "<IdentificacaoRps>";
                     msgDados += "<Numero>" + numeroRPS.Trim() + "</Numero>";
                     msgDados += "<Serie>" + serieRPS.Trim() + "</Serie>";
@@ -520,8 +519,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -601,8 +600,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = myProxy;
                         }
+                        ws.Proxy = myProxy;
                     }
                     ws.Timeout = Int32.Parse(timeOut);
 
@@ -690,8 +689,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws1.Proxy = myProxy;
                     }
+                    ws1.Proxy = myProxy;
                 }
                 ws1.Timeout = Int32.Parse(timeOut);
 
@@ -771,8 +770,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -859,8 +858,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            ws3.Proxy = myProxy;
                         }
+                        ws3.Proxy = myProxy;
                     }
                     ws3.Timeout = Int32.Parse(timeOut);
 
@@ -944,8 +943,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws4.Proxy = myProxy;
                     }
+                    ws4.Proxy = myProxy;
                 }
                 ws4.Timeout = Int32.Parse(timeOut);
 
@@ -1026,8 +1025,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1102,8 +1101,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1141,6 +1140,10 @@ namespace NFSe_Util
                     msgDados += "</p1:PedidoConsultaNFe>";
 
                     msgDados = Assinar(msgDados, "", "", nomeCertificado, out cResultado, out msgResultado);
+                    if (cResultado != 5300)
+                    {
+                        return "";
+                    }
 
                     // ConsultaNFe takes the layout version as an integer, so versao must be a
                     // plain integer string. "1" gives Versao="1" in the header and 1 here. "1.0"
@@ -1194,8 +1197,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1229,6 +1232,10 @@ namespace NFSe_Util
                     msgDados += "</p1:PedidoConsultaNFe>";
 
                     msgDados = Assinar(msgDados, "", "", nomeCertificado, out cResultado, out msgResultado);
+                    if (cResultado != 5300)
+                    {
+                        return "";
+                    }
 
                     xmlRetorno = ws.ConsultaNFe(Int32.Parse(versao), msgDados);
                     if (string.IsNullOrEmpty(xmlRetorno))
@@ -1279,8 +1286,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1353,8 +1360,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1428,8 +1435,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1507,8 +1514,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
                 
@@ -1642,8 +1649,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1707,7 +1714,7 @@ namespace NFSe_Util
                     msgDados += "</Lote>";
                     msgDados += "</ns1:ReqConsultaNFSeRPS>";
 
-                    xmlRetorno = ws.consultarNota(msgDados);
+                    xmlRetorno = ws.consultarNFSeRps(msgDados);
                     if (string.IsNullOrEmpty(xmlRetorno))
                     {
                         xmlRetorno = "";
@@ -1818,8 +1825,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -1943,8 +1950,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
 
@@ -2135,8 +2142,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
 
@@ -2185,12 +2192,12 @@ namespace NFSe_Util
                             else
                             {
                                 // The same bytes are decoded twice and the shorter string is kept;
-                                // ties go to UTF-8. For example, "ção" encoded as UTF-8 is 5
-                                // bytes. UTF-8 decoding yields 3 characters, while a single-byte
-                                // code page yields 5, so the UTF-8 text wins.
+                                // ties go to the single-byte code page. For example, "ção" encoded
+                                // as UTF-8 is 5 bytes. UTF-8 decoding yields 3 characters, while a
+                                // single-byte code page yields 5, so the UTF-8 text wins.
                                 String respostaDef = System.Text.Encoding.Default.GetString(buff, 0, bufferSize);
                                 String respostaUTF8 = System.Text.Encoding.UTF8.GetString(buff, 0, bufferSize);
-                                if (respostaDef.Length < respostaUTF8.Length)
+                                if (respostaDef.Length <= respostaUTF8.Length)
                                 {
                                     // Removing "ii:" lets the prefixed response element match the
                                     // plain name searched for below, because
@@ -2277,8 +2284,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -2359,8 +2366,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 
@@ -2475,8 +2482,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
 
@@ -2645,8 +2652,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
 
@@ -2698,7 +2705,7 @@ namespace NFSe_Util
                             {
                                 String respostaDef = System.Text.Encoding.Default.GetString(buff, 0, bufferSize);
                                 String respostaUTF8 = System.Text.Encoding.UTF8.GetString(buff, 0, bufferSize);
-                                if (respostaDef.Length < respostaUTF8.Length)
+                                if (respostaDef.Length <= respostaUTF8.Length)
                                 {
                                     resposta = ExtSoapBody(respostaDef);
                                 }
@@ -2990,8 +2997,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
 
@@ -3041,7 +3048,7 @@ namespace NFSe_Util
                             {
                                 String respostaDef = System.Text.Encoding.Default.GetString(buff, 0, bufferSize);
                                 String respostaUTF8 = System.Text.Encoding.UTF8.GetString(buff, 0, bufferSize);
-                                if (respostaDef.Length < respostaUTF8.Length)
+                                if (respostaDef.Length <= respostaUTF8.Length)
                                 {
                                     resposta = ExtSoapBody(respostaDef).Replace("ii:", "");
                                 }
@@ -3127,8 +3134,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = Int32.Parse(timeOut);
 

@@ -21,6 +21,12 @@ namespace NFSe_Util.WSDSF {
             return ((string)(results[0]));
         }
 
+        [SoapDocumentMethod("http://localhost:8080/WsNFe2/lote/consultarNFSeRps", RequestNamespace="http://localhost:8080/WsNFe2/lote", ResponseNamespace="http://localhost:8080/WsNFe2/lote", Use=SoapBindingUse.Literal, ParameterStyle=SoapParameterStyle.Wrapped)]
+        public string consultarNFSeRps(string mensagemXml) {
+            object[] results = this.Invoke("consultarNFSeRps", new object[] { mensagemXml });
+            return ((string)(results[0]));
+        }
+
         [SoapDocumentMethod("http://localhost:8080/WsNFe2/lote/consultarLote", RequestNamespace="http://localhost:8080/WsNFe2/lote", ResponseNamespace="http://localhost:8080/WsNFe2/lote", Use=SoapBindingUse.Literal, ParameterStyle=SoapParameterStyle.Wrapped)]
         public string consultarLote(string mensagemXml) {
             object[] results = this.Invoke("consultarLote", new object[] { mensagemXml });
