@@ -233,8 +233,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -315,8 +315,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -408,8 +408,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -485,8 +485,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -564,8 +564,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                wsTeste.Proxy = wp;
                             }
+                            wsTeste.Proxy = wp;
                         }
 
                         wsTeste.Timeout = int.Parse(l_xmlns);
@@ -646,8 +646,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                wsTeste.Proxy = wp;
                             }
+                            wsTeste.Proxy = wp;
                         }
 
                         wsTeste.Timeout = int.Parse(l_xmlns);
@@ -731,8 +731,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -817,8 +817,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                wsTeste.Proxy = wp;
                             }
+                            wsTeste.Proxy = wp;
                         }
 
                         wsTeste.Timeout = int.Parse(l_xmlns);
@@ -899,8 +899,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                wsTeste.Proxy = wp;
                             }
+                            wsTeste.Proxy = wp;
                         }
 
                         wsTeste.Timeout = int.Parse(l_xmlns);
@@ -984,8 +984,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1061,8 +1061,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1080,6 +1080,8 @@ namespace NFSe_Util
                         xmlX += "</Cabecalho></p1:PedidoConsultaLote>";
 
                         msgDados = Assinar(xmlX, "", "", nomeCertificado, out cResultado, out msgResultado);
+                        if (cResultado != 5300)
+                            return "";
 
                         RetornoWS = wsTeste.ConsultaLote(int.Parse(versao), msgDados);
 
@@ -1134,8 +1136,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1153,6 +1155,8 @@ namespace NFSe_Util
                         xmlX += "</Cabecalho></p1:PedidoConsultaLote>";
 
                         msgDados = Assinar(xmlX, "", "", nomeCertificado, out cResultado, out msgResultado);
+                        if (cResultado != 5300)
+                            return "";
 
                         RetornoWS = wsTeste.ConsultaLote(int.Parse(versao), msgDados);
 
@@ -1207,8 +1211,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1284,8 +1288,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1361,8 +1365,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1440,8 +1444,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1554,8 +1558,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1713,8 +1717,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -1821,8 +1825,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                req.Proxy = wp;
                             }
+                            req.Proxy = wp;
                         }
 
                         req.Timeout = int.Parse(l_xmlns);
@@ -1984,8 +1988,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                req.Proxy = wp;
                             }
+                            req.Proxy = wp;
                         }
 
                         req.Timeout = int.Parse(l_xmlns);
@@ -2043,7 +2047,7 @@ namespace NFSe_Util
                                 {
                                     String RetornoX = System.Text.Encoding.Default.GetString(buffer, (Int32)0, porta);
                                     String RetornoX2 = System.Text.Encoding.UTF8.GetString(buffer, (Int32)0, porta);
-                                    if (RetornoX.Length < RetornoX2.Length)
+                                    if (RetornoX.Length <= RetornoX2.Length)
                                     {
                                         Msg = ExtSoapBody(RetornoX).Replace("ii:", "");
                                     }
@@ -2130,8 +2134,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -2211,8 +2215,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -2315,8 +2319,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                req.Proxy = wp;
                             }
+                            req.Proxy = wp;
                         }
 
                         req.Timeout = int.Parse(l_xmlns);
@@ -2473,8 +2477,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                req.Proxy = wp;
                             }
+                            req.Proxy = wp;
                         }
 
                         req.Timeout = int.Parse(l_xmlns);
@@ -2531,7 +2535,7 @@ namespace NFSe_Util
                                 {
                                     String RetornoX = System.Text.Encoding.Default.GetString(buffer, (Int32)0, porta);
                                     String RetornoX2 = System.Text.Encoding.UTF8.GetString(buffer, (Int32)0, porta);
-                                    if (RetornoX.Length < RetornoX2.Length)
+                                    if (RetornoX.Length <= RetornoX2.Length)
                                     {
                                         Msg = ExtSoapBody(RetornoX);
                                     }
@@ -2773,8 +2777,8 @@ namespace NFSe_Util
                             if (!String.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                                req.Proxy = wp;
                             }
+                            req.Proxy = wp;
                         }
 
                         req.Timeout = int.Parse(l_xmlns);
@@ -2832,7 +2836,7 @@ namespace NFSe_Util
                                 {
                                     String RetornoX = System.Text.Encoding.Default.GetString(buffer, (Int32)0, porta);
                                     String RetornoX2 = System.Text.Encoding.UTF8.GetString(buffer, (Int32)0, porta);
-                                    if (RetornoX.Length < RetornoX2.Length)
+                                    if (RetornoX.Length <= RetornoX2.Length)
                                     {
                                         Msg = ExtSoapBody(RetornoX).Replace("ii:", "");
                                     }
@@ -2915,8 +2919,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
@@ -2992,8 +2996,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            wsTeste.Proxy = wp;
                         }
+                        wsTeste.Proxy = wp;
                     }
 
                     wsTeste.Timeout = int.Parse(l_xmlns);
