@@ -215,8 +215,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        NFSeWSService.Proxy = myProxy;
                     }
+                    NFSeWSService.Proxy = myProxy;
                 }
                 NFSeWSService.Timeout = Int32.Parse(timeOut);
                 if (!DesPreVal)
@@ -341,8 +341,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ServicosWS.Proxy = myProxy;
                     }
+                    ServicosWS.Proxy = myProxy;
                 }
                 ServicosWS.Timeout = Int32.Parse(timeOut);
 
@@ -472,8 +472,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ConsultaNfse.Proxy = myProxy;
                     }
+                    ConsultaNfse.Proxy = myProxy;
                 }
                 ConsultaNfse.Timeout = Int32.Parse(timeOut);
                 if (!DesPreVal)
@@ -485,7 +485,7 @@ namespace NFSe_Util
                 try
                 {
                     msgDados = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
-                    msgDados += "<ConsultarNfseEnvio xlmns=\"http://www.abrasf.org.br/ABRASF/arquivos/nfse.xsd\">";
+                    msgDados += "<ConsultarNfseEnvio xmlns=\"http://www.abrasf.org.br/ABRASF/arquivos/nfse.xsd\">";
                     msgDados += "<Prestador>";
                     msgDados += "<Cnpj>" + CNPJPrestador.Trim() + "</Cnpj>";
                     if (!(String.IsNullOrEmpty(IMPrestador)))
@@ -595,8 +595,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        Carioca.Proxy = myProxy;
                     }
+                    Carioca.Proxy = myProxy;
                 }
                 Carioca.Timeout = Int32.Parse(timeOut);
                 if (!DesPreVal)
@@ -720,8 +720,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            GinfesWS.Proxy = myProxy;
                         }
+                        GinfesWS.Proxy = myProxy;
                     }
                     GinfesWS.Timeout = Int32.Parse(timeOut);
 
@@ -849,8 +849,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            GinfesWS.Proxy = myProxy;
                         }
+                        GinfesWS.Proxy = myProxy;
                     }
                     GinfesWS.Timeout = Int32.Parse(timeOut);
 
@@ -980,8 +980,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        JoseenseWS.Proxy = myProxy;
                     }
+                    JoseenseWS.Proxy = myProxy;
                 }
                 JoseenseWS.Timeout = Int32.Parse(timeOut);
 
@@ -1111,8 +1111,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            GinfesWS.Proxy = myProxy;
                         }
+                        GinfesWS.Proxy = myProxy;
                     }
                     GinfesWS.Timeout = Int32.Parse(timeOut);
 
@@ -1241,8 +1241,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            GinfesWS.Proxy = myProxy;
                         }
+                        GinfesWS.Proxy = myProxy;
                     }
                     GinfesWS.Timeout = Int32.Parse(timeOut);
 
@@ -1372,8 +1372,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        NFSeWS.Proxy = myProxy;
                     }
+                    NFSeWS.Proxy = myProxy;
                 }
                 NFSeWS.Timeout = Int32.Parse(timeOut);
 
@@ -1496,8 +1496,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        LoteNFe.Proxy = myProxy;
                     }
+                    LoteNFe.Proxy = myProxy;
                 }
                 LoteNFe.Timeout = Int32.Parse(timeOut);
 
@@ -1522,6 +1522,8 @@ namespace NFSe_Util
                         cabDados += "</Cabecalho>";
                         cabDados += "</p1:PedidoConsultaNFePeriodo>";
                         msgDados = Assinar(cabDados, "", "", nomeCertificado, out cResultado, out msgResultado);
+                        if (cResultado != 5300)
+                            return "";
                         cabOut = LoteNFe.ConsultaNFeEmitidas(Int32.Parse(versao), msgDados);
                     }
                     else
@@ -1538,6 +1540,8 @@ namespace NFSe_Util
                         cabDados += "</Detalhe>";
                         cabDados += "</p1:PedidoConsultaNFe>";
                         msgDados = Assinar(cabDados, "", "", nomeCertificado, out cResultado, out msgResultado);
+                        if (cResultado != 5300)
+                            return "";
                         cabOut = LoteNFe.ConsultaNFe(Int32.Parse(versao), msgDados);
                     }
                     if (String.IsNullOrEmpty(cabOut))
@@ -1588,8 +1592,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        LoteNFe.Proxy = myProxy;
                     }
+                    LoteNFe.Proxy = myProxy;
                 }
                 LoteNFe.Timeout = Int32.Parse(timeOut);
 
@@ -1614,11 +1618,13 @@ namespace NFSe_Util
                         cabDados += "</Cabecalho>";
                         cabDados += "</p1:PedidoConsultaNFePeriodo>";
                         msgDados = Assinar(cabDados, "", "", nomeCertificado, out cResultado, out msgResultado);
+                        if (cResultado != 5300)
+                            return "";
                         cabOut = LoteNFe.ConsultaNFeEmitidas(Int32.Parse(versao), msgDados);
                     }
                     else
                     {
-                        cabDados = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><p1:PedidoConsultaNFe xmlns:p1=\"http://www.prefeitura.sp.gov.br/nfe\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">";
+                        cabDados = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><p1:PedidoConsultaNFe xmlns:p1=\"http://nfse.blumenau.sc.gov.br\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">";
                         cabDados += "<Cabecalho Versao=\"" + versao.Trim() + "\">";
                         cabDados += "<CPFCNPJRemetente><CNPJ>" + CNPJPrestador.Trim() + "</CNPJ></CPFCNPJRemetente>";
                         cabDados += "</Cabecalho>";
@@ -1630,6 +1636,8 @@ namespace NFSe_Util
                         cabDados += "</Detalhe>";
                         cabDados += "</p1:PedidoConsultaNFe>";
                         msgDados = Assinar(cabDados, "", "", nomeCertificado, out cResultado, out msgResultado);
+                        if (cResultado != 5300)
+                            return "";
                         cabOut = LoteNFe.ConsultaNFe(Int32.Parse(versao), msgDados);
                     }
                     if (String.IsNullOrEmpty(cabOut))
@@ -1680,8 +1688,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        RecifeWS.Proxy = myProxy;
                     }
+                    RecifeWS.Proxy = myProxy;
                 }
                 RecifeWS.Timeout = Int32.Parse(timeOut);
 
@@ -1780,8 +1788,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        TiplanWS.Proxy = myProxy;
                     }
+                    TiplanWS.Proxy = myProxy;
                 }
                 TiplanWS.Timeout = Int32.Parse(timeOut);
 
@@ -1880,8 +1888,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        WebISSWS.Proxy = myProxy;
                     }
+                    WebISSWS.Proxy = myProxy;
                 }
                 WebISSWS.Timeout = Int32.Parse(timeOut);
                 if (!DesPreVal)
@@ -1981,8 +1989,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ReinfNFeWS.Proxy = myProxy;
                     }
+                    ReinfNFeWS.Proxy = myProxy;
                 }
                 ReinfNFeWS.Timeout = Int32.Parse(timeOut);
 
@@ -2094,8 +2102,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ReinfNFeWS.Proxy = myProxy;
                     }
+                    ReinfNFeWS.Proxy = myProxy;
                 }
                 ReinfNFeWS.Timeout = Int32.Parse(timeOut);
                 if (!DesPreVal)
@@ -2252,8 +2260,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        AbacoWS.Proxy = myProxy;
                     }
+                    AbacoWS.Proxy = myProxy;
                 }
                 AbacoWS.Timeout = Int32.Parse(timeOut);
                 ServicePointManager.Expect100Continue = false;
@@ -2450,8 +2458,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
                     ServicePointManager.Expect100Continue = false;
@@ -2645,8 +2653,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
                     ServicePointManager.Expect100Continue = false;
@@ -2697,7 +2705,7 @@ namespace NFSe_Util
                             {
                                 String v1 = System.Text.Encoding.Default.GetString(buff, 0, numBytesRead);
                                 String v2 = System.Text.Encoding.UTF8.GetString(buff, 0, numBytesRead);
-                                if (v1.Length < v2.Length)
+                                if (v1.Length <= v2.Length)
                                 {
                                     retorno = ExtSoapBody(v1).Replace("ii:", "");
                                 }
@@ -2775,8 +2783,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        Enfsws.Proxy = myProxy;
                     }
+                    Enfsws.Proxy = myProxy;
                 }
                 Enfsws.Timeout = Int32.Parse(timeOut);
 
@@ -2874,8 +2882,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        Guarapariws.Proxy = myProxy;
                     }
+                    Guarapariws.Proxy = myProxy;
                 }
                 Guarapariws.Timeout = Int32.Parse(timeOut);
 
@@ -3072,8 +3080,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
                     ServicePointManager.Expect100Continue = false;
@@ -3477,8 +3485,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            httpWebRequest.Proxy = myProxy;
                         }
+                        httpWebRequest.Proxy = myProxy;
                     }
                     httpWebRequest.Timeout = Int32.Parse(timeOut);
                     ServicePointManager.Expect100Continue = false;
@@ -3529,7 +3537,7 @@ namespace NFSe_Util
                             {
                                 String v1 = System.Text.Encoding.Default.GetString(buff, 0, numBytesRead);
                                 String v2 = System.Text.Encoding.UTF8.GetString(buff, 0, numBytesRead);
-                                if (v1.Length < v2.Length)
+                                if (v1.Length <= v2.Length)
                                 {
                                     retorno = ExtSoapBody(v1).Replace("ii:", "");
                                 }
@@ -3605,8 +3613,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        RPSWS.Proxy = myProxy;
                     }
+                    RPSWS.Proxy = myProxy;
                 }
                 RPSWS.Timeout = Int32.Parse(timeOut);
                 if (!DesPreVal)
@@ -3704,8 +3712,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        SJPWS.Proxy = myProxy;
                     }
+                    SJPWS.Proxy = myProxy;
                 }
                 SJPWS.Timeout = Int32.Parse(timeOut);
 
