@@ -230,6 +230,7 @@ namespace NFSe_Util {
               // Lowercase letters select id style 2. Anything equal to its upper-case form, digits
               // included, selects style 1. For example, "e" gives "2" and "E" gives "1".
               if (tipoLote == tipoLote.ToUpper()) { _loteNro_id = "1"; } else { _loteNro_id = "2"; }
+              tipoLote = tipoLote.ToUpper();
               resultado = ValidaLoteRPSTXTv2(LoteRPSTXT, cMunicipio, out cnpjPrestador, out inscMunicipal, out int qtd_regs, out msgResultado, out erros);
               if (resultado > 0) { return ""; }
               // The count comes from validation, not from the loop below, and it is also the
