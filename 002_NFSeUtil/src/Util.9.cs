@@ -87,10 +87,11 @@ public partial class Util : NFSeLibrary_Interface
         try
         {
             string str = entrada;
-            int index = entrada.Replace("ns1:", "").Replace("ns2:", "").Replace("ns3:", "").Replace("ns4:", "").Replace("ns5:", "").Replace("ns6:", "").IndexOf("<" + argumento.Trim());
+            string semPrefixo = entrada.Replace("ns1:", "").Replace("ns2:", "").Replace("ns3:", "").Replace("ns4:", "").Replace("ns5:", "").Replace("ns6:", "");
+            int index = semPrefixo.IndexOf("<" + argumento.Trim());
             if (index >= 0)
             {
-                entrada = entrada.Substring(index);
+                entrada = semPrefixo.Substring(index);
                 // Content starts after the first ">" following the match, so attributes on the
                 // opening tag are skipped.
                 string str3 = entrada.Substring(entrada.IndexOf(">") + 1).Trim();
@@ -222,10 +223,10 @@ public partial class Util : NFSeLibrary_Interface
                         string str10 = Encoding.UTF8.GetString(buffer, 0, num);
                         // Both decodings come from the same bytes, and the shorter text is kept. A
                         // single-byte system code page always gives one character per byte, and
-                        // UTF-8 never gives more. So UTF-8 wins ties, and wins outright when
+                        // UTF-8 never gives more. So the code page wins ties, and UTF-8 wins when
                         // multi-byte sequences are present. Example: "ção" is 5 bytes in UTF-8,
                         // which decode to 3 characters as UTF-8 and 5 as ANSI.
-                        if (str9.Length < str10.Length)
+                        if (str9.Length <= str10.Length)
                         {
                             str = str9;
                         }
@@ -377,7 +378,7 @@ public partial class Util : NFSeLibrary_Interface
                         msgErro = string.Format("5000 - Web Service consumido com sucesso, analise a mensagem de resposta do Web Service.");
                         string str9 = Encoding.Default.GetString(buffer, 0, num);
                         string str10 = Encoding.UTF8.GetString(buffer, 0, num);
-                        if (str9.Length < str10.Length)
+                        if (str9.Length <= str10.Length)
                         {
                             str = str9;
                         }
@@ -522,7 +523,7 @@ public partial class Util : NFSeLibrary_Interface
                         msgErro = string.Format("5000 - Web Service consumido com sucesso, analise a mensagem de resposta do Web Service.");
                         string str9 = Encoding.Default.GetString(buffer, 0, num);
                         string str10 = Encoding.UTF8.GetString(buffer, 0, num);
-                        if (str9.Length < str10.Length)
+                        if (str9.Length <= str10.Length)
                         {
                             str = str9;
                         }
@@ -693,8 +694,8 @@ public partial class Util : NFSeLibrary_Interface
                         string s = Encoding.UTF8.GetString(respBytes, 0, numRead);
 
                         // Same decoding choice as in chamaWSHTTP: the shorter of the system code
-                        // page and UTF-8 texts is kept, with UTF-8 winning ties.
-                        if (s2.Length < s.Length)
+                        // page and UTF-8 texts is kept, with the code page winning ties.
+                        if (s2.Length <= s.Length)
                         {
                             functionReturnValue = s2;
                         }
@@ -770,6 +771,7 @@ public partial class Util : NFSeLibrary_Interface
             conn.ContentType = "text/xml;charset=UTF-8";
             conn.Accept = "text/xml";
             conn.Method = "POST";
+            conn.ClientCertificates.Add(certificado);
 
             // @@@@@@@@@@ Dados de Proxy, Login e Senha @@@@@@@@@@
             if (!string.IsNullOrEmpty(proxy))
@@ -855,7 +857,7 @@ public partial class Util : NFSeLibrary_Interface
                         string s2 = Encoding.Default.GetString(respBytes, 0, numRead);
                         string s = Encoding.UTF8.GetString(respBytes, 0, numRead);
 
-                        if (s2.Length < s.Length)
+                        if (s2.Length <= s.Length)
                         {
                             functionReturnValue = s2;
                         }
