@@ -172,7 +172,7 @@ namespace NFSe_Util {
                     assinaturaLote += "<sis:RecepcionarLoteRps>{0}";
                     assinaturaLote += "<sis:pParam><sis1:P1>{1}</sis1:P1><sis1:P2>{2}</sis1:P2></sis:pParam>";
                     assinaturaLote += "</sis:RecepcionarLoteRps></soapenv:Body></soapenv:Envelope>";
-                    assinaturaLote = string.Format(assinaturaLote, eliminaDecXML(msgDados), _CnpjPrestador.Trim(), _Senha.Trim());
+                    assinaturaLote = string.Format(assinaturaLote, eliminaDecXML(msgDados), System.Security.SecurityElement.Escape(_CnpjPrestador.Trim()), System.Security.SecurityElement.Escape(_Senha.Trim()));
                     string wSoapAction = "\"http://www.sistema.com.br/Sistema.Ws.Nfse/INfseService/RecepcionarLoteRps\"";
                     string soapResult = "";
                     soapResult = chamaWSHTTP(strTimeOut, assinaturaLote, URL, wSoapAction, proxy, usuario, senha, out cResultado, out msgResultado);
@@ -234,8 +234,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -296,8 +296,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -355,8 +355,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -412,8 +412,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -470,8 +470,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                myWS.Proxy = proxys;
                             }
+                            myWS.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         myWS.Timeout = int.Parse(strTimeOut);
@@ -525,8 +525,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                myWS.Proxy = proxys;
                             }
+                            myWS.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         myWS.Timeout = int.Parse(strTimeOut);
@@ -586,8 +586,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -647,8 +647,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                myWS.Proxy = proxys;
                             }
+                            myWS.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         myWS.Timeout = int.Parse(strTimeOut);
@@ -702,8 +702,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                myWS.Proxy = proxys;
                             }
+                            myWS.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         myWS.Timeout = int.Parse(strTimeOut);
@@ -762,8 +762,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -820,8 +820,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -877,8 +877,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -934,8 +934,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -993,8 +993,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1053,8 +1053,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1113,8 +1113,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1170,8 +1170,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1249,8 +1249,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1322,8 +1322,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                req.Proxy = proxys;
                             }
+                            req.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         req.Timeout = int.Parse(strTimeOut);
@@ -1451,8 +1451,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                req.Proxy = proxys;
                             }
+                            req.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         req.Timeout = int.Parse(strTimeOut);
@@ -1505,7 +1505,7 @@ namespace NFSe_Util {
                                 else {
                                     string fWebRetorno1 = System.Text.Encoding.Default.GetString(buffer, 0, cnt).ToString();
                                     string fWebRetorno2 = System.Text.Encoding.UTF8.GetString(buffer, 0, cnt).ToString();
-                                    if (fWebRetorno1.Length < fWebRetorno2.Length) {
+                                    if (fWebRetorno1.Length <= fWebRetorno2.Length) {
                                         fWebResp = ExtSoapBody(fWebRetorno1).Replace("ii:", "");
                                         fWebRetorno = fWebRetorno1;
                                     }
@@ -1577,8 +1577,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1642,8 +1642,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            wsNotaGuarapari.Proxy = proxys;
                         }
+                        wsNotaGuarapari.Proxy = proxys;
                     }
 
                     wsNotaGuarapari.Timeout = int.Parse(strTimeOut);
@@ -1700,8 +1700,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
@@ -1769,8 +1769,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                req.Proxy = proxys;
                             }
+                            req.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         req.Timeout = int.Parse(strTimeOut);
@@ -1821,7 +1821,7 @@ namespace NFSe_Util {
                                 else {
                                     string fWebRetorno1 = System.Text.Encoding.Default.GetString(buffer, 0, cnt).ToString();
                                     string fWebRetorno2 = System.Text.Encoding.UTF8.GetString(buffer, 0, cnt).ToString();
-                                    if (fWebRetorno1.Length < fWebRetorno2.Length) {
+                                    if (fWebRetorno1.Length <= fWebRetorno2.Length) {
                                         fWebResp = ExtSoapBody(fWebRetorno1);
                                     }
                                     else {
@@ -1976,8 +1976,8 @@ namespace NFSe_Util {
                             proxys = new WebProxy(proxy, true);
                             if (!string.IsNullOrEmpty(usuario)) {
                                 proxys.Credentials = new NetworkCredential(usuario, senha);
-                                req.Proxy = proxys;
                             }
+                            req.Proxy = proxys;
                         }
                         //informa Time Out para o SOAP
                         req.Timeout = int.Parse(strTimeOut);
@@ -2029,7 +2029,7 @@ namespace NFSe_Util {
                                 else {
                                     string fWebRetorno1 = System.Text.Encoding.Default.GetString(buffer, 0, cnt).ToString();
                                     string fWebRetorno2 = System.Text.Encoding.UTF8.GetString(buffer, 0, cnt).ToString();
-                                    if (fWebRetorno1.Length < fWebRetorno2.Length) {
+                                    if (fWebRetorno1.Length <= fWebRetorno2.Length) {
                                         fWebResp = ExtSoapBody(fWebRetorno1).Replace("ii:", "");
                                     }
                                     else {
@@ -2099,8 +2099,8 @@ namespace NFSe_Util {
                         proxys = new WebProxy(proxy, true);
                         if (!string.IsNullOrEmpty(usuario)) {
                             proxys.Credentials = new NetworkCredential(usuario, senha);
-                            myWS.Proxy = proxys;
                         }
+                        myWS.Proxy = proxys;
                     }
                     //informa Time Out para o SOAP
                     myWS.Timeout = int.Parse(strTimeOut);
