@@ -900,10 +900,9 @@ namespace NFSe_Util
                     }
 
                 }
-                // This runs after every branch, including cancel (6007) and not found (6008). In
-                // those branches the reset certificate has no private key, so 6005 replaces the
-                // earlier code there too.
-                if (!X509Cert.HasPrivateKey)
+                // This is skipped for cancel (6007) and not found (6008). In those branches the
+                // reset certificate has no private key, so the earlier code is kept there.
+                if (iRet != 6007 && iRet != 6008 && !X509Cert.HasPrivateKey)
                 {
                     MsgResultado = String.Format(M6005);
                     iRet = 6005;
