@@ -258,8 +258,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        myBHService.Proxy = myProxy;
                     }
+                    myBHService.Proxy = myProxy;
                 }
                 myBHService.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -335,8 +335,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ISSNet.Proxy = myProxy;
                     }
+                    ISSNet.Proxy = myProxy;
                 }
                 ISSNet.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -421,8 +421,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        carioca.Proxy = myProxy;
                     }
+                    carioca.Proxy = myProxy;
                 }
                 carioca.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -499,8 +499,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            FORTALEZA.Proxy = myProxy;
                         }
+                        FORTALEZA.Proxy = myProxy;
                     }
                     FORTALEZA.Timeout = Int32.Parse(ConnectionTimeout);
                     if (!lHomologacao)
@@ -525,7 +525,10 @@ namespace NFSe_Util
 
                         msgDados = Assinar(pedido, "", "", nomeCertificado, out cResAssinatura, out msgResultado);
                         if (cResAssinatura != 5300)
+                        {
+                            cResultado = cResAssinatura;
                             return "";
+                        }
 
                         msgResposta = FORTALEZA.CancelarNfse(msgDados);
                         if (String.IsNullOrEmpty(msgResposta))
@@ -574,8 +577,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            FORTALEZA.Proxy = myProxy;
                         }
+                        FORTALEZA.Proxy = myProxy;
                     }
                     FORTALEZA.Timeout = Int32.Parse(ConnectionTimeout);
                     if (!lHomologacao)
@@ -600,7 +603,10 @@ namespace NFSe_Util
 
                         msgDados = Assinar(pedido, "", "", nomeCertificado, out cResAssinatura, out msgResultado);
                         if (cResAssinatura != 5300)
+                        {
+                            cResultado = cResAssinatura;
                             return "";
+                        }
 
                         msgResposta = FORTALEZA.CancelarNfse(msgDados);
                         if (String.IsNullOrEmpty(msgResposta))
@@ -652,8 +658,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        GINFES_SJC.Proxy = myProxy;
                     }
+                    GINFES_SJC.Proxy = myProxy;
                 }
                 GINFES_SJC.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -684,7 +690,10 @@ namespace NFSe_Util
 
                     msgDados = Assinar(pedido, "", "", nomeCertificado, out cResAssinatura, out msgResultado);
                     if (cResAssinatura != 5300)
+                    {
+                        cResultado = cResAssinatura;
                         return "";
+                    }
 
                     msgResposta = GINFES_SJC.CancelarNfseV3(pedidoCabecalho, msgDados);
                     if (String.IsNullOrEmpty(msgResposta))
@@ -737,8 +746,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            GINFES.Proxy = myProxy;
                         }
+                        GINFES.Proxy = myProxy;
                     }
                     GINFES.Timeout = Int32.Parse(ConnectionTimeout);
                     if (!lHomologacao)
@@ -763,7 +772,10 @@ namespace NFSe_Util
 
                         msgDados = Assinar(pedido, "", "", nomeCertificado, out cResAssinatura, out msgResultado);
                         if (cResAssinatura != 5300)
+                        {
+                            cResultado = cResAssinatura;
                             return "";
+                        }
 
                         msgResposta = GINFES.CancelarNfse(msgDados);
                         if (String.IsNullOrEmpty(msgResposta))
@@ -812,8 +824,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            GINFES.Proxy = myProxy;
                         }
+                        GINFES.Proxy = myProxy;
                     }
                     GINFES.Timeout = Int32.Parse(ConnectionTimeout);
                     if (!lHomologacao)
@@ -838,7 +850,10 @@ namespace NFSe_Util
 
                         msgDados = Assinar(pedido, "", "", nomeCertificado, out cResAssinatura, out msgResultado);
                         if (cResAssinatura != 5300)
+                        {
+                            cResultado = cResAssinatura;
                             return "";
+                        }
 
                         msgResposta = GINFES.CancelarNfse(msgDados);
                         if (String.IsNullOrEmpty(msgResposta))
@@ -890,8 +905,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        curitiba.Proxy = myProxy;
                     }
+                    curitiba.Proxy = myProxy;
                 }
                 curitiba.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -967,8 +982,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        paulista.Proxy = myProxy;
                     }
+                    paulista.Proxy = myProxy;
                 }
                 paulista.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1002,7 +1017,6 @@ namespace NFSe_Util
                     else
                         msgDados = xmlAssinado;
                     //ENVIANDO O CONTEÚDO PARA O WEB-SERVICE
-                    msgResposta = paulista.CancelamentoNFe(Int32.Parse(versao), msgDados);
                     msgResposta = paulista.CancelamentoNFe(Int32.Parse(versao), msgDados);
                     if (String.IsNullOrEmpty(msgResposta))
                     {
@@ -1052,8 +1066,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        wsBlumenau.Proxy = myProxy;
                     }
+                    wsBlumenau.Proxy = myProxy;
                 }
                 wsBlumenau.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1087,7 +1101,6 @@ namespace NFSe_Util
                     else
                         msgDados = xmlAssinado;
                     //ENVIANDO O CONTEÚDO PARA O WEB-SERVICE
-                    msgResposta = wsBlumenau.CancelamentoNFe(Int32.Parse(versao), msgDados);
                     msgResposta = wsBlumenau.CancelamentoNFe(Int32.Parse(versao), msgDados);
                     if (String.IsNullOrEmpty(msgResposta))
                     {
@@ -1137,8 +1150,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        RECIFE.Proxy = myProxy;
                     }
+                    RECIFE.Proxy = myProxy;
                 }
                 RECIFE.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1213,8 +1226,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        TIPLAN.Proxy = myProxy;
                     }
+                    TIPLAN.Proxy = myProxy;
                 }
                 TIPLAN.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1289,8 +1302,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        WEBISS.Proxy = myProxy;
                     }
+                    WEBISS.Proxy = myProxy;
                 }
                 WEBISS.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1367,8 +1380,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        DSF.Proxy = myProxy;
                     }
+                    DSF.Proxy = myProxy;
                 }
                 DSF.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1457,8 +1470,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        DSF.Proxy = myProxy;
                     }
+                    DSF.Proxy = myProxy;
                 }
                 DSF.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -1594,8 +1607,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        ABACO.Proxy = myProxy;
                     }
+                    ABACO.Proxy = myProxy;
                 }
                 ABACO.Timeout = Int32.Parse(ConnectionTimeout);
                 System.Net.ServicePointManager.Expect100Continue = false;
@@ -1701,8 +1714,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            requestObject.Proxy = myProxy;
                         }
+                        requestObject.Proxy = myProxy;
                     }
                     requestObject.Timeout = Int32.Parse(ConnectionTimeout);
                     ServicePointManager.Expect100Continue = false;
@@ -1829,7 +1842,10 @@ namespace NFSe_Util
                 int cResAssinatura;
                 string xmlAssinado = Assinar(pedido, "InfPedidoCancelamento", "Id", nomeCertificado, out cResAssinatura, out msgResultado);
                 if (cResAssinatura != 5300)
+                {
+                    cResultado = cResAssinatura;
                     return "";
+                }
                 else
                     msgDados = xmlAssinado.Replace("<Pedido>", "<CancelarNfseEnvio><Pedido>").Replace("</Pedido>", "</Pedido></CancelarNfseEnvio>");
                 pedido = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:urn=\"urn:seriorsIssIntel\"><soapenv:Header/><soapenv:Body><urn:CancelarNfse>" + eliminaDecXML(msgDados) + "</urn:CancelarNfse></soapenv:Body></soapenv:Envelope>";
@@ -1853,8 +1869,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            requestObject.Proxy = myProxy;
                         }
+                        requestObject.Proxy = myProxy;
                     }
                     requestObject.Timeout = Int32.Parse(ConnectionTimeout);
                     ServicePointManager.Expect100Continue = false;
@@ -1907,7 +1923,7 @@ namespace NFSe_Util
                             {
                                 string resposta1 = System.Text.Encoding.Default.GetString(resposta, 0, limite);
                                 string resposta2 = System.Text.Encoding.UTF8.GetString(resposta, 0, limite);
-                                if (resposta1.Length < resposta2.Length) respRetorno = ExtSoapBody(resposta1).Replace("ii:", "");
+                                if (resposta1.Length <= resposta2.Length) respRetorno = ExtSoapBody(resposta1).Replace("ii:", "");
                                 else respRetorno = ExtSoapBody(resposta2).Replace("ii:", "");
                             }
                         }
@@ -1979,8 +1995,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        EQUIPLANO.Proxy = myProxy;
                     }
+                    EQUIPLANO.Proxy = myProxy;
                 }
                 EQUIPLANO.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -2054,8 +2070,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        GUARAPARI.Proxy = myProxy;
                     }
+                    GUARAPARI.Proxy = myProxy;
                 }
                 GUARAPARI.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -2134,8 +2150,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        LEX.Proxy = myProxy;
                     }
+                    LEX.Proxy = myProxy;
                 }
                 LEX.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
@@ -2240,8 +2256,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            requestObject.Proxy = myProxy;
                         }
+                        requestObject.Proxy = myProxy;
                     }
                     requestObject.Timeout = Int32.Parse(ConnectionTimeout);
                     ServicePointManager.Expect100Continue = false;
@@ -2292,7 +2308,7 @@ namespace NFSe_Util
                             {
                                 string resposta1 = System.Text.Encoding.Default.GetString(resposta, 0, limite);
                                 string resposta2 = System.Text.Encoding.UTF8.GetString(resposta, 0, limite);
-                                if (resposta1.Length < resposta2.Length) respRetorno = ExtSoapBody(resposta1);
+                                if (resposta1.Length <= resposta2.Length) respRetorno = ExtSoapBody(resposta1);
                                 else respRetorno = ExtSoapBody(resposta2);
                             }
                         }
@@ -2491,7 +2507,10 @@ namespace NFSe_Util
                 int cResAssinatura;
                 string xmlAssinado = Assinar(pedido, "InfPedidoCancelamento", "Id", nomeCertificado, out cResAssinatura, out msgResultado);
                 if (cResAssinatura != 5300)
+                {
+                    cResultado = cResAssinatura;
                     return "";
+                }
                 else
                     msgDados = xmlAssinado.Replace("<Pedido xmlns=\"http://www.abrasf.org.br/ABRASF/arquivos/nfse.xsd\">", "<CancelarNfseEnvio xmlns=\"http://www.abrasf.org.br/ABRASF/arquivos/nfse.xsd\"><Pedido>").Replace("</Pedido>", "</Pedido></CancelarNfseEnvio>");
                 string pedido2 = "";
@@ -2532,8 +2551,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new NetworkCredential(usuario, senha);
-                            requestObject.Proxy = myProxy;
                         }
+                        requestObject.Proxy = myProxy;
                     }
                     requestObject.Timeout = Int32.Parse(ConnectionTimeout);
                     ServicePointManager.Expect100Continue = false;
@@ -2586,7 +2605,7 @@ namespace NFSe_Util
                             {
                                 string resposta1 = System.Text.Encoding.Default.GetString(resposta, 0, limite);
                                 string resposta2 = System.Text.Encoding.UTF8.GetString(resposta, 0, limite);
-                                if (resposta1.Length < resposta2.Length) respRetorno = ExtSoapBody(resposta1).Replace("ii:", "");
+                                if (resposta1.Length <= resposta2.Length) respRetorno = ExtSoapBody(resposta1).Replace("ii:", "");
                                 else respRetorno = ExtSoapBody(resposta2).Replace("ii:", "");
                             }
                         }
@@ -2657,8 +2676,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new NetworkCredential(usuario, senha);
-                        SJPinhais.Proxy = myProxy;
                     }
+                    SJPinhais.Proxy = myProxy;
                 }
                 SJPinhais.Timeout = Int32.Parse(ConnectionTimeout);
                 if (!lHomologacao)
