@@ -144,12 +144,12 @@ namespace NFSe_Util
         #region Conversoes
         #region wrapper
         /// <summary>
-        /// ASCIIEncoding turns every character outside 7-bit ASCII into '?', so accented text does
-        /// not survive a round trip through base64ToText. For example, "abc" becomes "YWJj".
+        /// The text is encoded as UTF-8, so characters outside 7-bit ASCII, such as accented
+        /// letters, are kept. For example, "abc" becomes "YWJj".
         /// </summary>
         internal static String textToBase64(string sAscii)
         { 
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             Byte[] bytes = encoding.GetBytes(sAscii);
             return Convert.ToBase64String(bytes, 0, bytes.Length);
         }
@@ -159,12 +159,12 @@ namespace NFSe_Util
             // Convert.FromBase64String throws FormatException on malformed input, and this method
             // does not catch it.
             Byte[] btContent = Convert.FromBase64String(sbase64);
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
             return encoding.GetString(btContent, 0, btContent.Length);
         }
         #endregion
         /// <summary>
-        /// Public entry point for textToBase64, with the same ASCII-only behaviour.
+        /// Public entry point for textToBase64, with the same UTF-8 behaviour.
         /// </summary>
         public string txt2Base64(string txt)
         {
@@ -172,7 +172,8 @@ namespace NFSe_Util
         }
 
         /// <summary>
-        /// Public entry point for base64ToText. Invalid base64 throws to the caller.
+        /// Public entry point for base64ToText, reading the bytes as UTF-8. Invalid base64 throws to
+        /// the caller.
         /// </summary>
         public string Base642txt(string Base64)
         {

@@ -295,6 +295,7 @@ namespace Garlerex.Tests
             Assert.Equal(7350, c);
             Assert.Equal("YWJj", nfse.txt2Base64("abc"));
             Assert.Equal("abc", nfse.Base642txt("YWJj"));
+            Assert.Equal("Serviço prestado", nfse.Base642txt(nfse.txt2Base64("Serviço prestado")));
 
             File.WriteAllText(arquivo, "Descrição do serviço", new UTF8Encoding(false));
             Assert.Equal("Descrição do serviço", nfse.LeArquivoANSI(arquivo, out c, out msg));
