@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -151,8 +152,8 @@ namespace Garlerex.Servicos.NFe
         }
 
         /// <summary>
-        /// The document's first node must be followed by a sibling node holding the parameter
-        /// elements. Each child is matched by element name. Unknown names are ignored, and missing
+        /// The root element holds the parameter elements, with or without an XML declaration before
+        /// it. Each child is matched by element name. Unknown names are ignored, and missing
         /// elements leave the struct defaults: null for strings and 0 for numbers.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
@@ -163,12 +164,9 @@ namespace Garlerex.Servicos.NFe
             tParams vParams = new tParams();
 
             var xmlDoc = new XmlDocument();
-            // Whitespace is preserved, so a whitespace node between the first node and the
-            // parameter element would become XmlDados.
             xmlDoc.PreserveWhitespace = true;
             xmlDoc.LoadXml(paramsXml);
-            XmlNode XmlParam = xmlDoc.FirstChild; ;
-            XmlNode XmlDados = XmlParam.NextSibling;
+            XmlNode XmlDados = xmlDoc.DocumentElement;
             for (int intX = 0; intX < XmlDados.ChildNodes.Count; intX++)
             {
                 XmlNomeDado = XmlDados.ChildNodes[intX].Name.ToString();
@@ -234,13 +232,12 @@ namespace Garlerex.Servicos.NFe
                         vParams.Justificativa = XmlValorDado.Trim();
                         break;
                     case "LatGPS":
-                        // double.TryParse uses the current culture, so the decimal separator in
-                        // LatGPS and LongGPS must match that culture.
-                        if (double.TryParse(XmlValorDado, out dblValido))
+                        // Coordinates are read with a decimal point first, then in the current culture.
+                        if (double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.InvariantCulture, out dblValido) || double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.CurrentCulture, out dblValido))
                             vParams.LatGPS = dblValido;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(XmlValorDado, out dblValido))
+                        if (double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.InvariantCulture, out dblValido) || double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.CurrentCulture, out dblValido))
                             vParams.LongGPS = dblValido;
                         break;
                     case "NroProtocolo":

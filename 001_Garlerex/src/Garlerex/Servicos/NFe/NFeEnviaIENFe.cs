@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using NFe_Util_2G;
@@ -158,11 +159,9 @@ namespace Garlerex.Servicos.NFe
             XmlDocument xmlDoc = new XmlDocument() { PreserveWhitespace = true };
             xmlDoc.LoadXml(paramsXml);
 
-            // Expects a leading node such as the XML declaration, with the parameter element as
-            // the next sibling. Input with no such leading node makes paramsNo null and the loop
-            // throws.
-            XmlNode no = xmlDoc.FirstChild;
-            XmlNode paramsNo = no.NextSibling;
+            // The parameter element is the root element, with or without an XML declaration before
+            // it.
+            XmlNode paramsNo = xmlDoc.DocumentElement;
 
             string tscampo;
             string tsValor;
@@ -233,13 +232,12 @@ namespace Garlerex.Servicos.NFe
                         vParams.Justificativa = tsValor.Trim();
                         break;
                     case "LatGPS":
-                        // double.TryParse uses the current culture, so the decimal separator
-                        // expected in LatGPS/LongGPS follows the machine settings. Unparsable text
-                        // leaves 0.
-                        if (double.TryParse(tsValor, out tfValor)) vParams.LatGPS = tfValor;
+                        // Read with a decimal point first, then in the machine's culture. Unparsable
+                        // text leaves 0.
+                        if (double.TryParse(tsValor, NumberStyles.Float, CultureInfo.InvariantCulture, out tfValor) || double.TryParse(tsValor, NumberStyles.Float, CultureInfo.CurrentCulture, out tfValor)) vParams.LatGPS = tfValor;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(tsValor, out tfValor)) vParams.LongGPS = tfValor;
+                        if (double.TryParse(tsValor, NumberStyles.Float, CultureInfo.InvariantCulture, out tfValor) || double.TryParse(tsValor, NumberStyles.Float, CultureInfo.CurrentCulture, out tfValor)) vParams.LongGPS = tfValor;
                         break;
                     case "HashTentativaEntrega":
                         vParams.HashTentativaEntrega = tsValor.Trim();
