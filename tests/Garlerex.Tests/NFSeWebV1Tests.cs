@@ -131,6 +131,7 @@ namespace Garlerex.Tests
             Assert.True(ok && c == 5000, msg);
             Assert.Contains("<Numero>" + Nota(rps).Numero + "</Numero>", xmlRetorno);
             Assert.Contains("<Numero>" + rps + "</Numero><Serie>" + Serie + "</Serie>", xmlRetorno);
+            Assert.Equal(xmlRetorno, File.ReadAllText(Path.Combine(pasta, "nfse.xml")));
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace Garlerex.Servicos.NFSe
                     return false;
                 }
                 else
-                { return true; }
+                { File.WriteAllText(arquivoSaida, xmlRetorno); return true; }
             }
         }
 
