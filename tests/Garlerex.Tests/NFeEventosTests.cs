@@ -381,7 +381,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void Eventos_IBS_CBS_recusam_parametros_invalidos_mas_seguem_com_pasta_invalida()
+        public void Eventos_IBS_CBS_recusam_parametros_invalidos_e_pasta_inexistente()
         {
             string ch = Autoriza(out _), arq = Path.Combine(pasta, "v.xml");
             Func<EvGrupo, string, int, string, string, (string r, int amb, int cStat, string msg)> envia = (ev, chave, amb, grupo, caminho) =>
@@ -407,10 +407,10 @@ namespace Garlerex.Tests
             Assert.Contains("sigla do WS", msg);
             Assert.False(File.Exists(arq));
 
-            // pasta inexistente: o evento segue, é registrado, e só a gravação falha (-1 no lugar do ambiente)
+            // pasta inexistente: o evento é recusado antes do envio
             v = envia(nfe.NFeImobilizarItemEv, ch, 2, nfe.NFeGerargImobilizacao(1, 1, 1, 1, "UN"), Path.Combine(pasta, "nao-existe", "v.xml"));
-            Assert.Equal((-1, 135), (v.amb, v.cStat));
-            Assert.Contains("<tpEvento>211130</tpEvento>", v.r);
+            Assert.Equal(("", 2, 0), (v.r, v.amb, v.cStat));
+            Assert.Contains("não foi localizado", v.msg);
         }
 
         [Fact]

@@ -40,8 +40,7 @@ namespace Garlerex.Servicos.NFe
             cStat = 0;
             string xmlEvDestConsumo = "";
 
-            // A true result aborts. A bad save path sets msgResult but returns false, so the event
-            // is still sent.
+            // A true result aborts, a bad save path included.
             if (ValidaDestinarConsumoPessoalEv(ref msgResult, "NFeDestinarConsumoPessoalEv:", siglaWS,
                     versao, chaveNFe, tpAmbcStatGravacao, pathXMLRetEvento))
             {
@@ -122,13 +121,13 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
             if (!Directory.Exists(Path.GetDirectoryName(pathXMLRetEvento)))
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + Path.GetDirectoryName(pathXMLRetEvento) +
                                               "' informado não foi localizado.";
-                return false;
+                return true;
             }
 
             return false;

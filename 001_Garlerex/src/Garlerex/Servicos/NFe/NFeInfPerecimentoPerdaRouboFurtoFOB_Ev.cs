@@ -44,8 +44,7 @@ namespace Garlerex.Servicos.NFe
             cStat = 0;
             string xmlEvPerdaFOB = "";
 
-            // The validator returns true to abort. The path checks return false after setting
-            // msgResult, so a bad save path only leaves a message and the event is still sent.
+            // The validator returns true to abort, a bad save path included.
             if (ValidaInfPerecimentoPerdaRouboFurtoFOBEv(ref msgResult, "NFeInfPerecimentoPerdaRouboFurtoFOBEv:",
                 siglaWS, versao, chaveNFe, tpAmbcStatGravacao, pathXMLRetEvento))
             {
@@ -133,13 +132,13 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
             if (!Directory.Exists(Path.GetDirectoryName(pathXMLRetEvento)))
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + Path.GetDirectoryName(pathXMLRetEvento) +
                                               "' informado não foi localizado.";
-                return false;
+                return true;
             }
 
             return false;

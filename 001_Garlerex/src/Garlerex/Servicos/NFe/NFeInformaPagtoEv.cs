@@ -42,8 +42,7 @@ namespace Garlerex.Servicos.NFe
             cStatGravacao = 0;
             string xmlEvInformarPagt = "";
 
-            // A true result aborts. The path checks only set a message, so a bad path does not
-            // stop the send.
+            // A true result aborts, a bad save path included.
             if (ValidaInformarPagtoEv(ref msgResult, "NFeInformarPagtoEv:", siglaWS,
                     versao, chaveNFe, tpAmb, pathXMLRetEvento))
             {
@@ -121,13 +120,13 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
             if (!Directory.Exists(Path.GetDirectoryName(pathXMLRetEvento)))
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + Path.GetDirectoryName(pathXMLRetEvento) +
                                               "' informado não foi localizado.";
-                return false;
+                return true;
             }
 
             return false;

@@ -113,13 +113,13 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = $"{NOME_FUNCAO} local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
 
             if (!Directory.Exists(Path.GetDirectoryName(pathXMLRetEvento)))
             {
                 msgResultado = $"{NOME_FUNCAO} o diretório '{Path.GetDirectoryName(pathXMLRetEvento)}' informado não foi localizado.";
-                return false;
+                return true;
             }
 
             return false;

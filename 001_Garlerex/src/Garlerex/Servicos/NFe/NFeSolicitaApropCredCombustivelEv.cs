@@ -8,7 +8,7 @@ namespace Garlerex.Servicos.NFe
 
     /// <summary>
     /// Wraps the event that requests tax credit on fuel consumption. It validates, checks the
-    /// licence, resolves the certificate, sends the event and optionally saves the result.
+    /// licence, resolves the certificate, sends the event and saves the result.
     /// </summary>
     internal class NFeSolicitaApropCredCombustivelEv
     {
@@ -112,14 +112,14 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = $"{NOME_FUNCAO} local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
 
             if (!Directory.Exists(Path.GetDirectoryName(pathXMLRetEvento)))
             {
 
                 msgResultado = $"{NOME_FUNCAO} o diretório '{Path.GetDirectoryName(pathXMLRetEvento)}' informado não foi localizado.";
-                return false;
+                return true;
             }
 
             return false;

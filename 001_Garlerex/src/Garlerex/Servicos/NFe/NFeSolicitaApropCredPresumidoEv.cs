@@ -41,8 +41,7 @@ namespace Garlerex.Servicos.NFe
             cStat = 0;
             string xmlEvSolCredPres = "";
 
-            // A true result aborts. The save-path checks return false with a message set, so the
-            // event is still sent when the path is bad.
+            // A true result aborts, a bad save path included.
             if (ValidaSolicitarApropCredPresumidoEv(ref msgResult, "NFeSolicitarApropCredPresumidoEv:",
                 siglaWS, versao, chaveNFe, tpAmbcStatGravacao, pathXMLRetEvento))
             {
@@ -98,8 +97,8 @@ namespace Garlerex.Servicos.NFe
 
         #region 1.Validar parametros de configuração para NFeSolicitarApropCredPresumidoEv
         /// <summary>
-        /// Returns true to stop the call. Only the WS code, version, 44-character key and
-        /// environment 1 or 2 block it; path problems only set the message.
+        /// Returns true to stop the call: the WS code, version, 44-character key, environment 1 or
+        /// 2 and the save path are checked.
         /// </summary>
         private bool ValidaSolicitarApropCredPresumidoEv(ref string msgResultado, string NOME_FUNCAO,
             string siglaWS, string versao, string chaveNFe, int tipoAmbiente, string pathXMLRetEvento)
@@ -127,13 +126,13 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
-                return false;
+                return true;
             }
             if (!Directory.Exists(Path.GetDirectoryName(pathXMLRetEvento)))
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + Path.GetDirectoryName(pathXMLRetEvento) +
                                               "' informado não foi localizado.";
-                return false;
+                return true;
             }
 
             return false;

@@ -23,9 +23,8 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
 
             CNPJCPFPrestador = TrataDados.TratarCNPJCPF(CNPJCPFPrestador);
 
-            // Only the checks for number, series, CNPJ/CPF, password and environment stop the
-            // call; the path and municipality checks set cStat and a message but return false, so
-            // processing continues and later steps overwrite both.
+            // Every check but the municipality one stops the call; that one sets cStat and a
+            // message but returns false, so processing continues and later steps overwrite both.
             if (ValidaEnviarBuscarXMLNFSeSigissWeb("NFSeBuscarXMLNFSeSigissWeb:", notaFiscal, serie, CNPJCPFPrestador, pw,
                                                    ref retMensagem, tpAmbiente, out cStat, pathXML, cdMunicipio))
             {
@@ -105,8 +104,7 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
             cStat = task.Result.cStat;
             if (cStat == 200)
             {
-                // Saving is optional: an empty path skips it, and a failed save sets cStatGravacao
-                // to -92 while the XML is still returned.
+                // A failed save sets cStatGravacao to -92 while the XML is still returned.
                 if (pathXML != "")
                 {
                     if (!ManipulaArquivos.GravarArquivo(out msgResulGravacao, task.Result.mensagem, pathXML))
@@ -171,13 +169,13 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
             {
                 msgResultado = nomeFuncao + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
                 cStat = 91;
-                return false;
+                return true;
             }
             if (!Directory.Exists(Path.GetDirectoryName(pathXML)))
             {
                 msgResultado = nomeFuncao + " o diretório '" + Path.GetDirectoryName(pathXML) +"' informado não foi localizado.";
                 cStat = 90;
-                return false;
+                return true;
             }
             if (cdMunicipio.ToString().Length != 7)
             {

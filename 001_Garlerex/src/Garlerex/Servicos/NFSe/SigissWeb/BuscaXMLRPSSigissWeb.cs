@@ -4,13 +4,13 @@ using System.Threading.Tasks;
 namespace Garlerex.Servicos.NFSe.SigissWeb
 {
     /// <summary>
-    /// Fetches the XML of an RPS by number and series, optionally saving it to disk, and returns
+    /// Fetches the XML of an RPS by number and series, saving it to disk, and returns
     /// the XML text or an empty string on any failure.
     /// </summary>
     internal class BuscaXMLRPSSigissWeb : LoginSigissWeb
     {
         /// <summary>
-        /// Status codes run in this order: validation codes 99 to 95, then licence, then token,
+        /// Status codes run in this order: validation codes 99 to 90, then licence, then token,
         /// then the HTTP status of the fetch; cStatGravacao is -92 only when the save to pathXML
         /// fails.
         /// </summary>
@@ -102,7 +102,6 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
 
             if (cStat == 200) 
             {
-                // An empty pathXML skips the save, so the XML is only returned.
                 if (pathXML != "")
                 {
                     if (!Util.ManipulaArquivos.GravarArquivo(out msgResulGravacao, retorno.Result.mensagem, pathXML))
@@ -134,8 +133,8 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
         }
 
         /// <summary>
-        /// Returning true stops the caller; returning false lets it go on, so the checks from cStat
-        /// 91 down only fill msgResultado and cStat without blocking the call.
+        /// Returning true stops the caller; the municipality check (cStat 89) only fills
+        /// msgResultado and cStat without blocking the call.
         /// </summary>
         private bool ValidaBuscarXMLRPSSigissWeb(string nomeFuncao, int RPS, string serie, string CNPJCPFPrestador, string pw, ref string msgResultado, int tipoAmbiente, out int cStat, string pathXML, int cdMunicipio)
         {
@@ -181,13 +180,13 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
             {
                 msgResultado = nomeFuncao + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
                 cStat = 91;
-                return false;
+                return true;
             }
             else if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(pathXML)))
             {
                 msgResultado = nomeFuncao + " o diretório '" + System.IO.Path.GetDirectoryName(pathXML) + "' informado não foi localizado.";
                 cStat = 90;
-                return false;
+                return true;
             } 
             else if (cdMunicipio.ToString().Length != 7)
             {
