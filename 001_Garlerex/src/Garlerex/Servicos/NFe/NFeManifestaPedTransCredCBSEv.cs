@@ -77,9 +77,9 @@ namespace Garlerex.Servicos.NFe
             // tpAmbcStatGravacao      -> Obrigatório: 1 = Produção / 2 = Homologação
 
             siglaWS = siglaWS.Trim();
-            // Trim throws on null, so every string parameter here must be non-null. indAceitacao
-            // is not trimmed, so a value with spaces fails validation.
-            nomeCertificado = nomeCertificado.Trim();
+            // Trim throws on null, so every string parameter here except nomeCertificado must be
+            // non-null. indAceitacao is not trimmed, so a value with spaces fails validation.
+            nomeCertificado = (nomeCertificado ?? "").Trim();
             versao = versao.Trim();
             verAplic = verAplic.Trim();
             chaveNFe = chaveNFe.Trim();
