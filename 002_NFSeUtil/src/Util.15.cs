@@ -437,8 +437,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = wp;
                     }
+                    ws.Proxy = wp;
                 }
                 ws.Timeout = Int32.Parse(TimeOut);
                 ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -571,8 +571,8 @@ namespace NFSe_Util
                     if (!string.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        ws.Proxy = wp;
                     }
+                    ws.Proxy = wp;
                 }
                 ws.Timeout = Int32.Parse(TimeOut);
                 ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1027,8 +1027,8 @@ namespace NFSe_Util
                             if (!string.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new NetworkCredential(usuario, senha);
-                                ws.Proxy = wp;
                             }
+                            ws.Proxy = wp;
                         }
                         ws.Timeout = Int32.Parse(TimeOut);
                         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1080,8 +1080,8 @@ namespace NFSe_Util
                             if (!string.IsNullOrEmpty(usuario))
                             {
                                 wp.Credentials = new NetworkCredential(usuario, senha);
-                                ws.Proxy = wp;
                             }
+                            ws.Proxy = wp;
                         }
                         ws.Timeout = Int32.Parse(TimeOut);
                         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1176,8 +1176,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1267,8 +1267,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1377,8 +1377,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1470,8 +1470,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1573,8 +1573,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1672,8 +1672,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1913,8 +1913,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -2012,8 +2012,8 @@ namespace NFSe_Util
                         if (!string.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            ws.Proxy = wp;
                         }
+                        ws.Proxy = wp;
                     }
                     ws.Timeout = Int32.Parse(TimeOut);
                     ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;

@@ -437,8 +437,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -573,8 +573,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -928,8 +928,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            ws.Proxy = myProxy;
                         }
+                        ws.Proxy = myProxy;
                     }
                     ws.Timeout = int.Parse(cTimeOut);
                     if (!lIgnoraCertificado)
@@ -982,8 +982,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                            ws.Proxy = myProxy;
                         }
+                        ws.Proxy = myProxy;
                     }
                     ws.Timeout = int.Parse(cTimeOut);
                     if (!lIgnoraCertificado)
@@ -1087,8 +1087,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -1183,8 +1183,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -1286,8 +1286,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -1389,8 +1389,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -1645,8 +1645,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)
@@ -1760,8 +1760,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         myProxy.Credentials = new System.Net.NetworkCredential(usuario, senha);
-                        ws.Proxy = myProxy;
                     }
+                    ws.Proxy = myProxy;
                 }
                 ws.Timeout = int.Parse(cTimeOut);
                 if (!lIgnoraCertificado)

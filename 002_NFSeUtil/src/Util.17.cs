@@ -86,8 +86,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -149,8 +149,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -213,8 +213,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -483,8 +483,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -586,8 +586,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -796,8 +796,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            wsMaringa.Proxy = wp;
                         }
+                        wsMaringa.Proxy = wp;
                     }
                     wsMaringa.Timeout = Int32.Parse(Timeout);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -844,8 +844,8 @@ namespace NFSe_Util
                         if (!String.IsNullOrEmpty(usuario))
                         {
                             wp.Credentials = new NetworkCredential(usuario, senha);
-                            wsMaringaTeste.Proxy = wp;
                         }
+                        wsMaringaTeste.Proxy = wp;
                     }
                     wsMaringaTeste.Timeout = Int32.Parse(Timeout);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -910,8 +910,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -978,8 +978,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -1043,8 +1043,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -1196,8 +1196,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
@@ -1279,8 +1279,8 @@ namespace NFSe_Util
                     if (!String.IsNullOrEmpty(usuario))
                     {
                         wp.Credentials = new NetworkCredential(usuario, senha);
-                        consulta.Proxy = wp;
                     }
+                    consulta.Proxy = wp;
                 }
                 consulta.Timeout = Int32.Parse(Timeout);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;

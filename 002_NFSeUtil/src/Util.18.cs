@@ -119,8 +119,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_eReceita.Proxy = objWebProxy1;
           }
+          objNFSe_eReceita.Proxy = objWebProxy1;
         }
         objNFSe_eReceita.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -195,8 +195,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_PortalFacil.Proxy = objWebProxy1;
           }
+          objNFSe_PortalFacil.Proxy = objWebProxy1;
         }
         objNFSe_PortalFacil.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -271,8 +271,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_norte.Proxy = objWebProxy1;
           }
+          objNFSe_norte.Proxy = objWebProxy1;
         }
         objNFSe_norte.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -576,8 +576,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_SuperNova.Proxy = objWebProxy1;
           }
+          objNFSe_SuperNova.Proxy = objWebProxy1;
         }
         objNFSe_SuperNova.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -692,8 +692,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_Agile.Proxy = objWebProxy1;
           }
+          objNFSe_Agile.Proxy = objWebProxy1;
         }
         objNFSe_Agile.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -977,8 +977,8 @@ namespace NFSe_Util
             if (!(string.IsNullOrEmpty(usuario)))
             {
               objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-              objNFSe_ISSe.Proxy = objWebProxy1;
             }
+            objNFSe_ISSe.Proxy = objWebProxy1;
           }
           objNFSe_ISSe.Timeout = int.Parse(WSTimeOut);
           ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1033,8 +1033,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_ISSe.Proxy = objWebProxy1;
           }
+          objNFSe_ISSe.Proxy = objWebProxy1;
         }
         objNFSe_ISSe.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1111,8 +1111,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objNFSe_GovDigital.Proxy = objWebProxy1;
           }
+          objNFSe_GovDigital.Proxy = objWebProxy1;
         }
         objNFSe_GovDigital.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1188,8 +1188,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objWS4R.Proxy = objWebProxy1;
           }
+          objWS4R.Proxy = objWebProxy1;
         }
         objWS4R.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1266,8 +1266,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objTecnos_ConsultaNFSeRPS.Proxy = objWebProxy1;
           }
+          objTecnos_ConsultaNFSeRPS.Proxy = objWebProxy1;
         }
         objTecnos_ConsultaNFSeRPS.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1342,8 +1342,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objJP.Proxy = objWebProxy1;
           }
+          objJP.Proxy = objWebProxy1;
         }
         objJP.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1530,8 +1530,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objTiplanv2.Proxy = objWebProxy1;
           }
+          objTiplanv2.Proxy = objWebProxy1;
         }
         objTiplanv2.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
@@ -1616,8 +1616,8 @@ namespace NFSe_Util
           if (!(string.IsNullOrEmpty(usuario)))
           {
             objWebProxy1.Credentials = new System.Net.NetworkCredential(usuario, senha);
-            objWSPronin020.Proxy = objWebProxy1;
           }
+          objWSPronin020.Proxy = objWebProxy1;
         }
         objWSPronin020.Timeout = int.Parse(WSTimeOut);
         ServicePointManager.ServerCertificateValidationCallback -= ignoreCertCallback;
