@@ -93,7 +93,7 @@ namespace NFSe_Util
                     // Como em chamaWSHTTPS2: fica o texto mais curto entre a página de código do sistema e o UTF-8.
                     string s2 = Encoding.Default.GetString(respBytes.ToArray());
                     string s = Encoding.UTF8.GetString(respBytes.ToArray());
-                    retorno = (s2.Length < s.Length) ? s2 : s;
+                    retorno = (s2.Length <= s.Length) ? s2 : s;
                     try
                     {
                         new XmlDocument().LoadXml(retorno);
