@@ -22,21 +22,21 @@ public partial class Util : NFSeLibrary_Interface
     {
         try
         {
-            string str = entrada;
+            string resposta = entrada;
             int index = entrada.IndexOf("<" + argumento.Trim());
             if (index >= 0)
             {
-                string str2 = entrada.Substring(index).Trim();
-                int num2 = str2.IndexOf("</" + argumento.Trim() + ">");
-                if (num2 >= 0)
+                string trecho = entrada.Substring(index).Trim();
+                int fim = trecho.IndexOf("</" + argumento.Trim() + ">");
+                if (fim >= 0)
                 {
                     // The cut keeps the closing tag, whose length is the trimmed name plus 3 for
                     // "</" and ">". Example: argumento "Nota" gives "</Nota>", 4 + 3 = 7
                     // characters.
-                    str = str2.Substring(0, num2 + (argumento.Trim().Length + 3));
+                    resposta = trecho.Substring(0, fim + (argumento.Trim().Length + 3));
                 }
             }
-            return str;
+            return resposta;
         }
         catch
         {
@@ -51,26 +51,26 @@ public partial class Util : NFSeLibrary_Interface
     /// </summary>
     internal static string extraiRespostaTXT(string entrada, string argumento)
     {
-        string str;
+        string resposta;
 
         try
         {
-            str = entrada;
+            resposta = entrada;
             int index = entrada.IndexOf("<" + argumento.Trim() + ">");
             if (index >= 0)
             {
-                string str3 = entrada.Substring(index).Trim();
-                string str4 = "</" + argumento.Trim() + ">";
-                int num2 = str3.IndexOf(str4);
-                if (num2 >= 0)
+                string conteudo = entrada.Substring(index).Trim();
+                string tagFim = "</" + argumento.Trim() + ">";
+                int fim = conteudo.IndexOf(tagFim);
+                if (fim >= 0)
                 {
                     // Removing the opening tag string also drops any nested copies of it inside
                     // the content. &amp; is handled after &gt; and &lt;, so "&amp;lt;" becomes
                     // "&lt;" rather than "<".
-                    str = str3.Substring(0, num2).Replace("<" + argumento.Trim() + ">", "").Replace("&gt;", ">").Replace("&lt;", "<").Replace("&amp;", "&").Replace("&quot;", "\"");
+                    resposta = conteudo.Substring(0, fim).Replace("<" + argumento.Trim() + ">", "").Replace("&gt;", ">").Replace("&lt;", "<").Replace("&amp;", "&").Replace("&quot;", "\"");
                 }
             }
-            return str;
+            return resposta;
         }
         catch
         {
@@ -86,7 +86,7 @@ public partial class Util : NFSeLibrary_Interface
     {
         try
         {
-            string str = entrada;
+            string resposta = entrada;
             string semPrefixo = entrada.Replace("ns1:", "").Replace("ns2:", "").Replace("ns3:", "").Replace("ns4:", "").Replace("ns5:", "").Replace("ns6:", "");
             int index = semPrefixo.IndexOf("<" + argumento.Trim());
             if (index >= 0)
@@ -94,15 +94,15 @@ public partial class Util : NFSeLibrary_Interface
                 entrada = semPrefixo.Substring(index);
                 // Content starts after the first ">" following the match, so attributes on the
                 // opening tag are skipped.
-                string str3 = entrada.Substring(entrada.IndexOf(">") + 1).Trim();
-                string str4 = "</" + argumento.Trim() + ">";
-                int num2 = str3.IndexOf(str4);
-                if (num2 >= 0)
+                string conteudo = entrada.Substring(entrada.IndexOf(">") + 1).Trim();
+                string tagFim = "</" + argumento.Trim() + ">";
+                int fim = conteudo.IndexOf(tagFim);
+                if (fim >= 0)
                 {
-                    str = str3.Substring(0, num2).Replace("<" + argumento.Trim() + ">", "").Replace("&gt;", ">").Replace("&lt;", "<").Replace("&amp;", "&").Replace("&quot;", "\"");
+                    resposta = conteudo.Substring(0, fim).Replace("<" + argumento.Trim() + ">", "").Replace("&gt;", ">").Replace("&lt;", "<").Replace("&amp;", "&").Replace("&quot;", "\"");
                 }
             }
-            return str;
+            return resposta;
         }
         catch
         {
@@ -119,11 +119,11 @@ public partial class Util : NFSeLibrary_Interface
     /// </summary>
     internal static string chamaWSHTTP(string timeOut, string mensagemSOAP, string url, string SoapAction, string proxy, string usuario, string senha, out int cResultado, out string msgErro)
     {
-        string str = "";
+        string resposta = "";
 
         try
         {
-            XmlDocument document = new XmlDocument
+            XmlDocument documentoSOAP = new XmlDocument
             {
                 PreserveWhitespace = false
             };
@@ -131,7 +131,7 @@ public partial class Util : NFSeLibrary_Interface
             // on failure the outer catch reports 5018. With PreserveWhitespace off,
             // whitespace-only text between elements is dropped, so the bytes sent from OuterXml
             // can differ from mensagemSOAP.
-            document.LoadXml(mensagemSOAP);
+            documentoSOAP.LoadXml(mensagemSOAP);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Headers.Add("SOAPAction", SoapAction);
             request.ContentType = "text/xml;charset=UTF-8";
@@ -165,7 +165,7 @@ public partial class Util : NFSeLibrary_Interface
             ServicePointManager.ServerCertificateValidationCallback = (ServicePointManager.ServerCertificateValidationCallback + new RemoteCertificateValidationCallback(ValidateRemoteCertificate2));
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(document.OuterXml);
+                byte[] bytes = Encoding.UTF8.GetBytes(documentoSOAP.OuterXml);
                 // ContentLength must be the byte count of the UTF-8 body, not the string length.
                 // For example, "ç" is one character but two bytes.
                 request.ContentLength = (long)bytes.Length;
@@ -194,21 +194,21 @@ public partial class Util : NFSeLibrary_Interface
                 if (response != null)
                 {
                     responseStream = response.GetResponseStream();
-                    int num = 0;
+                    int bytesLidos = 0;
                     byte[] buffer = null;
                     ArrayList list = new ArrayList();
                     // Bytes are read one at a time, up to 10,240,000 (0x9C4000). The loop stops at
                     // the cap without draining the rest of the stream.
-                    for (int i = responseStream.ReadByte(); (i != -1) && (num < 0x9c4000); i = responseStream.ReadByte())
+                    for (int i = responseStream.ReadByte(); (i != -1) && (bytesLidos < 0x9c4000); i = responseStream.ReadByte())
                     {
                         list.Add((byte)i);
-                        num++;
+                        bytesLidos++;
                     }
                     responseStream.Close();
                     buffer = (byte[])list.ToArray(typeof(byte));
                     // Reaching the cap counts as oversize even when the body was exactly
-                    // 10,240,000 bytes long. str stays "" in this case.
-                    if (num >= 0x9c4000)
+                    // 10,240,000 bytes long. resposta stays "" in this case.
+                    if (bytesLidos >= 0x9c4000)
                     {
                         cResultado = 5017;
                         msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS [tamanho do retorno maior que 10MB]";
@@ -219,49 +219,49 @@ public partial class Util : NFSeLibrary_Interface
                         // that the service accepted the request.
                         cResultado = 0x1388;
                         msgErro = string.Format("5000 - Web Service consumido com sucesso, analise a mensagem de resposta do Web Service.");
-                        string str9 = Encoding.Default.GetString(buffer, 0, num);
-                        string str10 = Encoding.UTF8.GetString(buffer, 0, num);
+                        string respostaDef = Encoding.Default.GetString(buffer, 0, bytesLidos);
+                        string respostaUTF8 = Encoding.UTF8.GetString(buffer, 0, bytesLidos);
                         // Both decodings come from the same bytes, and the shorter text is kept. A
                         // single-byte system code page always gives one character per byte, and
                         // UTF-8 never gives more. So the code page wins ties, and UTF-8 wins when
                         // multi-byte sequences are present. Example: "ção" is 5 bytes in UTF-8,
                         // which decode to 3 characters as UTF-8 and 5 as ANSI.
-                        if (str9.Length <= str10.Length)
+                        if (respostaDef.Length <= respostaUTF8.Length)
                         {
-                            str = str9;
+                            resposta = respostaDef;
                         }
                         else
                         {
-                            str = str10;
+                            resposta = respostaUTF8;
                         }
-                        XmlDocument document2 = new XmlDocument();
+                        XmlDocument documentoResposta = new XmlDocument();
                         try
                         {
-                            document2.LoadXml(str);
+                            documentoResposta.LoadXml(resposta);
                             // GetElementsByTagName matches the qualified name, so only an element
                             // named exactly "return" is unwrapped. A prefixed "ns2:return" is not,
                             // and the whole document is returned instead. With several matches,
                             // only the first in document order is used.
-                            if (document2.GetElementsByTagName("return").Count > 0)
+                            if (documentoResposta.GetElementsByTagName("return").Count > 0)
                             {
                                 // InnerXml keeps the escaped payload escaped, so the entities are
                                 // turned back into markup here. &amp; is replaced last, so
                                 // "&amp;lt;" becomes "&lt;" rather than "<".
-                                str = ((XmlElement)document2.GetElementsByTagName("return")[0]).InnerXml.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&").Replace("&quot;", "\"");
+                                resposta = ((XmlElement)documentoResposta.GetElementsByTagName("return")[0]).InnerXml.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&").Replace("&quot;", "\"");
                             }
                             else
                             {
                                 // Without a "return" element, the caller gets the document as
                                 // XmlDocument re-serializes it, not the bytes that were received.
-                                str = document2.OuterXml;
+                                resposta = documentoResposta.OuterXml;
                             }
                         }
-                        catch (Exception exception2)
+                        catch (Exception excecaoXml)
                         {
-                            // This overrides the 5000 set above. str still holds the decoded text,
+                            // This overrides the 5000 set above. resposta still holds the decoded text,
                             // so the caller gets the raw reply together with code 5107.
                             cResultado = 5107;
-                            msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS: MENSAGEM DE ERRO=[" + exception2.Message + "], RETORNO WS=[" + str + "]";
+                            msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS: MENSAGEM DE ERRO=[" + excecaoXml.Message + "], RETORNO WS=[" + resposta + "]";
                         }
                     }
                 }
@@ -297,7 +297,7 @@ public partial class Util : NFSeLibrary_Interface
         // This runs after every catch. Removing a handler that was never added does nothing, which
         // covers the 5018 path where the add was skipped.
         ServicePointManager.ServerCertificateValidationCallback = (ServicePointManager.ServerCertificateValidationCallback - new RemoteCertificateValidationCallback(ValidateRemoteCertificate2));
-        return str;
+        return resposta;
     }
 
     /// <summary>
@@ -306,15 +306,15 @@ public partial class Util : NFSeLibrary_Interface
     /// </summary>
     internal static string chamaWSHTTPSSL(string timeOut, string mensagemSOAP, string url, string SoapAction, string proxy, string usuario, string senha, out int cResultado, out string msgErro)
     {
-        string str = "";
+        string resposta = "";
 
         try
         {
-            XmlDocument document = new XmlDocument
+            XmlDocument documentoSOAP = new XmlDocument
             {
                 PreserveWhitespace = false
             };
-            document.LoadXml(mensagemSOAP);
+            documentoSOAP.LoadXml(mensagemSOAP);
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.CheckCertificateRevocationList = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -336,7 +336,7 @@ public partial class Util : NFSeLibrary_Interface
             request.Timeout = int.Parse(timeOut);
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(document.OuterXml);
+                byte[] bytes = Encoding.UTF8.GetBytes(documentoSOAP.OuterXml);
                 request.ContentLength = (long)bytes.Length;
                 Stream requestStream = request.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
@@ -357,17 +357,17 @@ public partial class Util : NFSeLibrary_Interface
                 if (response != null)
                 {
                     responseStream = response.GetResponseStream();
-                    int num = 0;
+                    int bytesLidos = 0;
                     byte[] buffer = null;
                     ArrayList list = new ArrayList();
-                    for (int i = responseStream.ReadByte(); (i != -1) && (num < 0x9c4000); i = responseStream.ReadByte())
+                    for (int i = responseStream.ReadByte(); (i != -1) && (bytesLidos < 0x9c4000); i = responseStream.ReadByte())
                     {
                         list.Add((byte)i);
-                        num++;
+                        bytesLidos++;
                     }
                     responseStream.Close();
                     buffer = (byte[])list.ToArray(typeof(byte));
-                    if (num >= 0x9c4000)
+                    if (bytesLidos >= 0x9c4000)
                     {
                         cResultado = 5017;
                         msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS [tamanho do retorno maior que 10MB]";
@@ -376,33 +376,33 @@ public partial class Util : NFSeLibrary_Interface
                     {
                         cResultado = 0x1388;
                         msgErro = string.Format("5000 - Web Service consumido com sucesso, analise a mensagem de resposta do Web Service.");
-                        string str9 = Encoding.Default.GetString(buffer, 0, num);
-                        string str10 = Encoding.UTF8.GetString(buffer, 0, num);
-                        if (str9.Length <= str10.Length)
+                        string respostaDef = Encoding.Default.GetString(buffer, 0, bytesLidos);
+                        string respostaUTF8 = Encoding.UTF8.GetString(buffer, 0, bytesLidos);
+                        if (respostaDef.Length <= respostaUTF8.Length)
                         {
-                            str = str9;
+                            resposta = respostaDef;
                         }
                         else
                         {
-                            str = str10;
+                            resposta = respostaUTF8;
                         }
-                        XmlDocument document2 = new XmlDocument();
+                        XmlDocument documentoResposta = new XmlDocument();
                         try
                         {
-                            document2.LoadXml(str);
-                            if (document2.GetElementsByTagName("return").Count > 0)
+                            documentoResposta.LoadXml(resposta);
+                            if (documentoResposta.GetElementsByTagName("return").Count > 0)
                             {
-                                str = ((XmlElement)document2.GetElementsByTagName("return")[0]).InnerXml.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&").Replace("&quot;", "\"");
+                                resposta = ((XmlElement)documentoResposta.GetElementsByTagName("return")[0]).InnerXml.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&").Replace("&quot;", "\"");
                             }
                             else
                             {
-                                str = document2.OuterXml;
+                                resposta = documentoResposta.OuterXml;
                             }
                         }
-                        catch (Exception exception2)
+                        catch (Exception excecaoXml)
                         {
                             cResultado = 5107;
-                            msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS: MENSAGEM DE ERRO=[" + exception2.Message + "], RETORNO WS=[" + str + "]";
+                            msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS: MENSAGEM DE ERRO=[" + excecaoXml.Message + "], RETORNO WS=[" + resposta + "]";
                         }
                     }
                 }
@@ -433,7 +433,7 @@ public partial class Util : NFSeLibrary_Interface
             msgErro = "5018 - Erro: a mensagem SOAP de entrada não é um XML válido: [" + exception.Message + "]";
         }
         ServicePointManager.ServerCertificateValidationCallback = (ServicePointManager.ServerCertificateValidationCallback - new RemoteCertificateValidationCallback(ValidateRemoteCertificate2));
-        return str;
+        return resposta;
     }
 
     /// <summary>
@@ -451,15 +451,15 @@ public partial class Util : NFSeLibrary_Interface
     /// </summary>
     internal static string chamaWSHTTP2(string timeOut, string mensagemSOAP, string url, string SoapAction, string proxy, string usuario, string senha, out int cResultado, out string msgErro)
     {
-        string str = "";
+        string resposta = "";
 
         try
         {
-            XmlDocument document = new XmlDocument
+            XmlDocument documentoSOAP = new XmlDocument
             {
                 PreserveWhitespace = false
             };
-            document.LoadXml(mensagemSOAP);
+            documentoSOAP.LoadXml(mensagemSOAP);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Headers.Add("SOAPAction", SoapAction);
             request.ContentType = "text/xml;charset=UTF-8";
@@ -481,7 +481,7 @@ public partial class Util : NFSeLibrary_Interface
             ServicePointManager.ServerCertificateValidationCallback = (ServicePointManager.ServerCertificateValidationCallback + new RemoteCertificateValidationCallback(ValidateRemoteCertificate3));
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(document.OuterXml);
+                byte[] bytes = Encoding.UTF8.GetBytes(documentoSOAP.OuterXml);
                 request.ContentLength = (long)bytes.Length;
                 Stream requestStream = request.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
@@ -502,17 +502,17 @@ public partial class Util : NFSeLibrary_Interface
                 if (response != null)
                 {
                     responseStream = response.GetResponseStream();
-                    int num = 0;
+                    int bytesLidos = 0;
                     byte[] buffer = null;
                     ArrayList list = new ArrayList();
-                    for (int i = responseStream.ReadByte(); (i != -1) && (num < 0x9c4000); i = responseStream.ReadByte())
+                    for (int i = responseStream.ReadByte(); (i != -1) && (bytesLidos < 0x9c4000); i = responseStream.ReadByte())
                     {
                         list.Add((byte)i);
-                        num++;
+                        bytesLidos++;
                     }
                     responseStream.Close();
                     buffer = (byte[])list.ToArray(typeof(byte));
-                    if (num >= 0x9c4000)
+                    if (bytesLidos >= 0x9c4000)
                     {
                         cResultado = 5017;
                         msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS [tamanho do retorno maior que 10MB]";
@@ -521,27 +521,27 @@ public partial class Util : NFSeLibrary_Interface
                     {
                         cResultado = 0x1388;
                         msgErro = string.Format("5000 - Web Service consumido com sucesso, analise a mensagem de resposta do Web Service.");
-                        string str9 = Encoding.Default.GetString(buffer, 0, num);
-                        string str10 = Encoding.UTF8.GetString(buffer, 0, num);
-                        if (str9.Length <= str10.Length)
+                        string respostaDef = Encoding.Default.GetString(buffer, 0, bytesLidos);
+                        string respostaUTF8 = Encoding.UTF8.GetString(buffer, 0, bytesLidos);
+                        if (respostaDef.Length <= respostaUTF8.Length)
                         {
-                            str = str9;
+                            resposta = respostaDef;
                         }
                         else
                         {
-                            str = str10;
+                            resposta = respostaUTF8;
                         }
-                        XmlDocument document2 = new XmlDocument();
+                        XmlDocument documentoResposta = new XmlDocument();
                         try
                         {
-                            // The parse only serves as a check; the document is discarded and str
+                            // The parse only serves as a check; the document is discarded and resposta
                             // is returned as decoded.
-                            document2.LoadXml(str);
+                            documentoResposta.LoadXml(resposta);
                         }
-                        catch (Exception exception2)
+                        catch (Exception excecaoXml)
                         {
                             cResultado = 5107;
-                            msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS: MENSAGEM DE ERRO=[" + exception2.Message + "], RETORNO WS=[" + str + "]";
+                            msgErro = "5017 - Erro: Falha ao tratar o XML de retorno do WS: MENSAGEM DE ERRO=[" + excecaoXml.Message + "], RETORNO WS=[" + resposta + "]";
                         }
                     }
                 }
@@ -572,7 +572,7 @@ public partial class Util : NFSeLibrary_Interface
             msgErro = "5018 - Erro: a mensagem SOAP de entrada não é um XML válido: [" + exception.Message + "]";
         }
         ServicePointManager.ServerCertificateValidationCallback = (ServicePointManager.ServerCertificateValidationCallback - new RemoteCertificateValidationCallback(ValidateRemoteCertificate3));
-        return str;
+        return resposta;
     }
 
     private static bool ValidateRemoteCertificate3(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors)
