@@ -53,7 +53,7 @@ namespace NFSe_Util
 
         /// <summary>
         /// Código da cidade no serviço DSF (CodCidade), o mesmo de-para das consultas DSF em
-        /// Util.3.cs/Util.4.cs; códigos fora da lista vão como 9999.
+        /// Util.ConsultaNFSeRPS.cs/Util.ConsultaLoteRPS.cs; códigos fora da lista vão como 9999.
         /// </summary>
         private static string codCidadeDSF(string cMunicipio)
         {

@@ -18,7 +18,7 @@ namespace NFSe_Util
         internal const string MSGVERSAO = "{0} - versão {1} de {2}";
         #endregion
 
-        #region Modelos ABRASF 2.0x (util_20x.cs, Util.21.cs, Util.22.cs)
+        #region Modelos ABRASF 2.0x (util_20x.cs, Util.Envio20x.cs, Util.ConsultaNFSeServicoTomado20x.cs)
         // {0} namespace do cabeçalho, {1} versão dos dados
         internal const string MSGCABEC = "<cabecalho xmlns=\"{0}\" versao=\"{1}\"><versaoDados>{1}</versaoDados></cabecalho>";
         // {0} elemento da operação (ex.: RecepcionarLoteRpsRequest), {1} namespace do WS,
@@ -28,14 +28,14 @@ namespace NFSe_Util
         internal const string ENVSOAP12 = "<soap:Envelope xmlns:soap=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:nfse=\"{1}\"><soap:Header/><soap:Body><nfse:{0}><nfseCabecMsg>{2}</nfseCabecMsg><nfseDadosMsg>{3}</nfseDadosMsg></nfse:{0}></soap:Body></soap:Envelope>";
         #endregion
 
-        #region Validação por schema (Util.2.cs)
+        #region Validação por schema (Util.ValidaXML.cs)
         // Erros acumulados pelo reader_ValidationEventHandler durante a leitura do XML.
         private string _errosValidacao = "";
         private int _qtdeErrosValidacao = 0;
         #endregion
 
         /// <summary>
-        /// Códigos de resultado usados por chamaWSHTTPS31 e ValidaLoteRPSTXT (Util.10.cs).
+        /// Códigos de resultado usados por chamaWSHTTPS31 e ValidaLoteRPSTXT (Util.ValidaLoteRPSTXT.cs).
         /// </summary>
         public enum TabERRO
         {

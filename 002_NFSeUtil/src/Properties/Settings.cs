@@ -17,7 +17,7 @@ namespace NFSe_Util.Properties
             }
         }
         
-        // Padrão = o endereço do WebISS citado em Util.2.cs; os chamadores sempre definem Url a partir
+        // Padrão = o endereço do WebISS citado em Util.ValidaXML.cs; os chamadores sempre definem Url a partir
         // da tabela WSNFSE.xml logo após criar o proxy (o construtor exige um URI válido no Mono).
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
