@@ -80,7 +80,7 @@ namespace Garlerex.Tests
             return c.Subject;
         }
 
-        // ---------------- J02: envio do CT-e, CT-e OS e GTV-e ----------------
+        // ---------------- envio do CT-e, CT-e OS e GTV-e ----------------
 
         [Fact]
         public void CTeEnviar_sincrono_autoriza_e_grava_o_cteProc()
@@ -158,7 +158,7 @@ namespace Garlerex.Tests
             Assert.Equal(nProt, Valor(msgRetWS, "nProt"));
         }
 
-        // ---------------- J04, J05, J06 ----------------
+        // ---------------- processo, consulta e status ----------------
 
         [Fact]
         public void CTeCriarProc_junta_ao_CTe_assinado_o_protocolo_consultado()
@@ -195,7 +195,7 @@ namespace Garlerex.Tests
             Assert.Equal("35", Valor(msgDados, "cUF"));
         }
 
-        // ---------------- J08, J09: cancelamento e carta de correção ----------------
+        // ---------------- cancelamento e carta de correção ----------------
 
         [Fact]
         public void CTeCancelar_registra_o_evento_e_grava_chave_can_xml()
@@ -228,7 +228,7 @@ namespace Garlerex.Tests
             Assert.NotEqual("", nProt);
         }
 
-        // ---------------- J13: distribuição DF-e ----------------
+        // ---------------- distribuição DF-e ----------------
 
         [Fact]
         public void CTeDistribuirNSUDFe_e_CTeDistribuirDFe_trazem_o_CTe_autorizado()
@@ -253,7 +253,7 @@ namespace Garlerex.Tests
             Assert.Equal(chave, Valor(documento, "chCTe"));
         }
 
-        // ---------------- J16, J17: comprovante e insucesso de entrega ----------------
+        // ---------------- comprovante e insucesso de entrega ----------------
 
         [Fact]
         public void CTeEnviarCE_e_CTeEnviarCancCE_registram_e_gravam_os_eventos()
@@ -315,7 +315,7 @@ namespace Garlerex.Tests
             Assert.NotEqual("", nProtCanc);
         }
 
-        // ---------------- J21, J22 ----------------
+        // ---------------- GTV e prestação em desacordo ----------------
 
         [Fact]
         public void CTeOsEnviarGTV_registra_as_informacoes_da_GTV_do_CTe_OS()
@@ -346,9 +346,9 @@ namespace Garlerex.Tests
             Assert.NotEqual("", nProt);
         }
 
-        // ---------------- J27, J30, J32: sem servidor ----------------
+        // ---------------- sem servidor ----------------
 
-        /// <summary>Também o teste do issue 6: a CTeDLL roda um trabalho que não precisa de servidor.</summary>
+        /// <summary>A CTeDLL roda um trabalho que não precisa de servidor.</summary>
         [Fact]
         public void CTeAssinar_assina_infCte_sobre_o_arquivo()
         {
@@ -386,7 +386,7 @@ namespace Garlerex.Tests
             Assert.Contains("MENSAGEM DE TESTE", pdf);
         }
 
-        // ---------------- J34, J35: certificado no repositório ----------------
+        // ---------------- certificado no repositório ----------------
 
         [Fact]
         public void CTePegarNomeCertificado_acha_o_certificado_pelo_nome()

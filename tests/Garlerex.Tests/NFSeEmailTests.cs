@@ -22,7 +22,6 @@ namespace Garlerex.Tests
         /// <summary>A mensagem recebida pelo servidor com o assunto informado.</summary>
         MensagemRecebida Recebida(string assunto) => servidores.Smtp.Mensagens.Single(m => m.Mime.Contains(assunto));
 
-        // J37
         [Fact]
         public void EnvEmail_entrega_a_mensagem_com_anexo()
         {
@@ -40,7 +39,6 @@ namespace Garlerex.Tests
             Assert.Contains("Segue a nota.", m.Mime);
         }
 
-        // J37
         [Fact]
         public void EnvEmail2_envia_HTML_com_confirmacao_de_leitura_por_STARTTLS()
         {

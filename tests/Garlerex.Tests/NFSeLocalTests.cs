@@ -49,7 +49,7 @@ namespace Garlerex.Tests
                 return cert.GetRSAPublicKey().VerifyData(Encoding.ASCII.GetBytes(texto), Convert.FromBase64String(assinatura), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
         }
 
-        // J27 (e issue 6: o NFSeDLL executa um trabalho que não precisa de servidor)
+        // o NFSeDLL executa um trabalho que não precisa de servidor
         [Fact]
         public void AssinarNFSe_assina_a_tag_e_grava_o_arquivo_assinado()
         {
@@ -64,7 +64,6 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(assinado, "#rps7"));
         }
 
-        // J27
         [Fact]
         public void Assinar_sem_tag_assina_o_documento_inteiro()
         {
@@ -76,7 +75,7 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(assinado, ""), msg);
         }
 
-        // J27: assinatura do RPS de São Paulo
+        // assinatura do RPS de São Paulo
         [Fact]
         public void CalcRSASP_assina_a_cadeia_do_RPS_com_a_chave_do_certificado()
         {
@@ -88,7 +87,6 @@ namespace Garlerex.Tests
             Assert.Equal("", nfse.CalcRSASP(chave, "ARQUIVO|" + Comum.ArquivoPfx + "|senha-errada"));
         }
 
-        // J30
         [Fact]
         public void ValidarXML_aceita_o_lote_do_schema_e_conta_os_erros()
         {
@@ -106,7 +104,7 @@ namespace Garlerex.Tests
             Assert.Contains("ValorServicos", erros);
         }
 
-        // J41: NFSeDLL.GerarLoteRPS, Belo Horizonte (até 3 RPS: GerarNfseEnvio)
+        // NFSeDLL.GerarLoteRPS, Belo Horizonte (até 3 RPS: GerarNfseEnvio)
         [Fact]
         public void GerarLoteRPS_gera_o_lote_de_BH_assinado_e_valido()
         {
@@ -122,7 +120,7 @@ namespace Garlerex.Tests
             Assert.Equal(5501, nfse.ValidaXML(xml, "3106200", out msg, out _, out erros));
         }
 
-        // J41: NFSe_Util.geraLoteRPS, Belo Horizonte com 4 RPS (EnviarLoteRpsEnvio)
+        // NFSe_Util.geraLoteRPS, Belo Horizonte com 4 RPS (EnviarLoteRpsEnvio)
         [Fact]
         public void GeraLoteRPS_com_4_RPS_envia_o_lote_de_BH()
         {
@@ -135,7 +133,7 @@ namespace Garlerex.Tests
             Assert.Equal(5501, nfse.ValidaXML(xml, "3106200", out msg, out _, out erros));
         }
 
-        // J41: NFSeDLL.GerarLoteRPS_v2, João Pessoa (lote assíncrono "E", RPS e lote assinados)
+        // NFSeDLL.GerarLoteRPS_v2, João Pessoa (lote assíncrono "E", RPS e lote assinados)
         [Fact]
         public void GerarLoteRPS_v2_gera_o_lote_de_Joao_Pessoa_assinado_e_valido()
         {
@@ -151,7 +149,7 @@ namespace Garlerex.Tests
             Assert.Equal(5501, nfse.ValidaXML(xml, "2507507", out msg, out _, out erros));
         }
 
-        // J41: NFSe_Util.geraLoteRPS_v2, Ponta Grossa (fintelISS, "G": um RPS assinado por URI, sem assinatura do lote)
+        // NFSe_Util.geraLoteRPS_v2, Ponta Grossa (fintelISS, "G": um RPS assinado por URI, sem assinatura do lote)
         [Fact]
         public void GeraLoteRPS_v2_gera_o_GerarNfseEnvio_de_Ponta_Grossa()
         {
@@ -162,7 +160,7 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(xml, "#rps_0000000000000011"));
         }
 
-        // J41: NFSeDLL.GerarLoteRPSDSF, Corumbá (DSF "outros", CodCidade 9063)
+        // NFSeDLL.GerarLoteRPSDSF, Corumbá (DSF "outros", CodCidade 9063)
         [Fact]
         public void GerarLoteRPSDSF_gera_o_lote_de_Corumba_com_o_CNPJ_so_em_digitos()
         {
@@ -175,7 +173,7 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(xml, "#lote_31"));
         }
 
-        // J41: NFSeDLL.GerarLoteRPSSP2, São Paulo (leiaute TXT v2, Cabecalho Versao 2)
+        // NFSeDLL.GerarLoteRPSSP2, São Paulo (leiaute TXT v2, Cabecalho Versao 2)
         [Fact]
         public void GerarLoteRPSSP2_gera_o_pedido_de_Sao_Paulo_versao_2()
         {
@@ -190,7 +188,7 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(xml, ""));
         }
 
-        // J41: NFSeDLL.GerarLoteRPSSPSP, São Paulo a partir do XML de um RPS
+        // NFSeDLL.GerarLoteRPSSPSP, São Paulo a partir do XML de um RPS
         [Fact]
         public void GerarLoteRPSSPSP_assina_o_RPS_e_grava_o_pedido()
         {
@@ -208,7 +206,7 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(xml, ""));
         }
 
-        // J41: NFSeDLL.GerarLoteRPSV203, lote ABRASF 2.03 a partir do XML dos RPS, conferido pelo schema 2.03 do Garlerex
+        // NFSeDLL.GerarLoteRPSV203, lote ABRASF 2.03 a partir do XML dos RPS, conferido pelo schema 2.03 do Garlerex
         [Fact]
         public void GerarLoteRPSV203_monta_assina_e_grava_o_lote_valido()
         {
@@ -235,7 +233,7 @@ namespace Garlerex.Tests
                 while (leitor.Read()) { }
         }
 
-        // J34/J35: certificado procurado pelo nome no repositório MY do usuário
+        // certificado procurado pelo nome no repositório MY do usuário
         [Fact]
         public void Certificado_do_repositorio_e_achado_pelo_nome_e_seus_dados_lidos()
         {
@@ -261,7 +259,6 @@ namespace Garlerex.Tests
             }
         }
 
-        // J36
         [Fact]
         public void Versao2G_le_a_versao_da_tabela_de_URLs()
         {
@@ -275,7 +272,6 @@ namespace Garlerex.Tests
             Assert.Equal((string)telleRio.Element("data"), dataURL);
         }
 
-        // J40
         [Fact]
         public void Utilitarios_de_texto_XML_e_base64()
         {
@@ -308,7 +304,6 @@ namespace Garlerex.Tests
             Assert.Equal(7301, c);
         }
 
-        // J40
         [Fact]
         public void ExtraiNFSe_lista_as_notas_da_resposta()
         {
@@ -330,7 +325,7 @@ namespace Garlerex.Tests
             Assert.Equal(7401, c);
         }
 
-        // J37/J38: os dois conferem a licença em produção pelo próprio código; sem chave, param na recusa
+        // os dois conferem a licença em produção pelo próprio código; sem chave, param na recusa
         [Fact]
         public void EnviarEmailV2_e_IBPT_recusam_sem_chave_de_licenca()
         {

@@ -15,7 +15,7 @@ using Xunit;
 namespace Garlerex.Tests
 {
     /// <summary>
-    /// Eventos da NF-e pelo NFeDLL (J14–J20): cada teste autoriza a sua NF-e (NFeEnviar síncrono, número novo) na
+    /// Eventos da NF-e pelo NFeDLL: cada teste autoriza a sua NF-e (NFeEnviar síncrono, número novo) na
     /// autoridade substituta e registra os eventos sobre ela; depois, as regras de validação e as recusas.
     /// </summary>
     public class NFeEventosTests
@@ -113,7 +113,7 @@ namespace Garlerex.Tests
         // ---------------- os trabalhos ----------------
 
         [Fact]
-        public void J14_PedidoDeProrrogacao_e_cancelamento_registram_e_gravam_os_eventos()
+        public void PedidoDeProrrogacao_e_cancelamento_registram_e_gravam_os_eventos()
         {
             string ch = Autoriza(out string prot), arq = Path.Combine(pasta, "prorrog.xml"), arqCanc = Path.Combine(pasta, "prorrog-canc.xml");
             string p = Xml(Prorrog(ch, prot, arq));
@@ -133,7 +133,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void J15_AtorInteressado_registra_o_evento_e_grava_o_retorno()
+        public void AtorInteressado_registra_o_evento_e_grava_o_retorno()
         {
             string ch = Autoriza(out _), arq = Path.Combine(pasta, "ator.xml");
             string p = Xml(Ator(ch, arq));
@@ -149,7 +149,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void J16_ComprovanteDeEntrega_leva_o_hash_da_imagem_e_o_cancelamento_o_protocolo()
+        public void ComprovanteDeEntrega_leva_o_hash_da_imagem_e_o_cancelamento_o_protocolo()
         {
             string ch = Autoriza(out _), arq = Path.Combine(pasta, "ce.xml"), arqCanc = Path.Combine(pasta, "ce-canc.xml");
             byte[] imagem = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3 };
@@ -171,7 +171,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void J17_InsucessoNaEntrega_leva_o_hash_da_imagem_e_o_cancelamento_o_protocolo()
+        public void InsucessoNaEntrega_leva_o_hash_da_imagem_e_o_cancelamento_o_protocolo()
         {
             string ch = Autoriza(out _), arq = Path.Combine(pasta, "ie.xml"), arqCanc = Path.Combine(pasta, "ie-canc.xml");
             byte[] imagem = { 0x89, 0x50, 0x4E, 0x47, 9, 8, 7 };
@@ -196,7 +196,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void J18_ECONF_e_cancelamento_registram_e_gravam_os_eventos()
+        public void ECONF_e_cancelamento_registram_e_gravam_os_eventos()
         {
             string ch = Autoriza(out _), arq = Path.Combine(pasta, "econf.xml"), arqCanc = Path.Combine(pasta, "econf-canc.xml");
             string detPag = "<detPag><indPag>0</indPag><tPag>01</tPag><vPag>100.00</vPag><dPag>2025-03-10</dPag></detPag>";
@@ -220,7 +220,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void J19_InformarPagto_registra_e_CancelarEvento_o_cancela_com_o_autor_pelo_ref()
+        public void InformarPagto_registra_e_CancelarEvento_o_cancela_com_o_autor_pelo_ref()
         {
             string ch = Autoriza(out _), arq = Path.Combine(pasta, "pagto.xml"), arqCanc = Path.Combine(pasta, "pagto-canc.xml");
 
@@ -246,7 +246,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void J19_J20_Eventos_IBS_CBS_levam_o_grupo_gerado_e_gravam_o_retorno()
+        public void Eventos_IBS_CBS_levam_o_grupo_gerado_e_gravam_o_retorno()
         {
             string ch = Autoriza(out _);
             var casos = new List<(EvGrupo ev, string grupo, string tpEvento, string esperado)>();
