@@ -357,7 +357,7 @@ namespace NFSe_Util
         {
           msgResultado = String.Format(M5410, nomeCertificado);
           cResultado = 5410;
-          return ""; ;
+          return "";
         }
 
 
@@ -448,7 +448,7 @@ namespace NFSe_Util
         {
           msgResultado = String.Format(M5409, nomeCertificado);
           cResultado = 5409;
-          return ""; ;
+          return "";
         }
 
         xmlCabec = string.Format("<cabecalho xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"2.01\">" +
@@ -545,7 +545,7 @@ namespace NFSe_Util
         {
           msgResultado = String.Format(M5412, nomeCertificado);
           cResultado = 5412;
-          return ""; ;
+          return "";
         }
 
 
@@ -661,7 +661,7 @@ namespace NFSe_Util
         {
           msgResultado = String.Format(M5413, nomeCertificado);
           cResultado = 5413;
-          return ""; ;
+          return "";
         }
 
         xmlCabec = string.Format("<cabecalho xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"2.01\">" +

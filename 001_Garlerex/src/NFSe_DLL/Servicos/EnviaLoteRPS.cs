@@ -99,7 +99,7 @@ namespace NFSe_DLL.Servicos
 
             if (!Directory.Exists(Path.GetDirectoryName(arquivoResposta)))
             {
-                msgResultado = msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
+                msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
                 return (true);
             }
 

@@ -78,7 +78,7 @@ namespace Garlerex.Servicos.NFSe
                 // cdMunicipio, not cdMunicipioDSF, is passed in the DSF position, so the
                 // defaulting above does not reach the service.
                 return nfse.CancelaNFSe(cdMunicipioAux, certificado, tpAmbiente, versao, ref msgDados, out cStat, out msgResultado, 
-                    CNPJPrestador, IMPrestador, nrNFSe, cdMunicipio, cdCancelamento, motivoCancelamento, out sucesso, out dtHoraCancelamento, out listaMensagemRetorno, proxy, usuario, senha, cdLicenca); ;
+                    CNPJPrestador, IMPrestador, nrNFSe, cdMunicipio, cdCancelamento, motivoCancelamento, out sucesso, out dtHoraCancelamento, out listaMensagemRetorno, proxy, usuario, senha, cdLicenca);
             }
         }
 

@@ -93,7 +93,7 @@ namespace Garlerex.Servicos.NFSe
             string dirRetorno = Path.GetDirectoryName(arquivoResposta);
             if (!Directory.Exists(dirRetorno))
             {
-                msgResultado = msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
+                msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
                 return true;
             }
             if (object.Equals(arquivoEntrada.ToLower(), arquivoResposta.ToLower()))
