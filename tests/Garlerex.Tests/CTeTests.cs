@@ -73,7 +73,7 @@ namespace Garlerex.Tests
         static string NoRepositorio()
         {
             var c = new X509Certificate2(Comum.ArquivoPfx, "1234");
-            var repositorio = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            var repositorio = new X509Store("MY", StoreLocation.CurrentUser);
             repositorio.Open(OpenFlags.ReadWrite);
             repositorio.Add(c);
             repositorio.Close();

@@ -239,7 +239,7 @@ namespace Garlerex.Tests
         {
             using (X509Certificate2 cert = new X509Certificate2(Comum.ArquivoPfx, "1234"))
             {
-                X509Store repositorio = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                X509Store repositorio = new X509Store("MY", StoreLocation.CurrentUser);
                 repositorio.Open(OpenFlags.ReadWrite);
                 repositorio.Add(cert);
                 repositorio.Close();

@@ -164,7 +164,7 @@ namespace Garlerex.Tests
         {
             // o repositório MY do Mono guarda só o certificado (sem a chave), o bastante para achar nome e dados
             var cert = new X509Certificate2(Comum.ArquivoPfx, "1234");
-            using (var st = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            using (var st = new X509Store("MY", StoreLocation.CurrentUser))
             {
                 st.Open(OpenFlags.ReadWrite);
                 st.Add(cert);
