@@ -197,7 +197,7 @@ namespace NFSe_Util
                 cabec += "</nfse:Prestador>";
                 cabec += "<nfse:Protocolo>" + protocolo.Trim() + "</nfse:Protocolo>";
                 cabec += "</sis:ConsultarLoteRpsEnvio>";
-                cabec += "<sis:pParam><sis1:P1>" + CNPJCertificado + "</sis1:P1><sis1:P2>" + SenhaCertificado + "</sis1:P2></sis:pParam>";
+                cabec += "<sis:pParam><sis1:P1>" + System.Security.SecurityElement.Escape(CNPJCertificado) + "</sis1:P1><sis1:P2>" + System.Security.SecurityElement.Escape(SenhaCertificado) + "</sis1:P2></sis:pParam>";
                 cabec += "</sis:ConsultarLoteRps></soapenv:Body></soapenv:Envelope>";
 
                 msgDados = ExtSoapBody(cabec);

@@ -162,7 +162,7 @@ namespace NFSe_Util
                     msgDados += "</nfse:IntermediarioServico>";
                 }
                 msgDados += "</sis:ConsultarNfseEnvio>";
-                soapString = string.Format(soapString, msgDados, Cnpj, ChaveAplicacao);
+                soapString = string.Format(soapString, msgDados, System.Security.SecurityElement.Escape(Cnpj), System.Security.SecurityElement.Escape(ChaveAplicacao));
                 msgDados = ExtSoapBody(soapString);
 
                 string Action;

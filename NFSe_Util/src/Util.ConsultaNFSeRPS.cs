@@ -207,7 +207,7 @@ namespace NFSe_Util
                 mensagem += "</nfse:Prestador></sis:ConsultarNfseRpsEnvio>";
                 // The user and password travel in the body as P1 and P2 of pParam, not in HTTP
                 // headers.
-                mensagem += String.Format("<sis:pParam><sis1:P1>{0}</sis1:P1><sis1:P2>{1}</sis1:P2></sis:pParam>", usuariows, senhaws);
+                mensagem += String.Format("<sis:pParam><sis1:P1>{0}</sis1:P1><sis1:P2>{1}</sis1:P2></sis:pParam>", System.Security.SecurityElement.Escape(usuariows), System.Security.SecurityElement.Escape(senhaws));
                 mensagem += "</sis:ConsultarNfsePorRps></soapenv:Body></soapenv:Envelope>";
                 // msgDados receives only the SOAP body content, while the full envelope in
                 // mensagem is what is sent.

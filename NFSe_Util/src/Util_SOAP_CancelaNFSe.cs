@@ -197,7 +197,7 @@ namespace NFSe_Util
                     return "";
                 else
                     msgDados = xmlAssinado.Replace("<sis:CancelarNfseEnvio xmlns:sis=\"http://www.sistema.com.br/Sistema.Ws.Nfse\" xmlns:nfse=\"http://www.sistema.com.br/Nfse/arquivos/nfse_3.xsd\">", "<sis:CancelarNfseEnvio>");
-                pedido = String.Format(pedido, eliminaDecXML(msgDados), cnpjUsuario, senhaUsuario);
+                pedido = String.Format(pedido, eliminaDecXML(msgDados), System.Security.SecurityElement.Escape(cnpjUsuario), System.Security.SecurityElement.Escape(senhaUsuario));
 
                 string soapAction = "\"http://www.sistema.com.br/Sistema.Ws.Nfse/INfseService/CancelarNfse\"";
 

@@ -78,7 +78,8 @@ namespace Garlerex.Tests
             string lote = util.geraLoteRPS(LoteTXT(AbreuLima, out string rps), "32", Comum.Certificado, AbreuLima, out int r, out string msg, out string erros, "");
             Assert.True(r == 5800, msg + erros);
 
-            util.EnviaLoteRPS(AbreuLima, "CNPJ|" + Cnpj + "|senha", 2, "1.00", ref lote, out int c, out msg, Cnpj,
+            // a senha com "&" vai escapada no envelope
+            util.EnviaLoteRPS(AbreuLima, "CNPJ|" + Cnpj + "|s&nha", 2, "1.00", ref lote, out int c, out msg, Cnpj,
                 out string nrLote, out string dataRecebimento, out string protocolo, out string lista, "", "", "", "");
 
             Assert.True(c == 5000, msg);
