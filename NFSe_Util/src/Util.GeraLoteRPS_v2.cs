@@ -148,8 +148,7 @@ namespace NFSe_Util
 
             // The case of tipoLote chooses the status version passed to geraRPSv2: "E" gives "1"
             // and "e" gives "2". A value with no letters equals its upper case, so it also gives
-            // "1". The SuperNova block is the only one below that also matches lowercase letters.
-            // Every other block sends a lowercase type to 5818.
+            // "1". The blocks below then compare the upper-case letter.
             if (tipoLote == tipoLote.ToUpper())
             {
                 loteVersao = "1"; //em maiusculo usa status abrasf 1
@@ -158,6 +157,7 @@ namespace NFSe_Util
             {
                 loteVersao = "2"; //em minusculo usa status abrasf 2
             }
+            tipoLote = tipoLote.ToUpper();
 
 			// ValidaLoteRPSTXTv2 returns a positive code on failure and has already filled
 			// msgResultado and erros, so they go back unchanged. On success it supplies the CNPJ,
@@ -319,7 +319,7 @@ namespace NFSe_Util
 						resultado = 5800;
 						return RPS;
 					}
-                    else if (tipoLote == "G" || tipoLote == "G") {
+                    else if (tipoLote == "G") {
 						if (qtdRPS != 1) {
 							msgResultado = String.Format(this.M5819, qtdRPS);
 							resultado = 5819;
@@ -335,7 +335,7 @@ namespace NFSe_Util
 						resultado = 5800;
 						return RPS;
 					}
-                    else if (tipoLote == "S" || tipoLote == "S") {
+                    else if (tipoLote == "S") {
                         // Here the attribute is "Versao" with the value "2.0", unlike "versao" in
                         // the other blocks. XML attribute names are case-sensitive, so the capital
                         // V must be kept.
@@ -811,7 +811,7 @@ namespace NFSe_Util
                     #region SUPERNOVA
 					// Only this block accepts lowercase types as well, so both status versions
 					// chosen by case can produce a SuperNova document.
-					if (tipoLote == "R" || tipoLote == "r") {
+					if (tipoLote == "R") {
 						if (qtdRPS != 1) {
 							msgResultado = String.Format(this.M5819, qtdRPS);
 							resultado = 5819;
@@ -821,7 +821,7 @@ namespace NFSe_Util
 						msgResultado = String.Format(this.M5800);
 						resultado = 5800;
 						return RPS;
-					} else if (tipoLote == "G" || tipoLote == "g") {
+					} else if (tipoLote == "G") {
 						if (qtdRPS != 1) {
 							msgResultado = String.Format(this.M5819, qtdRPS);
 							resultado = 5819;
@@ -834,7 +834,7 @@ namespace NFSe_Util
 						msgResultado = String.Format(this.M5800);
 						resultado = 5800;
 						return RPS;
-					} else if (tipoLote == "S" || tipoLote == "s") {
+					} else if (tipoLote == "S") {
 						RPS = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
 							+ "<EnviarLoteRpsSincronoEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"
 							+ "<LoteRps " + loteAttr + " versao=\"20.01\">"
@@ -845,7 +845,7 @@ namespace NFSe_Util
 							+ "<ListaRps>" + loteRPSS + "</ListaRps>"
 							+ "</LoteRps>"
 							+ "</EnviarLoteRpsSincronoEnvio>";
-					} else if (tipoLote == "E" || tipoLote == "e") {
+					} else if (tipoLote == "E") {
 						RPS = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
 							+ "<EnviarLoteRpsEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"
 							+ "<LoteRps " + loteAttr + " versao=\"20.01\">"

@@ -147,6 +147,10 @@ namespace Garlerex.Tests
             Assert.True(Comum.AssinaturaConfere(xml, "#lote21"));
             Assert.True(Comum.AssinaturaConfere(xml, "#rps0000000000000011"));
             Assert.Equal(5501, nfse.ValidaXML(xml, "2507507", out msg, out _, out erros));
+
+            // o tipo em minúscula escolhe o status ABRASF 2 e gera o mesmo lote
+            Assert.True(dll.GerarLoteRPS_v2("2507507", ref certificado, Comum.LoteTXT("lote_v2.txt", "2507507"), out xml, "22", out cStat, out msg, out erros, "", "e"), msg + erros);
+            Assert.Contains("<EnviarLoteRpsEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><LoteRps versao=\"2.01\" Id=\"lote22\">", xml);
         }
 
         // NFSe_Util.geraLoteRPS_v2, Ponta Grossa (fintelISS, "G": um RPS assinado por URI, sem assinatura do lote)
