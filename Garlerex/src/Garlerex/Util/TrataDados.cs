@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Garlerex.Util
@@ -7,6 +8,16 @@ namespace Garlerex.Util
         internal static string RetornaApenasNumeros(string dados)
         {
             return Regex.Replace(dados, @"[^\d]", "");
+        }
+
+        /// <summary>
+        /// Lê uma coordenada (latitude/longitude) com ponto decimal e, se não der, na cultura da
+        /// máquina; nenhuma das duas aceita separador de milhar.
+        /// </summary>
+        internal static bool LerCoordenada(string valor, out double coordenada)
+        {
+            return double.TryParse(valor, NumberStyles.Float, CultureInfo.InvariantCulture, out coordenada)
+                || double.TryParse(valor, NumberStyles.Float, CultureInfo.CurrentCulture, out coordenada);
         }
 
         internal static string TratarCNPJCPF(string dados)

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml;
 namespace Garlerex.Servicos.CTe
 {
@@ -280,11 +279,11 @@ namespace Garlerex.Servicos.CTe
                     case "latitude":
                         double vlr_d = 0;
                         // Read with a decimal point first, then in the machine's culture.
-                        if (Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.InvariantCulture, out vlr_d) || Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.CurrentCulture, out vlr_d)) tp.latitude = vlr_d;
+                        if (Util.TrataDados.LerCoordenada(conteudo, out vlr_d)) tp.latitude = vlr_d;
                         break;
                     case "longitude":
                         vlr_d = 0;
-                        if (Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.InvariantCulture, out vlr_d) || Double.TryParse(conteudo, NumberStyles.Float, CultureInfo.CurrentCulture, out vlr_d)) tp.longitude = vlr_d;
+                        if (Util.TrataDados.LerCoordenada(conteudo, out vlr_d)) tp.longitude = vlr_d;
                         break;
                     case "dhHashEntrega":
                         tp.dhHashEntrega = conteudo.Trim();

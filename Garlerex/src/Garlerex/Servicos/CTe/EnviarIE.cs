@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -310,11 +309,11 @@ namespace Garlerex.Servicos.CTe
                     case "latitude":
                         // Read with a decimal point first, then in the machine's culture; a value
                         // that fits neither stays 0.
-                        if (double.TryParse(valor, NumberStyles.Float, CultureInfo.InvariantCulture, out vDoubleGeral) || double.TryParse(valor, NumberStyles.Float, CultureInfo.CurrentCulture, out vDoubleGeral))
+                        if (Util.TrataDados.LerCoordenada(valor, out vDoubleGeral))
                             vParams.latitude = vDoubleGeral;
                         break;
                     case "longitude":
-                        if (double.TryParse(valor, NumberStyles.Float, CultureInfo.InvariantCulture, out vDoubleGeral) || double.TryParse(valor, NumberStyles.Float, CultureInfo.CurrentCulture, out vDoubleGeral))
+                        if (Util.TrataDados.LerCoordenada(valor, out vDoubleGeral))
                             vParams.longitude = vDoubleGeral;
                         break;
                     case "arqTentativaEntrega":

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -233,11 +232,11 @@ namespace Garlerex.Servicos.NFe
                         break;
                     case "LatGPS":
                         // Coordinates are read with a decimal point first, then in the current culture.
-                        if (double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.InvariantCulture, out dblValido) || double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.CurrentCulture, out dblValido))
+                        if (Util.TrataDados.LerCoordenada(XmlValorDado, out dblValido))
                             vParams.LatGPS = dblValido;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.InvariantCulture, out dblValido) || double.TryParse(XmlValorDado, NumberStyles.Float, CultureInfo.CurrentCulture, out dblValido))
+                        if (Util.TrataDados.LerCoordenada(XmlValorDado, out dblValido))
                             vParams.LongGPS = dblValido;
                         break;
                     case "NroProtocolo":

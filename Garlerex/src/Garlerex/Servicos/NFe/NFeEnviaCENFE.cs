@@ -1,6 +1,5 @@
 using Garlerex.Util;
 using System;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -212,11 +211,11 @@ namespace Garlerex.Servicos.NFe
                         break;
                     // Coordinates are read with a decimal point first, then in the current culture.
                     case "LatGPS":
-                        if (double.TryParse(Dados, NumberStyles.Float, CultureInfo.InvariantCulture, out f) || double.TryParse(Dados, NumberStyles.Float, CultureInfo.CurrentCulture, out f))
+                        if (Util.TrataDados.LerCoordenada(Dados, out f))
                             vParams.LatGPS = f;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(Dados, NumberStyles.Float, CultureInfo.InvariantCulture, out f) || double.TryParse(Dados, NumberStyles.Float, CultureInfo.CurrentCulture, out f))
+                        if (Util.TrataDados.LerCoordenada(Dados, out f))
                             vParams.LongGPS = f;
                         break;
                     case "ArqTentativaEntregaHash":

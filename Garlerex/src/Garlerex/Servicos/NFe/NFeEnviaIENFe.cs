@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using NFe_Util_2G;
@@ -234,10 +233,10 @@ namespace Garlerex.Servicos.NFe
                     case "LatGPS":
                         // Read with a decimal point first, then in the machine's culture. Unparsable
                         // text leaves 0.
-                        if (double.TryParse(tsValor, NumberStyles.Float, CultureInfo.InvariantCulture, out tfValor) || double.TryParse(tsValor, NumberStyles.Float, CultureInfo.CurrentCulture, out tfValor)) vParams.LatGPS = tfValor;
+                        if (Util.TrataDados.LerCoordenada(tsValor, out tfValor)) vParams.LatGPS = tfValor;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(tsValor, NumberStyles.Float, CultureInfo.InvariantCulture, out tfValor) || double.TryParse(tsValor, NumberStyles.Float, CultureInfo.CurrentCulture, out tfValor)) vParams.LongGPS = tfValor;
+                        if (Util.TrataDados.LerCoordenada(tsValor, out tfValor)) vParams.LongGPS = tfValor;
                         break;
                     case "HashTentativaEntrega":
                         vParams.HashTentativaEntrega = tsValor.Trim();
