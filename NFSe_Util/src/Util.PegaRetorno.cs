@@ -611,20 +611,20 @@ namespace NFSe_Util
                 return 7114;
             }
 
-            MailAddress remetente = new MailAddress(eMailRemetente, nomeRemetente);
             MailMessage message = new MailMessage();
-            message.From = remetente;
-            string[] destinatarios = eMailDestinatario.Replace(',', ';').Split(';');
-
-            for(int i = 0; i < destinatarios.Length; i++)
-            {
-                string toAdress = destinatarios[i];
-                if(!string.IsNullOrEmpty(toAdress))
-                    message.To.Add(new System.Net.Mail.MailAddress(toAdress.Trim()));
-            }
-
             try
             {
+                MailAddress remetente = new MailAddress(eMailRemetente, nomeRemetente);
+                message.From = remetente;
+                string[] destinatarios = eMailDestinatario.Replace(',', ';').Split(';');
+
+                for(int i = 0; i < destinatarios.Length; i++)
+                {
+                    string toAdress = destinatarios[i];
+                    if(!string.IsNullOrEmpty(toAdress))
+                        message.To.Add(new System.Net.Mail.MailAddress(toAdress.Trim()));
+                }
+
                 message.Body = mensagem;
                 message.Subject = assunto;
                 message.Priority = System.Net.Mail.MailPriority.High;

@@ -288,25 +288,24 @@ namespace NFSe_Util
             }
             #endregion
 
-            MailAddress remetente = new MailAddress(eMailRemetente, nomeRemetente);
             MailMessage mensagemEmail = new MailMessage();
-            mensagemEmail.From = remetente;
             String[] emails;
-
-            // Commas and semicolons both separate recipients, and empty entries are skipped. This
-            // loop runs before the try block, so an invalid address throws to the caller instead
-            // of returning a code.
-            emails = eMailDestinatario.Replace(',', ';').Split(';');
-            foreach (String e in emails)
-            {
-                if (!String.IsNullOrEmpty(e))
-                {
-                    mensagemEmail.To.Add(new MailAddress(e.Trim()));
-                }
-            }
-
             try
             {
+                MailAddress remetente = new MailAddress(eMailRemetente, nomeRemetente);
+                mensagemEmail.From = remetente;
+
+                // Commas and semicolons both separate recipients, and empty entries are skipped. An
+                // invalid address, here or in the sender, is reported as 7101 by the catch below.
+                emails = eMailDestinatario.Replace(',', ';').Split(';');
+                foreach (String e in emails)
+                {
+                    if (!String.IsNullOrEmpty(e))
+                    {
+                        mensagemEmail.To.Add(new MailAddress(e.Trim()));
+                    }
+                }
+
                 mensagemEmail.Body = mensagem;
                 mensagemEmail.Subject = assunto;
                 mensagemEmail.Priority = MailPriority.High;

@@ -56,7 +56,7 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void EnvEmail_recusa_parametros_que_faltam_e_anexo_inexistente()
+        public void EnvEmail_recusa_parametros_que_faltam_endereco_invalido_e_anexo_inexistente()
         {
             string porta = Comum.PortaSmtp.ToString(), msg;
             Assert.Equal(7103, nfse.EnvEmail("emissor@empresa.com.br", "", "", "", "Assunto", "Texto", "", "127.0.0.1", porta, "0", "u", "s", out msg));
@@ -65,6 +65,9 @@ namespace Garlerex.Tests
             Assert.Equal(7113, nfse.EnvEmail2("emissor@empresa.com.br", "", "c@exemplo.com.br", "", "Assunto", "Texto", "", "127.0.0.1", porta, "0", "u", "s", "S", "0", out msg));
             Assert.Equal(7111, nfse.EnvEmail("emissor@empresa.com.br", "", "c@exemplo.com.br", "", "Assunto", "Texto", "/nao/existe.pdf", "127.0.0.1", porta, "0", "u", "s", out msg));
             Assert.Contains("/nao/existe.pdf", msg);
+            // destinatário ou remetente sem @: o código de falha volta ao chamador, sem exceção
+            Assert.Equal(7101, nfse.EnvEmail("emissor@empresa.com.br", "", "cliente.exemplo.com.br", "", "Assunto", "Texto", "", "127.0.0.1", porta, "0", "u", "s", out msg));
+            Assert.Equal(7101, nfse.EnvEmail2("emissor.empresa.com.br", "", "c@exemplo.com.br", "", "Assunto", "Texto", "", "127.0.0.1", porta, "0", "u", "s", "0", "0", out msg));
         }
     }
 }
