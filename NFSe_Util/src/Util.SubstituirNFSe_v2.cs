@@ -1237,6 +1237,7 @@ namespace NFSe_Util
                 cabecTXT = string.Format("<cabecalho xmlns=\"http://nfe.ipatinga.mg.gov.br/homologacao/schema/nfse_v01.xsd\" versao=\"2.00\"><versaoDados>{0}</versaoDados></cabecalho>", versao.Trim());
 
                 NFSe_Util.WSPortalFacil.NfseWSService ws = new NFSe_Util.WSPortalFacil.NfseWSService();
+                ws.Url = cURL;
 
                 msgDados = "<Pedido xmlns=\"http://nfe.ipatinga.mg.gov.br/homologacao/schema/nfse_v01.xsd\">";
                 msgDados = msgDados + "<InfPedidoCancelamento Id=\"Id" + numeroNFSe.Trim() + "\">";

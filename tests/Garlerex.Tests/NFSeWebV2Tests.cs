@@ -226,6 +226,21 @@ namespace Garlerex.Tests
         }
 
         [Fact]
+        public void SubstituirNFSe_v2_de_Ipatinga_vai_ao_endereco_da_tabela()
+        {
+            EnviarLote(out string rps);
+            NotaEmitida antiga = Nota(rps);
+            string novoRps = Lote("R", 1, out string rpsNovo);
+
+            util.SubstituirNFSe_v2("3131307", Comum.Certificado, 2, Versao, out _, out int c, out string msg, Cnpj, Im, antiga.Numero.ToString(), "3131307",
+                "1", novoRps, out _, out string numero, out _, out _, out _, out _, out _, out _, "", "", "", "");
+
+            Assert.True(c == 5000, msg);
+            Assert.Equal(Nota(rpsNovo).Numero.ToString(), numero);
+            Assert.Equal(Nota(rpsNovo).Numero, antiga.SubstituidaPor);
+        }
+
+        [Fact]
         public void Mensagens_de_erro_do_servidor_vem_em_listaMensagemRetorno()
         {
             string texto = Lote("G", 1, out _), gerar = texto, repetido = texto;
