@@ -30,9 +30,41 @@ namespace Garlerex.Servicos.NFSe.SigissWeb
 
             if (tpAmbiente == 1)
             {
-                // Production always uses this single host whatever the municipality, unlike the
-                // other operations.
-                url = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, "araras") + string.Format("nfes/nfimpressa/{0}/serie/{1}", notaFiscal, serie);
+                #region Município
+                // A municipality outside this list was already refused by the login.
+                switch (cdMinicipio)
+                {
+                    case 3503307:
+                        url = "araras";
+                        break;
+                    case 3512209:
+                        url = "conchal";
+                        break;
+                    case 3301504:
+                        url = "cordeiro";
+                        break;
+                    case 3523602:
+                        url = "itirapina";
+                        break;
+                    case 3526704:
+                        url = "leme";
+                        break;
+                    case 3545803:
+                        url = "santabarbara";
+                        break;
+                    case 3546702:
+                        url = "santagertrudes";
+                        break;
+                    case 3552403:
+                        url = "sumare";
+                        break;
+                    case 3556206:
+                        url = "valinhos";
+                        break;
+                }
+                #endregion
+
+                url = string.Format(Garlerex.Properties.Settings.Default.Garlerex_WSSigissWebProd_rest, url) + string.Format("nfes/nfimpressa/{0}/serie/{1}", notaFiscal, serie);
             }
             else if (tpAmbiente == 2)
             {
