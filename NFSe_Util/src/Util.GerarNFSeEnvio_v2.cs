@@ -209,7 +209,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -282,7 +282,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -531,7 +531,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -646,7 +646,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -1033,7 +1033,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -1103,7 +1103,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -1181,7 +1181,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -1255,7 +1255,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -1402,7 +1402,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {
@@ -1482,7 +1482,7 @@ namespace NFSe_Util
                     ServicePointManager.ServerCertificateValidationCallback += ignoreCertCallback;
                 }
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 try
                 {

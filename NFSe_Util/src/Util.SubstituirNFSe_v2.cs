@@ -445,7 +445,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     msgRetorno = ws.SubstituirNfse(msgDados);
@@ -581,7 +581,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     ws.Url = cURL;
@@ -1095,7 +1095,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     cabecTXT = string.Format("<?xml version=\"1.0\" encoding=\"UTF-8\"?><cabecalho xmlns=\"http://www.abrasf.org.br/nfse.xsd\" versao=\"2.01\"><versaoDados>{0}</versaoDados></cabecalho>", versao.Trim());
@@ -1191,7 +1191,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     msgRetorno = ws.SubstituirNfse(cabecTXT, msgDados);
@@ -1295,7 +1295,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     msgRetorno = ws.SubstituirNfse(cabecTXT, msgDados);
@@ -1398,7 +1398,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     msgRetorno = ws.SubstituirNfse(cabecTXT, msgDados);
@@ -1654,7 +1654,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     msgRetorno = ws.SubstituirNfse(cabecTXT, msgDados);
@@ -1769,7 +1769,7 @@ namespace NFSe_Util
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ignoreCertCallback);
                 }
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 try
                 {
                     msgRetorno = ws.SubstituirNfse(msgDados);
